@@ -1,0 +1,53 @@
+/// <summary>
+/// Row for one blocked user; the row data's "item" is the user id.
+/// </summary>
+[System.Serializable]
+public class BlockedUserItemCtrl : ScrollWidgetCtrl
+{
+    public ThumbCtrl Thumb;
+
+    public UILabel Name;
+
+    private System.Collections.Hashtable _data;
+
+    public override void setData(object data)
+    {
+        var data_raw = data;
+        if (!(data_raw is System.Collections.Hashtable)) data_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(data_raw, typeof(System.Collections.Hashtable));
+        _data = (System.Collections.Hashtable)data_raw;
+
+        string uid = getUID();
+        // The user must already be in userStore; renderItem does not handle null.
+        var user = Main.instance.userStore.getUser(uid);
+        renderItem(user);
+    }
+
+    private void renderItem(UserBase user)
+    {
+        Thumb.setAvatar(user);
+        var label_uLabel = ((UILabel)((UnityEngine.Component)(this.Name)).GetComponent(typeof(UILabel)));
+        var name_raw = user.name();
+        if (!(name_raw is string)) name_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(name_raw, typeof(string));
+        // Names are shortened by Util.ellipsis with a limit of 29.
+        label_uLabel.text = Util.ellipsis((string)name_raw, 29);
+    }
+
+    public override void onClickUserAvatar()
+    {
+        string uid = getUID();
+        UIController.instance.showProfileWindow(uid);
+        // The list closes once the profile window has been opened.
+        close();
+    }
+
+    public override string getUID()
+    {
+        return (_data as System.Collections.Hashtable)["item"] as string;
+    }
+
+    public override void onClickBtnUnblock()
+    {
+        var ctrl = (BlockedUsersWidgetCtrl)((UnityEngine.Component)(this)).GetComponentInParent(typeof(BlockedUsersWidgetCtrl));
+        ctrl.onClickBtnUnblock(this);
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections;
+using UnityEngine;
+
+[System.Serializable]
+public class GameSelectPanelItemCtrl : MonoEventDispatcher {
+	
+	public Hashtable _data;
+	public Hashtable _itemConf;
+	public GameObject	Name;
+	public ThumbCtrl Thumb;
+	
+	/// <summary>
+	/// Valid only after setData has filled _itemConf.
+	/// </summary>
+	override public string getItemId() {
+		return (string)_itemConf["item_id"];
+	}
+	
+	override public void setData(object data) {
+		_data = data as Hashtable;
+		_itemConf = _data["item"] as Hashtable;
+		((UILabel)Name.GetComponent("UILabel")).text = Util.locale(_itemConf, "n");
+		Thumb.setUrl(Util.getThumb(_itemConf));
+	}
+
+	/// <summary>
+	/// Hands the click to the enclosing game picker, which must be a parent of this row.
+	/// </summary>
+	override public void onClick() {
+		GameSelectPanelCtrl Parent = GetComponentInParent(typeof(GameSelectPanelCtrl)) as GameSelectPanelCtrl;
+		Parent.onClickItem(this);
+	}
+}

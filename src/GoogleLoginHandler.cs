@@ -1,0 +1,138 @@
+using System;
+using System.Collections;
+using Boo.Lang;
+using Boo.Lang.Runtime;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+[Serializable]
+public class GoogleLoginHandler : ILoginHandler
+{
+	private ICallable _callback;
+	
+	private Hashtable _userData;
+	
+	public string auth_name;
+	
+	private string _auth_type;
+
+	public GoogleLoginHandler()
+	{
+		_auth_type = "gg";
+		auth_name = "Google";
+	}
+
+	public virtual void authorize(ICallable callback)
+	{
+		_callback = callback;
+		CommBridge.instance.GoogleRoot.SendMessage("Activate");
+		Social.localUser.Authenticate(new Action<bool>(onAuthenticated));
+	}
+
+	public virtual string getAuthType()
+	{
+		return _auth_type;
+	}
+
+	public virtual void logOut()
+	{
+		CommBridge.instance.GoogleRoot.SendMessage("SignOut");
+	}
+
+	public virtual void get_user_info(ICallable callback)
+	{
+		callback.Call(new object[1]
+		{
+			(object)new global::Boo.Lang.Hash {
+				{
+					"id",
+					getUserID()
+				},
+				{
+					"name",
+					_userData[(object)"name"]
+				}
+			}
+		});
+	}
+
+	public virtual string onGGUserData()
+	{
+		_userData = (Hashtable)new global::Boo.Lang.Hash {
+			{
+				"id",
+				((IUserProfile)Social.localUser).id
+			},
+			{
+				"name",
+				((IUserProfile)Social.localUser).userName
+			}
+		};
+		if (_callback != null)
+		{
+			_callback.Call(new object[0]);
+		}
+		return null;
+	}
+
+	public virtual void cancel()
+	{
+		_callback = null;
+	}
+
+	public virtual string getSessionData()
+	{
+		return _auth_type + ":" + getUserID() + "::" + SecureHash.sha256(getUserID(), Login._the_thing) + "::";
+	}
+
+	public virtual string getUserID()
+	{
+		object obj;
+		if (_userData != null && !RuntimeServices.EqualityOperator(_userData[(object)"id"], (object)null))
+		{
+			obj = _userData[(object)"id"];
+			if (!(obj is string))
+			{
+				obj = RuntimeServices.Coerce(obj, typeof(string));
+			}
+		}
+		else
+		{
+			obj = null;
+		}
+		return (string)obj;
+	}
+
+	public virtual Hashtable getDataForStorage()
+	{
+		return new Hashtable((IDictionary)new global::Boo.Lang.Hash {
+			{
+				"at",
+				_auth_type
+			},
+			{
+				"u",
+				_userData
+			}
+		});
+	}
+
+	public virtual void restoreDataFromStorage(Hashtable data)
+	{
+		GoogleLoginHandler googleLoginHandler = this;
+		object obj = data[(object)"u"];
+		if (!(obj is Hashtable))
+		{
+			obj = RuntimeServices.Coerce(obj, typeof(Hashtable));
+		}
+		googleLoginHandler._userData = (Hashtable)obj;
+	}
+
+	internal void onAuthenticated(bool success)
+	{
+		if (success)
+		{
+			onGGUserData();
+		}
+	}
+}
