@@ -44,7 +44,7 @@ public static class Accounts {
 		
 		// Builds the profile fields the server keeps: "uk" is the auth type and user id joined by
 		// a colon, for example "fb:123".
-		login.get_user_info( delegate(Hashtable data) {
+		login.get_user_info( new CallableAction<Hashtable>(delegate(Hashtable data) {
 				
 			Hashtable newInfo = new Hash();
 		
@@ -56,7 +56,7 @@ public static class Accounts {
 			newInfo["osn"] = SystemInfo.operatingSystem;
 			
 			Main.instance.StartCoroutine( updateUserInfo(newInfo) );
-		});
+		}));
 		
 	}
 	

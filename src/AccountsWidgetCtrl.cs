@@ -52,22 +52,22 @@ public class AccountsWidgetCtrl : ScrollWidgetCtrl
 	/// Lays out the table now and once more after a short delay, then the parent. The coroutine
 	/// runs on Main.instance, not on this widget.
 	/// </summary>
-	public override void Reposition()
+	public virtual void Reposition()
 	{
 		((UITable)ItemsList.GetComponent(typeof(UITable))).Reposition();
 		Main.instance.StartCoroutine(_Reposition());
 	}
 
-	public override IEnumerator _Reposition()
+	public virtual IEnumerator _Reposition()
 	{
 		yield return new WaitForSeconds(0.01f);
 		((UITable)ItemsList.GetComponent(typeof(UITable))).Reposition();
 		repositionParent();
 	}
 
-	public override void onClickBtnAddLogin()
+	public virtual void onClickBtnAddLogin()
 	{
-		Login.setCallback(onLoginCallback);
+		Login.setCallback(new CallableAction<string>(onLoginCallback));
 		Hashtable hashtable = new Hash();
 		hashtable.Add("show_back", true);
 		Login.showLogin(hashtable);
@@ -80,14 +80,14 @@ public class AccountsWidgetCtrl : ScrollWidgetCtrl
 		Util.showNotification("Please wait...", "gf");
 		// The link result is not checked; the list re-renders either way after user info is
 		// refreshed.
-		Accounts.linkAccount(session_data, (bool success) =>
+		Accounts.linkAccount(session_data, new CallableAction<bool>((bool success) =>
 		{
 			Accounts.checkUpdateUserInfo();
 			renderItems();
-		});
+		}));
 	}
 
-	public override void onClickBtnLogout()
+	public virtual void onClickBtnLogout()
 	{
 		// Closes the widget before logging out.
 		close();

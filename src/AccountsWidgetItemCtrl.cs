@@ -26,7 +26,7 @@ public class AccountsWidgetItemCtrl : ScrollWidgetCtrl
 		login_types = hashtable;
 	}
 
-	public override void setData(object data)
+	public virtual void setData(object data)
 	{
 		_data = (data as Hashtable)["item"] as Hashtable;
 		object keyValue = _data["key"];
@@ -62,7 +62,7 @@ public class AccountsWidgetItemCtrl : ScrollWidgetCtrl
 		Name.text = parts.join(" ") + "\n[ffff00]" + status + "[-]";
 	}
 
-	public override void onClickBtnRemove()
+	public virtual void onClickBtnRemove()
 	{
 	}
 }

@@ -19,7 +19,7 @@ public class AchievementItemCtrl : MonoEventDispatcher
 	/// current, next, all). "all" must hold at least one level, because the title and thumbnail are
 	/// read from its first entry.
 	/// </summary>
-	public override void setData(object data)
+	public virtual void setData(object data)
 	{
 		object itemValue = (data as Hashtable)["item"];
 		if (!(itemValue is Hashtable))

@@ -14,14 +14,14 @@ public class AvatarItemCtrl : MonoEventDispatcher {
 	{
 	}
 
-	public override void setData(Hashtable avatarConf)
+	public virtual void setData(Hashtable avatarConf)
 	{
 		// Preset avatars are sent with an "item:" prefix, e.g. item_id 12 gives "item:12".
 		_avatar_id = "" + ((object) "item:") + "" + avatarConf["item_id"];
 		Thumb.setUrl(Util.getThumb(avatarConf));
 	}
 
-	public override void onClickAvatarItem()
+	public virtual void onClickAvatarItem()
 	{
 		Main.instance.user.resetAvatar(_avatar_id, new ActionCallable(delegate() {
 			// Unity's overloaded comparison is false once the item is destroyed, so a late

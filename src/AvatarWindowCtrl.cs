@@ -38,7 +38,7 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 		}
 	}
 
-	public override void createAvatarItems() {
+	public virtual void createAvatarItems() {
 		object groupValue = Items.getGroup("" + ((object) "USER_AVATAR") + "");
 		if (!(groupValue is Hashtable))
 		groupValue = RuntimeServices.Coerce(groupValue, typeof(Hashtable));
@@ -73,7 +73,7 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 		input.value = (string) avatarValue;
 	}
 
-	public override void closeAvatarWindow()
+	public virtual void closeAvatarWindow()
 	{
 		((UnityEngine.Component) this).gameObject.GetComponent<ClosableWindowCtrl>().close();
 	}
@@ -85,7 +85,7 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 		ScrollView.GetComponent<UIPanel>().depth = depth + 1;
 	}
 
-	public override void onClickBtnConfirm()
+	public virtual void onClickBtnConfirm()
 	{
 		// The native navigation UI is disabled before checking the field, whether or not it is
 		// empty.
@@ -104,7 +104,7 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 		}
 	}
 
-	public override void onClickBtnFacebook()
+	public virtual void onClickBtnFacebook()
 	{
 		// Without a linked "fb" account this starts the login flow instead of changing the avatar.
 		string accountKey = Main.instance.user.getAccountKey("" + ((object) "fb") + "");
@@ -116,11 +116,11 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 		Login.onClickLogin("" + ((object) "fb") + "");
 	}
 
-	public override void resetScroll() {
+	public virtual void resetScroll() {
 		StartCoroutine(_resetScroll());
 	}
 
-	public override IEnumerator _resetScroll() {
+	public virtual IEnumerator _resetScroll() {
 		// Waits briefly so the grid repositions after its contents change.
 		yield return new UnityEngine.WaitForSeconds(0.01f);
 		AvatarGrid.Reposition();

@@ -10,7 +10,7 @@ public class BlockedUserItemCtrl : ScrollWidgetCtrl
 
     private System.Collections.Hashtable _data;
 
-    public override void setData(object data)
+    public virtual void setData(object data)
     {
         var data_raw = data;
         if (!(data_raw is System.Collections.Hashtable)) data_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(data_raw, typeof(System.Collections.Hashtable));
@@ -32,7 +32,7 @@ public class BlockedUserItemCtrl : ScrollWidgetCtrl
         label_uLabel.text = Util.ellipsis((string)name_raw, 29);
     }
 
-    public override void onClickUserAvatar()
+    public virtual void onClickUserAvatar()
     {
         string uid = getUID();
         UIController.instance.showProfileWindow(uid);
@@ -40,12 +40,12 @@ public class BlockedUserItemCtrl : ScrollWidgetCtrl
         close();
     }
 
-    public override string getUID()
+    public virtual string getUID()
     {
         return (_data as System.Collections.Hashtable)["item"] as string;
     }
 
-    public override void onClickBtnUnblock()
+    public virtual void onClickBtnUnblock()
     {
         var ctrl = (BlockedUsersWidgetCtrl)((UnityEngine.Component)(this)).GetComponentInParent(typeof(BlockedUsersWidgetCtrl));
         ctrl.onClickBtnUnblock(this);

@@ -57,19 +57,19 @@ public class BlockedUsersWidgetCtrl : ScrollWidgetCtrl
         Reposition();
     }
 
-    public override void Reposition()
+    public virtual void Reposition()
     {
         ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
         StartCoroutine(_Reposition());
     }
 
-    public override System.Collections.IEnumerator _Reposition()
+    public virtual System.Collections.IEnumerator _Reposition()
     {
         yield return new UnityEngine.WaitForSeconds(0.01f);
         ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
     }
 
-    public override void onClickBtnUnblock(BlockedUserItemCtrl blockedUserItem)
+    public virtual void onClickBtnUnblock(BlockedUserItemCtrl blockedUserItem)
     {
         var params_ = new Boo.Lang.Hash {
             {"touid", Main.instance.user.user_id},

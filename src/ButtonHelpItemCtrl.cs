@@ -8,7 +8,7 @@ public class ButtonHelpItemCtrl : ScrollWidgetCtrl
 
     public UILabel Description;
 
-    public override void setData(System.Collections.Hashtable data)
+    public virtual void setData(System.Collections.Hashtable data)
     {
         var item = data["item"] as System.Collections.Hashtable;
         Thumb.setUrl(Util.getThumb(item));

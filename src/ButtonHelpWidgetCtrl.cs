@@ -10,7 +10,7 @@ public class ButtonHelpWidgetCtrl : ScrollWidgetCtrl
     public UILabel AlertLabel;
 
     // Use this for initialization
-    public override void Awake()
+    public virtual void Awake()
     {
         AlertLabel.gameObject.SetActive(false);
     }
@@ -56,13 +56,13 @@ public class ButtonHelpWidgetCtrl : ScrollWidgetCtrl
     /// <summary>
     /// Repositions now and again 0.01 s later, once newly created rows have their final sizes.
     /// </summary>
-    public override void Reposition()
+    public virtual void Reposition()
     {
         ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
         StartCoroutine(_Reposition());
     }
 
-    public override System.Collections.IEnumerator _Reposition()
+    public virtual System.Collections.IEnumerator _Reposition()
     {
         yield return new UnityEngine.WaitForSeconds(0.01f);
         ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();

@@ -65,3 +65,22 @@ public class CallableAction<T> : ICallable
 		return _action == null ? 0 : _action.GetHashCode();
 	}
 }
+
+/// <summary>
+/// Two-argument variant; Call casts args[0] to T1 and args[1] to T2.
+/// </summary>
+public class CallableAction<T1, T2> : ICallable
+{
+	private System.Action<T1, T2> _action;
+
+	public CallableAction(System.Action<T1, T2> action)
+	{
+		_action = action;
+	}
+
+	public object Call(object[] args)
+	{
+		_action((T1)args[0], (T2)args[1]);
+		return null;
+	}
+}

@@ -11,7 +11,7 @@ public class CityBackgroundCtrl : ScrollWidgetCtrl
 	/// Expects data["item"] to carry "id" and "atlas_name"; the thumb is loaded from the item's
 	/// config.
 	/// </summary>
-	public override void setData(object data)
+	public virtual void setData(object data)
 	{
 		Hashtable options = (Hashtable) (data as Hashtable)["item"];
 		Hashtable item = Items.getItem((string) options["id"]);

@@ -19,7 +19,7 @@ public class CityTableItemCtrl : ScrollWidgetCtrl
 	
 	private Hashtable _data;
 	
-	public override void Awake()
+	public virtual void Awake()
 	{
 		if(Main.instance)
 		{
@@ -37,7 +37,7 @@ public class CityTableItemCtrl : ScrollWidgetCtrl
 		setData(_data);
 	}
 
-	public override void setData(object data)
+	public virtual void setData(object data)
 	{	
 		_data = data as Hashtable;
 		long cash = Main.instance.user.stats("c");
@@ -105,11 +105,11 @@ public class CityTableItemCtrl : ScrollWidgetCtrl
 		instances[item_data["item_id"]] = this;
 	}
 	
-	public override void onClickCasino()
+	public virtual void onClickCasino()
 	{
 		UIController.instance.showBuyInWindow((string)(_data["item"] as Hashtable)["item_id"]);
 	}
-	public override void OnDestroy()
+	public virtual void OnDestroy()
 	{
 		if(Main.instance)
 		{

@@ -28,7 +28,7 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 		CityMap.SetActive(false);
 	}
 
-	public override void init(Hashtable @params)
+	public virtual void init(Hashtable @params)
 	{
 		PlayModeComponentsCtrl.instance.refreshView();
 		_itemConf=Items.getItem((string)@params["cid"]);
@@ -46,7 +46,7 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 				}));
 	}
 
-	public override void _init()
+	public virtual void _init()
 	{
 		Hashtable table_list = (Hashtable)(_itemConf["C"] as Hashtable)["sci"];
 		foreach(string t in table_list.Keys)
@@ -125,7 +125,7 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 		setScrollView();
 	}
 	
-	public override void renderCityItems()
+	public virtual void renderCityItems()
 	{
 		renderSceneItems();
 	}
@@ -296,7 +296,7 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 			}, options);
 	}
 	
-	public override void checkForOffers()
+	public virtual void checkForOffers()
 	{
 		Hashtable offers = (Hashtable)Items.getGroup("OFFERS");
 		long now = Main.instance.user.now();
@@ -349,7 +349,7 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 		}
 	}
 	
-	public override void OnDestroy()
+	public virtual void OnDestroy()
 	{
 		// Music started in _init is stopped when the panel is destroyed.
 		SoundController.instance.stopBackgroundMusic();

@@ -11,12 +11,12 @@ public class DTCPokerPromoWindowCtrl : ClosableWindowCtrl {
 	{
 	}
 
-	public override void setOptions(Hashtable options)
+	public virtual void setOptions(Hashtable options)
 	{
 		base.setOptions((object) options);
 	}
 
-	public override void onClickBtnDownload()
+	public virtual void onClickBtnDownload()
 	{
 		DTCPokerPromoWindowCtrl self = this;
 		self.setTimeLastShown();
@@ -24,7 +24,7 @@ public class DTCPokerPromoWindowCtrl : ClosableWindowCtrl {
 		close();
 	}
 
-	public override void onClickBtnLater()
+	public virtual void onClickBtnLater()
 	{
 		DTCPokerPromoWindowCtrl self = this;
 		self.setTimeLastShown();

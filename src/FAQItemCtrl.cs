@@ -7,7 +7,7 @@ public class FAQItemCtrl : ScrollWidgetCtrl
     public UILabel Name;
     public UILabel Description;
 
-    public override void setData(System.Collections.Hashtable data)
+    public virtual void setData(System.Collections.Hashtable data)
     {
         var item = data["item"] as System.Collections.Hashtable;
         Name.text = Util.locale(item, "n");

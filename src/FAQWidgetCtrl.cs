@@ -10,7 +10,7 @@ public class FAQWidgetCtrl : ScrollWidgetCtrl
     public UILabel AlertLabel;
 
     // Use this for initialization
-    public override void Awake()
+    public virtual void Awake()
     {
         AlertLabel.gameObject.SetActive(false);
     }
@@ -54,13 +54,13 @@ public class FAQWidgetCtrl : ScrollWidgetCtrl
     /// <summary>
     /// The second, delayed Reposition catches rows laid out a little after creation.
     /// </summary>
-    public override void Reposition()
+    public virtual void Reposition()
     {
         ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
         StartCoroutine(_Reposition());
     }
 
-    public override System.Collections.IEnumerator _Reposition()
+    public virtual System.Collections.IEnumerator _Reposition()
     {
         yield return new UnityEngine.WaitForSeconds(0.01f);
         ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();

@@ -16,7 +16,7 @@ public class FeedItemCtrl : ScrollWidgetCtrl
 	private System.Collections.Hashtable _data;
 	private UserBase _user;
 
-	public override void setData (object data)
+	public virtual void setData (object data)
 	{
 		_data = data as System.Collections.Hashtable;
 		System.Collections.Hashtable item = _data ["item"] as System.Collections.Hashtable;
@@ -62,7 +62,7 @@ public class FeedItemCtrl : ScrollWidgetCtrl
 		Thumb.setAvatar (Main.instance.user);
 	}
 
-	public override void onClickBtnDelete ()
+	public virtual void onClickBtnDelete ()
 	{
 		FeedWidgetCtrl feedWidget = GetComponentInParent (typeof(FeedWidgetCtrl)) as FeedWidgetCtrl;
 		feedWidget.onClickBtnDelete (this);
@@ -73,7 +73,7 @@ public class FeedItemCtrl : ScrollWidgetCtrl
 	/// After a delete the item stays in place with a placeholder text; blocking is offered only
 	/// when the poster is someone else.
 	/// </summary>
-	public override void setDeleted ()
+	public virtual void setDeleted ()
 	{
 		Message.text = "Message has been deleted!";
 		if (_user != Main.instance.user) {
@@ -82,20 +82,20 @@ public class FeedItemCtrl : ScrollWidgetCtrl
 	}
 
 
-	public override void onClickBtnBlockUser ()
+	public virtual void onClickBtnBlockUser ()
 	{
 		FeedWidgetCtrl feedWidget = GetComponentInParent (typeof(FeedWidgetCtrl)) as FeedWidgetCtrl;
 		feedWidget.onClickBtnBlockUser (_user);
 	}
 
 
-	public override object getKey ()
+	public virtual object getKey ()
 	{
 		System.Collections.Hashtable item = _data ["item"] as System.Collections.Hashtable;
 		return item ["k"];
 	}
 
-	public override void onClickUserAvatar ()
+	public virtual void onClickUserAvatar ()
 	{
 		System.Collections.Hashtable item = _data ["item"] as System.Collections.Hashtable;
 
@@ -107,12 +107,12 @@ public class FeedItemCtrl : ScrollWidgetCtrl
 	/// A new wrapper works here because DelegateCallable equality compares the wrapped delegates,
 	/// which match for the same method on this instance.
 	/// </summary>
-	public override void removeListener ()
+	public virtual void removeListener ()
 	{
 		Main.instance.user.removeEventListener ("ON_INFO_UPDATE", new DelegateCallable (onUserInfoUpdate));
 	}
 
-	public override void OnDestroy ()
+	public virtual void OnDestroy ()
 	{
 		removeListener ();
 	}

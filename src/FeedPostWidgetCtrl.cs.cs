@@ -10,7 +10,7 @@ public class FeedPostWidgetCtrl : ScrollWidgetCtrl
 	public UIButton BtnPostComment;
 
 
-	public override void onClickBtnPostComment ()
+	public virtual void onClickBtnPostComment ()
 	{
 		// Navigation UI is disabled before the parent widget handles the post.
 		DisableSystemUI.DisableNavUI ();

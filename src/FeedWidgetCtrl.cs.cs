@@ -28,7 +28,7 @@ public class FeedWidgetCtrl : ScrollWidgetCtrl
 
 	private UnityScript.Lang.Array _feed_items;
 
-	public override void Awake ()
+	public virtual void Awake ()
 	{
 		AlertLabel.gameObject.SetActive (false);
 	}
@@ -121,7 +121,7 @@ public class FeedWidgetCtrl : ScrollWidgetCtrl
 		Reposition ();
 	}
 
-	public override void Reposition ()
+	public virtual void Reposition ()
 	{
 		UITable table = (UITable)FeedsList.GetComponent (typeof(UITable));
 		table.Reposition ();
@@ -133,7 +133,7 @@ public class FeedWidgetCtrl : ScrollWidgetCtrl
 	/// Runs the table layout again one short frame later, after the first Reposition, so item
 	/// colliders pick up the scroll mask.
 	/// </summary>
-	public override System.Collections.IEnumerator _Reposition ()
+	public virtual System.Collections.IEnumerator _Reposition ()
 	{
 		yield return new WaitForSeconds (0.01f);
 		if (this.gameObject == null)
@@ -165,7 +165,7 @@ public class FeedWidgetCtrl : ScrollWidgetCtrl
 	}
 
 
-	public override void onClickBtnPostComment (FeedPostWidgetCtrl post_widget)
+	public virtual void onClickBtnPostComment (FeedPostWidgetCtrl post_widget)
 	{
 		var msg = post_widget.TxtMessage.text;
 		msg = Util.stripText (msg);
@@ -232,7 +232,7 @@ public class FeedWidgetCtrl : ScrollWidgetCtrl
 		Reposition();
 	}
 
-	public override void onClickBtnDelete (FeedItemCtrl feedItem)
+	public virtual void onClickBtnDelete (FeedItemCtrl feedItem)
 	{
 
 
@@ -254,7 +254,7 @@ public class FeedWidgetCtrl : ScrollWidgetCtrl
 	}
 
 
-	public override void onClickBtnBlockUser (UserBase from_user)
+	public virtual void onClickBtnBlockUser (UserBase from_user)
 	{
 		var data = new System.Collections.Hashtable {
 			{ "touid", _options ["touid"] },
@@ -271,7 +271,7 @@ public class FeedWidgetCtrl : ScrollWidgetCtrl
 	}
 
 
-	public override void onClickBtnManageBlocks ()
+	public virtual void onClickBtnManageBlocks ()
 	{
 		var wm = WindowManager.instance;
 		var container = UIController.instance.ScrollWindowFSWT;

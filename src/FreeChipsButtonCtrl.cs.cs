@@ -13,7 +13,7 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 	Hashtable _conf;
 	#endregion global variables
 
-	public override void setData(object data) {
+	public virtual void setData(object data) {
 		_data = data as Hashtable;
 		_conf = _data["item"] as Hashtable;
 		Hashtable options = _data["options"] as Hashtable;
@@ -25,12 +25,12 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 		Thumb.setUrl(Util.getThumb(_conf));
 	}
 
-	public override void onClickButton() {
+	public virtual void onClickButton() {
 		FreeChipsButtonCtrl _this = this;
 		Util.showNotification("Please wait...", "gf");
 		// LIKE_GAME and RATE_GAME open an external page first; the claim then runs after a further
 		// one-second delay.
-		Util.lazyExec("claim_offer", 1f, delegate () {
+		Util.lazyExec("claim_offer", 1f, new CallableAction(delegate () {
 			string name = (string)_conf["name"];
 		if (name == "LIKE_GAME")
 			UnityEngine.Application.OpenURL(__Config.FB_PAGE_URL);
@@ -38,10 +38,10 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 			UnityEngine.Application.OpenURL(__Config.ANDROID_PAGE_URL);
 
 		Util.showNotification("Please wait...", "gf");
-		Util.lazyExec("claim_offer", 1f, delegate () {
+		Util.lazyExec("claim_offer", 1f, new CallableAction(delegate () {
 				_this._claim_offer();
-			}, _this);
-		}, this);
+			}), _this);
+		}), this);
 	}
 
 	void setDisabled() {
@@ -54,7 +54,7 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 	/// actually granted.
 	/// </summary>
 	void _claim_offer() {
-		Main.instance.user.claimOffer(_conf, delegate (Hashtable response) {
+		Main.instance.user.claimOffer(_conf, new CallableAction<Hashtable>(delegate (Hashtable response) {
 			FreeChipsButtonCtrl _this = this;
 			// Unity null check: the button may have been destroyed before the response arrives.
 			if ((UnityEngine.Object)_this == (UnityEngine.Object)null)
@@ -68,6 +68,6 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 				Util.showCharacterMessage(message);
 			}
 			_this.setDisabled();
-		});
+		}));
 	}
 }

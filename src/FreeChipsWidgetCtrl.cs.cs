@@ -14,7 +14,7 @@ public class FreeChipsWidgetCtrl : ScrollWidgetCtrl
 	#endregion global variables
 	
 	public override void setOptions(Hashtable options) {
-		Hashtable offers = Items.getGroup("FEEDBACK_REWARDS");
+		Hashtable offers = Items.getGroup("FEEDBACK_REWARDS") as Hashtable;
 		Array items = (Array)offers["items"];
 		Array mItems = new Array();
 		// Lists only the offers that have no entry in the user's _offers, meaning they have not

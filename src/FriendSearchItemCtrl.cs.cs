@@ -11,7 +11,7 @@ public class FriendSearchItemCtrl : ScrollWidgetCtrl
 
 	UserBase user;
 
-	public override void setData( object data )
+	public virtual void setData( object data )
 	{
 		var item = (data as System.Collections.Hashtable)["item"] as System.Collections.Hashtable;
 		var user_id = item["uid"] as string;
@@ -23,7 +23,7 @@ public class FriendSearchItemCtrl : ScrollWidgetCtrl
 		this.Name.text = Util.ellipsis( (string)user.name(), 29);
 	}
 
-	public override void onClickVisitProfile ()
+	public virtual void onClickVisitProfile ()
 	{
 		// Uses the user loaded by setData, so setData must run before this.
 		var uid = user.user_id;

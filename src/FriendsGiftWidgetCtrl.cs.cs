@@ -86,7 +86,7 @@ public class FriendsGiftWidgetCtrl : ScrollWidgetCtrl
 	}
 
 
-	public override void onClickBtnSendAccept ()
+	public virtual void onClickBtnSendAccept ()
 	{
 		IO.api("gift/accept_gifts_from_all", new Boo.Lang.Hash{  }, new DelegateCallable(delegate(System.Collections.Hashtable response){
 			// Both "s" and "f" count as handled, so the event fires for either status.

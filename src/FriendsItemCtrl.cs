@@ -15,11 +15,11 @@ public class FriendsItemCtrl : ScrollWidgetCtrl {
 	public GameObject BtnOpen;
 	private Hashtable _data;
 
-	override public void setData(object data) {
+	virtual public void setData(object data) {
 		// Listeners are added on every setData call and removed only in OnDestroy, so reusing a
 		// row for new data adds them again.
-		Main.instance.user.addEventListener("SEND_GIFT_TO_ALL", onSendGift);
-		Main.instance.user.addEventListener("ACCEPT_GIFT_FROM_ALL", onAcceptGift);
+		Main.instance.user.addEventListener("SEND_GIFT_TO_ALL", new CallableAction<Hashtable>(onSendGift));
+		Main.instance.user.addEventListener("ACCEPT_GIFT_FROM_ALL", new CallableAction<Hashtable>(onAcceptGift));
 		_data = data as Hashtable;
 		Hashtable options = (data as Hashtable)["options"] as Hashtable;
 		string type = options["type"] as string;
@@ -105,7 +105,7 @@ public class FriendsItemCtrl : ScrollWidgetCtrl {
 		}
 	}
 
-	override public void disableBtnGift() {
+	virtual public void disableBtnGift() {
 		if(BtnGift) BtnGift.GetComponent<UIButton>().isEnabled = false;
 	}
 
@@ -113,34 +113,34 @@ public class FriendsItemCtrl : ScrollWidgetCtrl {
 	/// Reads the amount from the gift's "dbup" table, so it only works for gift rows; friend rows
 	/// hold a string item and would fail here.
 	/// </summary>
-	override public void showCash() {
+	virtual public void showCash() {
 		Hashtable item = (_data as Hashtable)["item"] as Hashtable;
 		BtnOpen.SetActive(false);
 		Cash.gameObject.SetActive(true);
 		Cash.text = "$" + Util.formatCash(System.Convert.ToInt64((item["dbup"] as Hashtable)["c"]));
 	}
 
-	override public void onClickBtnDelete() {
+	virtual public void onClickBtnDelete() {
 		FriendsWidgetCtrl Parent = GetComponentInParent(typeof(FriendsWidgetCtrl)) as FriendsWidgetCtrl;
 		Parent.onClickBtnDelete(this);
 	}
 
-	override public void onClickBtnGift() {
+	virtual public void onClickBtnGift() {
 		FriendsWidgetCtrl Parent = GetComponentInParent(typeof(FriendsWidgetCtrl)) as FriendsWidgetCtrl;
 		Parent.onClickBtnGift(this);
 	}
 
-	override public void onClickBtnAccept() {
+	virtual public void onClickBtnAccept() {
 		FriendsWidgetCtrl Parent = GetComponentInParent(typeof(FriendsWidgetCtrl)) as FriendsWidgetCtrl;
 		Parent.onClickBtnAccept(this);
 	}
 
-	override public void onClickBtnReject() {
+	virtual public void onClickBtnReject() {
 		FriendsWidgetCtrl Parent = GetComponentInParent(typeof(FriendsWidgetCtrl)) as FriendsWidgetCtrl;
 		Parent.onClickBtnReject(this);
 	}
 
-	override public void onClickBtnOpen() {
+	virtual public void onClickBtnOpen() {
 		FriendsWidgetCtrl Parent = GetComponentInParent(typeof(FriendsWidgetCtrl)) as FriendsWidgetCtrl;
 		Parent.onClickBtnOpen(this);
 	}
@@ -148,7 +148,7 @@ public class FriendsItemCtrl : ScrollWidgetCtrl {
 	/// <summary>
 	/// Friend and invite rows hold the id directly; gift rows hold it under "f".
 	/// </summary>
-	override public string getUID() {
+	virtual public string getUID() {
 		string uid = _data["item"] as string;
 		if (uid == null)
 			uid = (string)(_data["item"] as Hashtable)["f"];
@@ -158,19 +158,19 @@ public class FriendsItemCtrl : ScrollWidgetCtrl {
 	/// <summary>
 	/// Only gift rows have a key; on other rows the cast yields null and the lookup throws.
 	/// </summary>
-	override public object getKey() {
+	virtual public object getKey() {
 		return (_data["item"] as Hashtable)["k"];
 	}		
 
-	override public void onClickUserAvatar() {
+	virtual public void onClickUserAvatar() {
 		string user_id = getUID();
 		UIController.instance.showProfileWindow(user_id);
 		close();
 	}
 
-	override public void OnDestroy() {
-		Main.instance.user.removeEventListener("SEND_GIFT_TO_ALL", onSendGift);
-		Main.instance.user.removeEventListener("ACCEPT_GIFT_FROM_ALL", onAcceptGift);
+	virtual public void OnDestroy() {
+		Main.instance.user.removeEventListener("SEND_GIFT_TO_ALL", new CallableAction<Hashtable>(onSendGift));
+		Main.instance.user.removeEventListener("ACCEPT_GIFT_FROM_ALL", new CallableAction<Hashtable>(onAcceptGift));
 	}
 
 }

@@ -19,7 +19,7 @@ public class FriendsSearchWidgetCtrl : ScrollWidgetCtrl {
 		Loader.gameObject.SetActive(false);
 	}
 
-	override public void Reposition() {
+	virtual public void Reposition() {
 		(List.GetComponent<UITable>() as UITable).Reposition();
 		StartCoroutine(_Reposition());
 	}
@@ -27,12 +27,12 @@ public class FriendsSearchWidgetCtrl : ScrollWidgetCtrl {
 	/// <summary>
 	/// Runs the table layout again a moment later, after newly created rows have their sizes.
 	/// </summary>
-	override public System.Collections.IEnumerator _Reposition() {
+	virtual public System.Collections.IEnumerator _Reposition() {
 		yield return new WaitForSeconds(0.01f);
 		(List.GetComponent<UITable>() as UITable).Reposition();
 	}
 
-	override public void onClickBtnSearch() {
+	virtual public void onClickBtnSearch() {
 		// An empty field is rejected locally so no request is sent.
 		if (InputName.value == string.Empty) {
 			Util.alert("Error", "Enter the name!");

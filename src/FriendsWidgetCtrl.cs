@@ -106,19 +106,19 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 		Reposition();
 	}
 
-	override public void Reposition() {
+	virtual public void Reposition() {
 		(FriendsList.GetComponent<UITable>() as UITable).Reposition();
 		(InvitesList.GetComponent<UITable>() as UITable).Reposition();
 		StartCoroutine(_Reposition());
 	}
 
-	override public System.Collections.IEnumerator _Reposition() {
+	virtual public System.Collections.IEnumerator _Reposition() {
 		yield return new WaitForSeconds(0.01f);
 		(FriendsList.GetComponent<UITable>() as UITable).Reposition();
 		(InvitesList.GetComponent<UITable>() as UITable).Reposition();
 	}
 
-	override public void onClickBtnDelete(FriendsItemCtrl item) {
+	virtual public void onClickBtnDelete(FriendsItemCtrl item) {
 
 		string UID = item.getUID();
 
@@ -138,7 +138,7 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 		);
 	}
 
-	override public void onClickBtnGift(FriendsItemCtrl item) {
+	virtual public void onClickBtnGift(FriendsItemCtrl item) {
 
 		string UID = item.getUID();
 
@@ -165,7 +165,7 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 		);
 	}
 
-	override public void onClickBtnAccept(FriendsItemCtrl item) {
+	virtual public void onClickBtnAccept(FriendsItemCtrl item) {
 		string UID = item.getUID();
 
 		IO.api("friend/accept_invite",
@@ -196,7 +196,7 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 		getFriends();
 	}
 
-	override public void onClickBtnReject(FriendsItemCtrl item) {
+	virtual public void onClickBtnReject(FriendsItemCtrl item) {
 		string UID = item.getUID();
 
 		IO.api("friend/delete_invite",
@@ -214,7 +214,7 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 		getFriends();
 	}
 
-	override public void onClickBtnOpen(FriendsItemCtrl item) {
+	virtual public void onClickBtnOpen(FriendsItemCtrl item) {
 		string key = (string)item.getKey();
 
 		IO.api("gift/open_gift",

@@ -7,27 +7,27 @@ using UnityEngine;
 public class GameInfoWidgetCtrl : ScrollWidgetCtrl {
 	public UILabel Info;
 
-	override public void Awake() {
+	virtual public void Awake() {
 		string userID = Main.instance.user.user_id;
 		Info.text = "[ff7878]Build " + __Config.version_str + "[-] [78ceff]UserID #" + userID + "[-]";
 	}
 
-	override public void onClickBtnRate() {
+	virtual public void onClickBtnRate() {
 		Application.OpenURL(__Config.ANDROID_PAGE_URL);
 	}
 
-	override public void onClickBtnEmail() {
+	virtual public void onClickBtnEmail() {
 		// The subject is already URL-encoded, spaces as %20 and # as %23, so the player id shows
 		// in the mail subject.
 		string url = "mailto:"+ __Config.DEV_EMAIL+"?subject=dtcasino%20%23" + Main.instance.user.user_id + "%20contact";
 		Application.OpenURL(url);
 	}
 
-	override public void onClickBtnWiki() {
+	virtual public void onClickBtnWiki() {
 		Application.OpenURL(__Config.HELPDESK_URL);
 	}
 
-	override public void onClickBtnLike() {
+	virtual public void onClickBtnLike() {
 		Application.OpenURL(__Config.FB_PAGE_URL);
 	}
 }

@@ -11,7 +11,7 @@ public class GameSelectPanelCtrl : ClosableWindowCtrl {
 	public GameObject	GameSelectPanelItem;
 	public GameObject	DataList;
 
-	override public void init() {
+	virtual public void init() {
 		renderGamesList();
 	}
 
@@ -24,7 +24,7 @@ public class GameSelectPanelCtrl : ClosableWindowCtrl {
 		);
 	}
 
-	override public void onClickItem(GameSelectPanelItemCtrl target) {
+	virtual public void onClickItem(GameSelectPanelItemCtrl target) {
 		string item_id = target.getItemId();
 	}
 }

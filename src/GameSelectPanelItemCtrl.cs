@@ -12,11 +12,11 @@ public class GameSelectPanelItemCtrl : MonoEventDispatcher {
 	/// <summary>
 	/// Valid only after setData has filled _itemConf.
 	/// </summary>
-	override public string getItemId() {
+	virtual public string getItemId() {
 		return (string)_itemConf["item_id"];
 	}
 	
-	override public void setData(object data) {
+	virtual public void setData(object data) {
 		_data = data as Hashtable;
 		_itemConf = _data["item"] as Hashtable;
 		((UILabel)Name.GetComponent("UILabel")).text = Util.locale(_itemConf, "n");
@@ -26,7 +26,7 @@ public class GameSelectPanelItemCtrl : MonoEventDispatcher {
 	/// <summary>
 	/// Hands the click to the enclosing game picker, which must be a parent of this row.
 	/// </summary>
-	override public void onClick() {
+	virtual public void onClick() {
 		GameSelectPanelCtrl Parent = GetComponentInParent(typeof(GameSelectPanelCtrl)) as GameSelectPanelCtrl;
 		Parent.onClickItem(this);
 	}

@@ -8,7 +8,7 @@ using UnityEngine;
 public class GiftBoxCtrl : MonoEventDispatcher {
 	public ThumbCtrl Thumb;
 
-	override public void setData (Hashtable data) {
+	virtual public void setData (Hashtable data) {
 		Thumb.setUrl(Util.getThumb(data));
     }
 

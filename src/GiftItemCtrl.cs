@@ -13,7 +13,7 @@ public class GiftItemCtrl : MonoEventDispatcher {
 	/// <summary>
 	/// Registers itself with the parent gift window, so it must be created under one.
 	/// </summary>
-	override public void setData(object data) {
+	virtual public void setData(object data) {
 		_item = (data as Hashtable)["item"] as Hashtable;
 		string tbid = ((data as Hashtable)["options"] as Hashtable)["tbid"].ToString();
 		Hashtable item_conf = Items.getItem(tbid);
@@ -34,17 +34,17 @@ public class GiftItemCtrl : MonoEventDispatcher {
 	/// The window clears the other selections before this one is marked, so only one gift stays
 	/// selected.
 	/// </summary>
-	override public void onClick() {
+	virtual public void onClick() {
 		(gameObject.GetComponentInParent(typeof(GiftWindowCtrl)) as GiftWindowCtrl).clearSelection(_item);
 		setSelected();
 	}
 
-	override public void setSelected() {
+	virtual public void setSelected() {
 		selected = true;
 		Status.SetActive(true);
 	}
 
-	override public void setUnselected() {
+	virtual public void setUnselected() {
 		selected = false;
 		Status.SetActive(false);
 	}

@@ -32,7 +32,7 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 	/// Keys read: "u" is the single recipient and "tbid" the table id passed on to each gift item.
 	/// This sets the static instance before the items are rendered.
 	/// </summary>
-	public override void setOptions(Hashtable options) {
+	public virtual void setOptions(Hashtable options) {
 		GiftWindowCtrl x = this;
 		base.setOptions(options);
 		instance = this;
@@ -42,7 +42,7 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 	}
 
 	void createGiftItems() {
-		Hashtable group = Items.getGroup("TABLE_GIFTS");
+		Hashtable group = Items.getGroup("TABLE_GIFTS") as Hashtable;
 		Array gifts = (Array)group["items"];
 		// Sorts by descending "C.v" value; for example, values 50, 200 and 10 come out as 200, 50,
 		// 10.
@@ -64,12 +64,12 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 	/// Each rendered gift item registers itself here, so gifts is only filled after renderItems has
 	/// run.
 	/// </summary>
-	public override void addToGifts(GameObject inst) => gifts.Push(inst);
+	public virtual void addToGifts(GameObject inst) => gifts.Push(inst);
 	/// <summary>
 	/// Called when a gift is picked: deselects the others and enables each send button only if the
 	/// player can afford it.
 	/// </summary>
-	public override void clearSelection(Hashtable item) {
+	public virtual void clearSelection(Hashtable item) {
 		BtnSend.isEnabled = true;
 		BtnTable.isEnabled = true;
 
@@ -93,10 +93,10 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 			BtnTable.isEnabled = false;
 	}
 
-	public override void onClickBtnSend() {
+	public virtual void onClickBtnSend() {
 		sendGift(new Array(new string[] { user_id }));
 	}
-	public override void onClickBtnTable() {
+	public virtual void onClickBtnTable() {
 		Array users = PokerRoomPanelCtrl.instance._room.getUsers();
 		sendGift(users);
 	}
@@ -114,7 +114,7 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 		return null;
 	}
 
-	public override void sendGift(Array to_uids) {
+	public virtual void sendGift(Array to_uids) {
 		GiftWindowCtrl x = this;
 		string uids = to_uids.Join(",");
 		string rmid = PokerRoomPanelCtrl.instance._room.room_id;

@@ -22,7 +22,7 @@ public class LeaderboardWidgetCtrl : ScrollWidgetCtrl
 	int day_count;
 	#endregion global variables
 
-	public override void Awake() {
+	public virtual void Awake() {
 		AlertLabel.gameObject.SetActive(false);
 	}
 
@@ -79,25 +79,25 @@ public class LeaderboardWidgetCtrl : ScrollWidgetCtrl
 		Reposition();
 	}
 
-	public override void Reposition() {
+	public virtual void Reposition() {
 		((UITable)List.GetComponent(typeof(UITable))).Reposition();
 		// Repositions again after a short delay so the layout settles once the new children have
 		// been laid out.
 		StartCoroutine(_Reposition());
 	}
 
-	public override IEnumerator _Reposition() {
+	public virtual IEnumerator _Reposition() {
 		yield return new WaitForSeconds(0.01f);
 		((UITable)List.GetComponent(typeof(UITable))).Reposition();
 	}
 
-	public override void onClickBtnNextDay() {
+	public virtual void onClickBtnNextDay() {
 		LeaderboardWidgetCtrl _this = this;
 		day_count++;
 		_this.renderItems(day_count);
 	}
 
-	public override void onClickBtnPreviousDay() {
+	public virtual void onClickBtnPreviousDay() {
 		LeaderboardWidgetCtrl _this = this;
 		day_count--;
 		_this.renderItems(day_count);

@@ -13,7 +13,7 @@ public class LeaderboardlItemCtrl : ScrollWidgetCtrl
 	Hashtable _data;
 	#endregion global variables
 
-	public override void setData(object data) {
+	public virtual void setData(object data) {
 		LeaderboardlItemCtrl _this = this;
 		_this._data = data as Hashtable;
 		// data holds "item" (the leader row), "index" (its zero-based position) and "options"
@@ -35,7 +35,7 @@ public class LeaderboardlItemCtrl : ScrollWidgetCtrl
 		Value.text = Util.formatCash(Convert.ToInt64(item[_options["s"]]));
 	}
 
-	public override void onClickUserAvatar() {
+	public virtual void onClickUserAvatar() {
 		Hashtable item = _data["item"] as Hashtable;
 		UIController.instance.showProfileWindow((string)item["uid"]);
 		// Closes this list after opening the profile.

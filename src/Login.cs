@@ -85,7 +85,7 @@ public static class Login
 		
 		_createLoginHandler(auth_type);
 		
-		handler.authorize(onAuthorize);
+		handler.authorize(new CallableAction(onAuthorize));
 		
 	}
 	

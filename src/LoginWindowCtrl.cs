@@ -37,7 +37,7 @@ public class LoginWindowCtrl : ClosableWindowCtrl{
 		// Each awakened window overwrites the static instance, so the last one wins.
 		instance = this;
 	}
-    public override void setOptions (System.Collections.Hashtable options)
+    public virtual void setOptions (System.Collections.Hashtable options)
     {
         base.setOptions(options);
 
@@ -61,7 +61,7 @@ public class LoginWindowCtrl : ClosableWindowCtrl{
  * 	Called when [fblogin] has been clicked. ("fblogin" : is element_id)
  */
 	
-	public override void onClickFbLogin() {
+	public virtual void onClickFbLogin() {
 		Login.onClickLogin("fb");
 	}	
 	
@@ -69,7 +69,7 @@ public class LoginWindowCtrl : ClosableWindowCtrl{
  * 	Called when [btn_device_login] has been clicked. ("btn_device_login" : is element_id)
  */
 	
-	public override void onClickBtnDeviceLogin() {
+	public virtual void onClickBtnDeviceLogin() {
 
         string user_id = ((UIInput)TxtUserName.GetComponent(typeof(UIInput))).value;
         // An empty field leaves DeviceLoginHandler.login_user_id at whatever value it already
@@ -83,7 +83,7 @@ public class LoginWindowCtrl : ClosableWindowCtrl{
  * 	Called when [googlelogin] has been clicked. ("googlelogin" : is element_id)
  */
 	
-	public override void onClickBtnGoogleLogin() {
+	public virtual void onClickBtnGoogleLogin() {
 	    Login.onClickLogin("gg");
 	}	
 	
@@ -92,7 +92,7 @@ public class LoginWindowCtrl : ClosableWindowCtrl{
  * 	Called when authorization has been completed.
  */
 	
-	public override void onAuthorize() {
+	public virtual void onAuthorize() {
 	    close();
 	}	
 	

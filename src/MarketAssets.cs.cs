@@ -33,7 +33,7 @@ public class MarketAssets : IStoreAssets
 	/// is the market product id and "OB.dbue.rm" is the price, defaulting to 0.
 	/// </summary>
 	public virtual VirtualCurrencyPack[] GetCurrencyPacks() {
-		Hashtable offers = Items.getGroup("INAPP_PURCHASES");
+		Hashtable offers = Items.getGroup("INAPP_PURCHASES") as Hashtable;
 		Array items = (Array)offers["items"];
 		VirtualCurrencyPack[] mItems = new VirtualCurrencyPack[0];
 		foreach (Hashtable item in items) {

@@ -13,7 +13,7 @@ public class MarketItemCtrl : ScrollWidgetCtrl
 	Hashtable _data;
 	#endregion global variables
 
-	public override void setData(object data) {
+	public virtual void setData(object data) {
 		_data = data as Hashtable;
 		Hashtable item = _data["item"] as Hashtable;
 		Name.text = Util.locale(item, "n");
@@ -38,7 +38,7 @@ public class MarketItemCtrl : ScrollWidgetCtrl
 			gameObject.SetActive(false);
 	}
 
-	public override void onClickBtnBuy() {
+	public virtual void onClickBtnBuy() {
 		string item_id = Util.getStr(_data, "item.item_id", string.Empty);
 		// Delegates the purchase to the MarketWidgetCtrl that contains this item.
 		MarketWidgetCtrl x = (MarketWidgetCtrl)(this.GetComponentInParent(typeof(MarketWidgetCtrl)));

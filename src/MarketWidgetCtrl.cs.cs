@@ -20,7 +20,7 @@ public class MarketWidgetCtrl : ScrollWidgetCtrl
 	[NonSerialized] public static MarketWidgetCtrl instance;
 	#endregion global variables
 
-	public override void Awake() {
+	public virtual void Awake() {
 		instance = this;
 	}
 
@@ -31,11 +31,11 @@ public class MarketWidgetCtrl : ScrollWidgetCtrl
 	}
 
 	void renderItems() {
-		Hashtable group = Items.getGroup("INAPP_PURCHASES");
+		Hashtable group = Items.getGroup("INAPP_PURCHASES") as Hashtable;
 		Array items = (Array)group["items"];
 		// Sorts packs by ascending price, so the cheapest appears first.
 		items.sort(delegate (Hashtable a, Hashtable b) {
-			return Util.getFloat(a, "OB.dbue.rm", 0) - Util.getFloat(b, "OB.dbue.rm", 0);
+			return Util.getFloat(a, "OB.dbue.rm", 0).CompareTo(Util.getFloat(b, "OB.dbue.rm", 0));
 		});
 		if (items.length > 0) {
 			Hash renderOptions = new Hash();
@@ -54,17 +54,17 @@ public class MarketWidgetCtrl : ScrollWidgetCtrl
 	/// <summary>
 	/// The second, delayed Reposition lets the UITable lay out children that were only just added.
 	/// </summary>
-	public override void Reposition() {
+	public virtual void Reposition() {
 		((UITable)MarketList.GetComponent(typeof(UITable))).Reposition();
 		StartCoroutine(_Reposition());
 	}
 
-	public override IEnumerator _Reposition() {
+	public virtual IEnumerator _Reposition() {
 		yield return new WaitForSeconds(0.01f);
 		((UITable)MarketList.GetComponent(typeof(UITable))).Reposition();
 	}
 
-	public override void OnDestroy() {
+	public virtual void OnDestroy() {
 		instance = null;
 	}
 
@@ -72,7 +72,7 @@ public class MarketWidgetCtrl : ScrollWidgetCtrl
 	/// The purchase uses the user id as its payload; errors are only logged and never reach the
 	/// player.
 	/// </summary>
-	public override void onClickBuyItem(string item_id) {
+	public virtual void onClickBuyItem(string item_id) {
 		try {
 			StoreInventory.BuyItem(item_id, Main.instance.user.user_id);
 		}

@@ -74,12 +74,12 @@ public class MessageWindowCtrl : ClosableWindowCtrl {
 		StartCoroutine(window._onTimeOut(RuntimeServices.UnboxSingle((options as Hashtable)["timeout"])));
 	}
 
-	public override void Reposition()
+	public virtual void Reposition()
 	{
 		StartCoroutine(_Reposition());
 	}
 
-	public override IEnumerator _Reposition()
+	public virtual IEnumerator _Reposition()
 	{
 		// Waits briefly so newly created children exist before the table measures them.
 		yield return new UnityEngine.WaitForSeconds(0.01f);
@@ -104,7 +104,7 @@ public class MessageWindowCtrl : ClosableWindowCtrl {
 		close();
 	}
 
-	public override void onClickButton(int button_index)
+	public virtual void onClickButton(int button_index)
 	{
 		if ((object) _callback != null)
 		_callback.Call(new object[]{button_index});

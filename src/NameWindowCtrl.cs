@@ -45,7 +45,7 @@ public class NameWindowCtrl : ClosableWindowCtrl
         }
     }
 
-    public override void onClickBtnSave()
+    public virtual void onClickBtnSave()
     {
         DisableSystemUI.DisableNavUI();
         string user_name = ((UIInput)(object)Name.GetComponent(typeof(UIInput))).value;

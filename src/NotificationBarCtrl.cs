@@ -36,9 +36,9 @@ public class NotificationBarCtrl : MonoBehaviour
 			this.Icon.spriteName = "icon-notify";
 		}
 		self.tweenIn();
-		Util.lazyExec("notification_hide", 3f, delegate () {
+		Util.lazyExec("notification_hide", 3f, new CallableAction(delegate () {
 			self.hide();
-		}, this);
+		}), this);
 		return;
 	}
 
@@ -92,9 +92,9 @@ public class NotificationBarCtrl : MonoBehaviour
 		{
 			message = this.messageQueue[0] as Hashtable;
 			this.messageQueue.RemoveAt(0);
-			Util.lazyExec("next_notification", 0.5f, delegate () {
+			Util.lazyExec("next_notification", 0.5f, new CallableAction(delegate () {
 				this.show(message);
-			}, this);
+			}), this);
 		}
 		else
 		{

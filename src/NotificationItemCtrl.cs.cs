@@ -13,7 +13,7 @@ public class NotificationItemCtrl : ScrollWidgetCtrl
 
 	public System.Collections.Hashtable _data;
 
-	public override void setData(object data)
+	public virtual void setData(object data)
 	{
 
 		this._data 			= data as System.Collections.Hashtable;
@@ -121,7 +121,7 @@ public class NotificationItemCtrl : ScrollWidgetCtrl
 	}
 
 
-	public override void onClickBtnAction ()
+	public virtual void onClickBtnAction ()
 	{
 		var item 				= this._data["item"] as System.Collections.Hashtable;
 		var ntype 			= Util.getStr( item, "n.t", string.Empty);

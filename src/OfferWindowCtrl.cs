@@ -23,7 +23,7 @@ public class OfferWindowCtrl : ClosableWindowCtrl {
 	/// <summary>
 	/// Runs as a coroutine, so callers must start it with StartCoroutine or nothing below executes.
 	/// </summary>
-	public override IEnumerator setOptions(Hashtable options)
+	public virtual IEnumerator setOptions(Hashtable options)
 	{
 		base.setOptions((object) options);
 		object offerIdValue = options["ofid"];
@@ -129,7 +129,7 @@ public class OfferWindowCtrl : ClosableWindowCtrl {
 		StartCoroutine(self.updateValidity());
 	}
 
-	public override void onClickBtnClaim()
+	public virtual void onClickBtnClaim()
 	{
 		// The button is held pressed while the claim request is pending.
 		BtnClaim.SetState(UIButtonColor.State.Pressed, true);

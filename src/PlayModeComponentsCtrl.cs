@@ -48,11 +48,11 @@ public class PlayModeComponentsCtrl : MonoBehaviour
     public virtual void init()
     {
         ((ResourcePanelCtrl) CoinsPanel.GetComponent(typeof(ResourcePanelCtrl))).Reset();
-        Main.instance.user.addEventListener("ON_STATS_UPDATE", onStatsUpdate);
-        Main.instance.user.addEventListener("ON_INFO_UPDATE", onInfoUpdate);
-        Main.instance.user.addEventListener("ON_LEVEL_UPDATE", onLevelUpdate);
-        Main.instance.user.addEventListener("ON_ATOMIC_UPDATE", onAtomicUpdate);
-        Main.instance.user.addEventListener("ON_OFFERS_UPDATE", onOfferUpdate);
+        Main.instance.user.addEventListener("ON_STATS_UPDATE", new CallableAction<Hashtable>(onStatsUpdate));
+        Main.instance.user.addEventListener("ON_INFO_UPDATE", new CallableAction<Hashtable>(onInfoUpdate));
+        Main.instance.user.addEventListener("ON_LEVEL_UPDATE", new CallableAction<Hashtable>(onLevelUpdate));
+        Main.instance.user.addEventListener("ON_ATOMIC_UPDATE", new CallableAction<Hashtable>(onAtomicUpdate));
+        Main.instance.user.addEventListener("ON_OFFERS_UPDATE", new CallableAction<Hashtable>(onOfferUpdate));
         // The XP bar starts empty so the first updateXP animates from zero.
         Vector3 xpScale = XP.gameObject.transform.localScale;
         xpScale.x = 0f;
@@ -364,10 +364,10 @@ public class PlayModeComponentsCtrl : MonoBehaviour
     /// </summary>
     public virtual void OnDestroy()
     {
-        Main.instance.user.removeEventListener("ON_STATS_UPDATE", onStatsUpdate);
-        Main.instance.user.removeEventListener("ON_INFO_UPDATE", onInfoUpdate);
-        Main.instance.user.removeEventListener("ON_LEVEL_UPDATE", onLevelUpdate);
-        Main.instance.user.removeEventListener("ON_ATOMIC_UPDATE", onAtomicUpdate);
-        Main.instance.user.removeEventListener("ON_OFFERS_UPDATE", onOfferUpdate);
+        Main.instance.user.removeEventListener("ON_STATS_UPDATE", new CallableAction<Hashtable>(onStatsUpdate));
+        Main.instance.user.removeEventListener("ON_INFO_UPDATE", new CallableAction<Hashtable>(onInfoUpdate));
+        Main.instance.user.removeEventListener("ON_LEVEL_UPDATE", new CallableAction<Hashtable>(onLevelUpdate));
+        Main.instance.user.removeEventListener("ON_ATOMIC_UPDATE", new CallableAction<Hashtable>(onAtomicUpdate));
+        Main.instance.user.removeEventListener("ON_OFFERS_UPDATE", new CallableAction<Hashtable>(onOfferUpdate));
     }
 }

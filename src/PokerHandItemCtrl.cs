@@ -10,7 +10,7 @@ public class PokerHandItemCtrl : ScrollWidgetCtrl
 
     private System.Collections.Hashtable _data;
 
-    public override void setData(object data)
+    public virtual void setData(object data)
     {
         _data = data as System.Collections.Hashtable;
         var item = _data["item"] as System.Collections.Hashtable;

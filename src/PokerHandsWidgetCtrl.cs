@@ -10,7 +10,7 @@ public class PokerHandsWidgetCtrl : ScrollWidgetCtrl
     public UILabel AlertLabel;
 
     // Use this for initialization
-    public override void Awake()
+    public virtual void Awake()
     {
         AlertLabel.gameObject.SetActive(false);
     }
@@ -50,13 +50,13 @@ public class PokerHandsWidgetCtrl : ScrollWidgetCtrl
     /// <summary>
     /// Repositions immediately and once more 0.01 s later, after rows settle.
     /// </summary>
-    public override void Reposition()
+    public virtual void Reposition()
     {
         ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
         StartCoroutine(_Reposition());
     }
 
-    public override System.Collections.IEnumerator _Reposition()
+    public virtual System.Collections.IEnumerator _Reposition()
     {
         yield return new UnityEngine.WaitForSeconds(0.01f);
         ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();

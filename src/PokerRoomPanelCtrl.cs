@@ -90,7 +90,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		DealerMessage.gameObject.SetActive(false);
 	}
 
-	public override void init (Hashtable _params)
+	public virtual void init (Hashtable _params)
 	{
 		// The item id may come prefixed with "item:", and Items.getItem expects it without.
 		if (_params["tbid"] != null) _params["tbid"] = _params["tbid"].ToString().Replace("item:", string.Empty);
@@ -107,15 +107,15 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 			{"item_id", _itemConf["item_id"]},
 			{"skip_config_thumbs", 1},
 			{"atlas_name", "table_"+_itemConf["item_id"]}
-		}, () => {
+		}, new CallableAction(() => {
 			Main.instance.atlasManager.preloadAtlasGroupOrItem(new Hash {
 				{"group_names", new UnityScript.Lang.Array(new string[]{"CARDS", "CASINO_CHIPS"})},
 				{"atlas_name", "cards_n_chips"}
-			}, () => _init (_params));
-		});
+			}, new CallableAction(() => _init (_params)));
+		}));
 	}
 
-	public override void _init (Hashtable _params)
+	public virtual void _init (Hashtable _params)
 	{
 		// This is Unity's destroyed-object check. The panel may be closed before the asynchronous
 		// loads finish.
@@ -131,12 +131,12 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		user_xp = (int) Main.instance.user.stats("xp");
 		
 		setNotificationCount((int)Main.instance.user.atomic("n"));
-		Main.instance.user.addEventListener("ON_ATOMIC_UPDATE", onAtomicUpdate);
+		Main.instance.user.addEventListener("ON_ATOMIC_UPDATE", new CallableAction<Hashtable>(onAtomicUpdate));
 		
 		string tableName = Util.locale(_itemConf, "n");
 		setDealerMessage("Welcome to \n [ffff66]"+tableName+"[-]");
 		
-		Main.instance.rooms.join(_params, delegate (RoomBase room, Hashtable response) {
+		Main.instance.rooms.join(_params, new CallableAction<RoomBase, Hashtable>(delegate (RoomBase room, Hashtable response) {
 			// The join reply can arrive after the panel was destroyed.
 			if (this == null) {
 				return;
@@ -173,7 +173,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 						break;
 				}
 			}
-		});
+		}));
 		
 		// The timeout clock starts here, but it only acts once _room is set.
 		_last_event_time = Main.instance.user.now();
@@ -243,8 +243,8 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		socket_address = address;
 		
 		_socket = new SocketIOHandler();
-		_socket.setCallback(onRoomUpdateEvent);
-		_socket.init(socket_address, () => {
+		_socket.setCallback(new CallableAction<Hashtable>(onRoomUpdateEvent));
+		_socket.init(socket_address, new CallableAction(() => {
 			Debug.Log("Request to join room");
 			// The join request is sent only after the socket connects. The callback follows right
 			// after, without waiting for a reply.
@@ -253,7 +253,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 				{"rs",_room.getSig()}
 			});
 			if (callback != null) callback();
-		});
+		}));
 	}
 	
 	private void setStatus(string msg)
@@ -374,14 +374,14 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		Hashtable _params = new Hash {
 			{"rmid",_room.room_id}
 		};
-		Main.instance.rooms.join(_params, delegate (RoomBase room, Hashtable response) {
+		Main.instance.rooms.join(_params, new CallableAction<RoomBase, Hashtable>(delegate (RoomBase room, Hashtable response) {
 			_is_syncing = false;
 			if (response != null && response["host"] != null) {
 				initiateSocket ((string)response["host"], delegate() {
 					resyncRoomEvents_onResponse ();
 				});
 			}
-		});
+		}));
 	}
 
 	private void stopAllCoRoutines() 
@@ -566,9 +566,9 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 						break;
 
 					case "rs":
-						Util.lazyExec("new_move_sound", 0.1f, delegate() {
+						Util.lazyExec("new_move_sound", 0.1f, new CallableAction(delegate() {
 							SoundController.instance.Play("RAISE"); 
-						}, this);
+						}), this);
 						break;
 
 					case "ali":
@@ -687,7 +687,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}
 	}
 
-	public override void animateTableSeat(string seat_id, float dist)
+	public virtual void animateTableSeat(string seat_id, float dist)
 	{
 		if (_seat_map[seat_id] != null && _table_seats[(int)_seat_map[seat_id]] != null){
 		  TableSeatItemCtrl seat = _table_seats[(int)_seat_map[seat_id]] as TableSeatItemCtrl;
@@ -781,7 +781,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 
 	private void checkLevel(float wait_time)
 	{
-		Util.lazyExec ("checkLevelUpdate", wait_time, () => Main.instance.user.checkLevelUpdate (() => addXP()), this);
+		Util.lazyExec ("checkLevelUpdate", wait_time, new CallableAction(() => Main.instance.user.checkLevelUpdate (new CallableAction(() => addXP()))), this);
 	}
 
 	private void removeRotation(Hashtable other_player_cards)
@@ -852,7 +852,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		return seat;
 	}
 
-	public override void destroyWinChips()
+	public virtual void destroyWinChips()
 	{
 		foreach (object _chip in _win_chips) {
 			UnityEngine.Object.Destroy(_chip as UnityEngine.Object);
@@ -890,7 +890,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		// already dealt gives 0.2*4+1 = 1.8 s. Without animation they show at once.
 		float wait_time_to_update = wait_after_animation*len+1f; // the extra second is to delay if _cards are due to create
 		if (!doAnimate) wait_time_to_update = 0;
-		Util.lazyExec("drawCards_user", wait_time_to_update, delegate() {
+		Util.lazyExec("drawCards_user", wait_time_to_update, new CallableAction(delegate() {
 			if (user_cards != null && user_cards.length>0) {
 				SeatItemCtrl seat = getUserSeatItem();
 				seat.showCards(user_cards, doAnimate);
@@ -898,7 +898,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 					setTableBgLight(.7f, 1f);
 				}
 			}
-		}, this);
+		}), this);
 	}
 	
 	private void drawCards_other (bool doAnimate)
@@ -944,7 +944,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		inst.transform.position = pos;
 	}
 
-	public override SeatItemCtrl getUserSeatItem()
+	public virtual SeatItemCtrl getUserSeatItem()
 	{
 		return _seats[_room.getSeatId().Replace("s", string.Empty)] as SeatItemCtrl;
 	}
@@ -1054,7 +1054,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		
 	}
 	
-	public override long getCurrentRaiseSliderValue()
+	public virtual long getCurrentRaiseSliderValue()
 	{
 		float raise_slider_val = RaiseSlider.GetComponent<UISlider>().sliderValue;
 		float steps = RaiseSlider.GetComponent<UISlider> ().numberOfSteps;
@@ -1070,7 +1070,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		return _min_raise_amount + big_bet_lmt * current_step_index;
 	}
 	
-	public override void showRaiseSliderValue ()
+	public virtual void showRaiseSliderValue ()
 	{
 		string text = Util.formatCashPostFix(getCurrentRaiseSliderValue());
 		// A value equal to the maximum raise is shown as an all-in, both on the slider label and
@@ -1080,7 +1080,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		if (RaiseBtnLabel != null) if (text.IndexOf("ALL-IN") == -1) RaiseBtnLabel.text = "Raise [FFFF00]$"+text + "[-]"; else RaiseBtnLabel.text = "All-In";
 	}
 
-	public override void onClickRaisePlus()
+	public virtual void onClickRaisePlus()
 	{
 		var slider = RaiseSlider.GetComponent<UISlider>();
 		float current = slider.sliderValue;
@@ -1095,7 +1095,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		slider.sliderValue = newValue;
 	}
 	
-	public override void onClickRaiseMinus()
+	public virtual void onClickRaiseMinus()
 	{
 		var slider = RaiseSlider.GetComponent<UISlider>();
 		float current = slider.sliderValue;
@@ -1108,17 +1108,17 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		slider.sliderValue = newValue;
 	}
 
-	public override void onLeaveRoom()
+	public virtual void onLeaveRoom()
 	{
 		onLeaveRoom_now(null);
 		UIController.instance.loadCityTableSelectPanel(LocalStore.getValue("city"));
 	}
 
-	public override void onLeaveRoom_now(ICallable callback)
+	public virtual void onLeaveRoom_now(ICallable callback)
 	{
 		if (GiftWindowCtrl.instance != null) ((ClosableWindowCtrl)GiftWindowCtrl.instance).close();
 		if (Main.instance != null) {
-			Main.instance.user.removeEventListener("ON_ATOMIC_UPDATE", onAtomicUpdate);
+			Main.instance.user.removeEventListener("ON_ATOMIC_UPDATE", new CallableAction<Hashtable>(onAtomicUpdate));
 			if (_room != null) {
 				Hashtable _params = new Hashtable {
 					{"rs", _room.getSig()},
@@ -1167,7 +1167,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}
 	}
 	
-	public override void showPlaying(string seat_id, Hashtable options)
+	public virtual void showPlaying(string seat_id, Hashtable options)
 	{
 		// Every seat's timer is stopped first, so only one turn timer runs.
 		resetPlaying ();
@@ -1268,7 +1268,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}
 	}
 	
-	public override void createButtons(Hashtable options)
+	public virtual void createButtons(Hashtable options)
 	{
 		SoundController.instance.Play("PLAYER_MOVE");
 
@@ -1302,7 +1302,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		ButtonList.Reposition();
 	}
 	
-	public override void hideOptions()
+	public virtual void hideOptions()
 	{
 		RaiseSlider.SetActive(false);
 		GameObject inst;
@@ -1313,7 +1313,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		_buttons = new UnityScript.Lang.Array();
 	}
 	
-	public override void playerActivity(Hashtable act)
+	public virtual void playerActivity(Hashtable act)
 	{
 		// The buttons are hidden before the request goes out, so a move cannot be sent twice.
 		string _seat_id = (act["sid"] as string).Replace("s", string.Empty);
@@ -1324,7 +1324,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}, new Hash());
 	}
 
-	public override void renderSeats ()
+	public virtual void renderSeats ()
 	{
 		string t_id = _room.info("tbid", string.Empty) as string;
 		Hashtable item = Items.getItem(t_id);
@@ -1470,7 +1470,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		
 	}
 
-	public override void onClickBtnBack()
+	public virtual void onClickBtnBack()
 	{
 		Hashtable Params = new Hash {
 			{"msg","Are you sure you want to leave the room?"},
@@ -1489,7 +1489,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		Util.showMessage(Params);
 	}
 	
-	public override void onClickBtnCheck()
+	public virtual void onClickBtnCheck()
 	{
 		string seat_id = _room.getSeatId();
 		Hashtable Params = new Hash ();
@@ -1499,7 +1499,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		playerActivity(Params);
 	}
 	
-	public override void onClickBtnFold()
+	public virtual void onClickBtnFold()
 	{
 		string seat_id = _room.getSeatId();
 		Hashtable Params = new Hash ();
@@ -1509,7 +1509,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		playerActivity(Params);
 	}
 	
-	public override void onClickBtnCall()
+	public virtual void onClickBtnCall()
 	{
 		string seat_id = (string) _room.getSeatId();
 		Hashtable Params = new Hash ();
@@ -1519,7 +1519,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		playerActivity(Params);
 	}
 
-	public override void onClickBtnRaise()
+	public virtual void onClickBtnRaise()
 	{
 		string seat_id = _room.getSeatId();
 		long cash = getCurrentRaiseSliderValue();
@@ -1531,7 +1531,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		playerActivity(Params);
 	}
 	
-	public override void onClickBtnAllIn()
+	public virtual void onClickBtnAllIn()
 	{
 		string seat_id = _room.getSeatId();
 		Hash Params = new Hash ();
@@ -1541,7 +1541,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		playerActivity(Params);
 	}
 
-	public override void onClickOption(Hashtable _params, PokerOptionsCtrl target)
+	public virtual void onClickOption(Hashtable _params, PokerOptionsCtrl target)
 	{
 		switch (_params["action"] as string) {
 		case "check":
@@ -1572,7 +1572,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}
 	}
 
-	public override void addXP()
+	public virtual void addXP()
 	{
 		int new_xp = (int) Main.instance.user.stats("xp");
 		
@@ -1591,7 +1591,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}
 	}
 	
-	public override void animateXP(GameObject inst)
+	public virtual void animateXP(GameObject inst)
 	{
 		float time = 1.5f;
 		float delay = 0;
@@ -1611,7 +1611,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		EventDelegate.Set (tween.onFinished, ed);
 	}
 	
-	public override void hideXP()
+	public virtual void hideXP()
 	{
 		float time = .5f;
 		TweenAlpha tween = TweenAlpha.Begin (_go["update_xp"] as GameObject, time, 0);
@@ -1625,7 +1625,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		EventDelegate.Set (tween.onFinished, ed);
 	}
 	
-	public override void removeXP ()
+	public virtual void removeXP ()
 	{
 		if (_go["update_xp"] != null) {
 			UnityEngine.Object.Destroy(_go["update_xp"] as UnityEngine.Object);
@@ -1634,7 +1634,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		updateLevel ();
 	}
 	
-	public override void updateLevel()
+	public virtual void updateLevel()
 	{
 		if (Main.instance != null)
 		{
@@ -1644,7 +1644,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}
 	}
 	
-	public override void updateXP ()
+	public virtual void updateXP ()
 	{
 		float delay = 0.3f;
 		float duration = 1;
@@ -1691,7 +1691,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}
 	}
 	
-	public override void TweenXPFill(float val)
+	public virtual void TweenXPFill(float val)
 	{
 		float value = val;
 		Vector3 scale = XP.gameObject.transform.localScale;
@@ -1705,7 +1705,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		setNotificationCount ((int)Main.instance.user.atomic("n"));
 	}
 
-	public override void setNotificationCount (int count)
+	public virtual void setNotificationCount (int count)
 	{
 		// A count of zero or below hides the badge.
 		if (count <= 0) {
@@ -1716,12 +1716,12 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}
 	}
 
-	public override void onClickNotifications()
+	public virtual void onClickNotifications()
 	{
 		PlayModeComponentsCtrl.instance.showNotifications();
 	}
 
-	public override void onClickLeaderboard()
+	public virtual void onClickLeaderboard()
 	{
 		string table_name = Util.locale(_itemConf, "n");
 		WindowManager.instance.showWindow(UIController.instance.ScrollWindowFSWTT, new Hash {
@@ -1759,7 +1759,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		});
 	}
 
-	public override void updateDepth()
+	public virtual void updateDepth()
 	{
 
 	}
@@ -1780,12 +1780,12 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 
 	}
 
-	public override void onClickBtnChat()
+	public virtual void onClickBtnChat()
 	{
 		toggleChat();
 	}
 
-	public override void rejoinSocket()
+	public virtual void rejoinSocket()
 	{
 		UnityEngine.Debug.Log ("rejoinSocket");
 		Hashtable _params = new Hash {
@@ -1807,7 +1807,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		}, new Hash());
 	}
 
-	public override void onClickBtnScreenshot()
+	public virtual void onClickBtnScreenshot()
 	{
 		// The timestamp is turned into a filename-safe tag by replacing every non-alphanumeric
 		// character.
@@ -1818,7 +1818,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		Util.showNotification("Screenshot is saved to Gallery");
 		// The move waits a second for the capture to be written. Every matching file in persistent
 		// data is then moved to the gallery folder.
-		Util.lazyExec("move_screenshot", 1, () => {
+		Util.lazyExec("move_screenshot", 1, new CallableAction(() => {
 			string newFolder = "/sdcard/QuaneTix/Screenshots/";
 
 			if (!Directory.Exists(newFolder)) {
@@ -1833,12 +1833,12 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 				fileName = y[y.Length - 1].ToString();
 				File.Move (files[i], newFolder + fileName);
 			}
-		}, null);
+		}), null);
 
 		SoundController.instance.Play("CAMERA");
 	}
 
-	public override void onClickBtnPokerHands()
+	public virtual void onClickBtnPokerHands()
 	{
 		WindowManager.instance.showWindow(UIController.instance.ScrollWindowFSWT, new Hash {
 			{"tabs", new UnityScript.Lang.Array(new Hash[]{
@@ -1856,7 +1856,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		});
 	}
 
-	public override void onClickBtnInvite()
+	public virtual void onClickBtnInvite()
 	{
 		WindowManager.instance.showWindow(UIController.instance.ScrollWindowFSWTT, new Hash {
 			{"title", "INVITE TO ROOM"},
@@ -1875,21 +1875,21 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		});
 	}
 
-	public override void onClickBtnRejoin()
+	public virtual void onClickBtnRejoin()
 	{
 		UIController.instance.showBuyInWindow((string)_itemConf["item_id"]);
 	}
 
-	public override void setDealerMessage(string msg)
+	public virtual void setDealerMessage(string msg)
 	{
 		// Each new message restarts the 5 s hide timer under the same key.
 		scaleDealer();
 		DealerMessage.gameObject.SetActive(true);
 		TweenAlpha tween = TweenAlpha.Begin(DealerMessage.gameObject, .2f, 1);
 		DealerMessage.text = msg;
-		Util.lazyExec("setMessage_hide", 5, delegate() {
+		Util.lazyExec("setMessage_hide", 5, new CallableAction(delegate() {
 			_hideDealerMessage();
-		}, this);
+		}), this);
 	}
 
 	private void _hideDealerMessage()
@@ -1897,13 +1897,13 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		TweenAlpha tween = TweenAlpha.Begin(DealerMessage.gameObject, .2f, 0);
 	}
 
-	public override void OnDestroy ()
+	public virtual void OnDestroy ()
 	{
 		StopAllCoroutines();
 		_socket = null;
 	}
 
-	public override void setTableBgLight(float val_bg, float val_table)
+	public virtual void setTableBgLight(float val_bg, float val_table)
 	{
 		// The background and table are tinted as grey levels from 0..1 factors. 0.6 or 0.7 dims
 		// them during a hand or a payout.
@@ -1914,12 +1914,12 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		TweenColor.Begin(TableThumb.gameObject, .5f, color);
 	}
 
-	public override void scaleDealer()
+	public virtual void scaleDealer()
 	{
 		StartCoroutine(_scaleDealer());
 	}
 
-	public override IEnumerator _scaleDealer()
+	public virtual IEnumerator _scaleDealer()
 	{
 		float scale = 1.1f;
 		// The dealer pulses to 110% and back over half a second.
@@ -1928,19 +1928,19 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		tween.PlayReverse();
 	}
 
-	public override void buyInFromWindow(long buyin, ICallable callback)
+	public virtual void buyInFromWindow(long buyin, ICallable callback)
 	{
 		Hashtable _params = new Hash {
 			{"rmid", _room.room_id},
 			{"buyin", buyin}
 		};
-		Main.instance.rooms.join(_params, delegate (RoomBase room, Hashtable response) {
+		Main.instance.rooms.join(_params, new CallableAction<RoomBase, Hashtable>(delegate (RoomBase room, Hashtable response) {
 			if (response != null && response["host"] != null) {
 				// A buy-in rejoins through the normal join, and the socket is only replaced if the
 				// host changed or the socket dropped.
 				this.initiateSocket ((string)response["host"], null);
 			}
 			if (callback != null) callback.Call(new object[0]);
-		});
+		}));
 	}
 }

@@ -19,6 +19,30 @@ public class PollingIOHandler : IIOHandler
 		Main.instance.StartCoroutine(checkResponseQueue());
 	}
 
+	public virtual void init(string address, ICallable callback)
+	{
+		init();
+		if (callback != null)
+		{
+			callback.Call(new object[0]);
+		}
+	}
+
+	public virtual void leaveRoom()
+	{
+		leaveRoom(new global::Boo.Lang.Hash());
+	}
+
+	public virtual void OnDestroy()
+	{
+		_callback = null;
+	}
+
+	public virtual bool isConnected()
+	{
+		return true;
+	}
+
 	public virtual IEnumerator checkResponseQueue()
 	{
 		yield return new WaitForSeconds(5f);

@@ -88,7 +88,7 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 		renderComponents();
 	}
 
-	public override void OnDestroy()
+	public virtual void OnDestroy()
 	{
 		((EventDispatcher)Main.instance.user).removeEventListener("ON_STATS_UPDATE", new UserUpdateCallable(onUserUpdate));
 		((EventDispatcher)Main.instance.user).removeEventListener("ON_INFO_UPDATE", new UserUpdateCallable(onUserUpdate));
@@ -177,7 +177,7 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 		}
 	}
 
-	public override void onClickBtnAddFriend()
+	public virtual void onClickBtnAddFriend()
 	{
 		Hashtable hashtable = new Hash();
 		hashtable.Add("oid", _options["uid"]);
@@ -185,7 +185,7 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 		IO.api("friend/send_invite", parameters, onInviteResponse, new Hash());
 	}
 
-	public override void onClickEditAvatar()
+	public virtual void onClickEditAvatar()
 	{
 		if (_user.user_id == Main.instance.user.user_id)
 		{
@@ -197,7 +197,7 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 		}
 	}
 
-	public override void onClickEditName()
+	public virtual void onClickEditName()
 	{
 		if (_user.user_id == Main.instance.user.user_id)
 		{

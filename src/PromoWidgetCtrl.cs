@@ -60,7 +60,7 @@ public class PromoWidgetCtrl : ScrollWidgetCtrl
 		promoCode.text = Util.formatPromoCode((string)promoValue);
 	}
 
-	public override void onClickBtnSubmitCode()
+	public virtual void onClickBtnSubmitCode()
 	{
 		Hashtable hashtable = new Hash();
 		hashtable.Add("pcd", InputReferralCode.value);

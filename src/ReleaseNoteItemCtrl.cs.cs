@@ -10,7 +10,7 @@ public class ReleaseNoteItemCtrl : ScrollWidgetCtrl
 	public UILabel TimeLabel;
 	private System.Collections.Hashtable _data;
 
-	public override void setData(object data)
+	public virtual void setData(object data)
 	{
 
 		// A release note shows its message unfiltered, together with its age.

@@ -14,7 +14,7 @@ public class RoomInviteItemCtrl : ScrollWidgetCtrl
 	public UILabel Name;
 	private Hashtable _data;
 	private UserBase _user;
-	public override void setData(object data)
+	public virtual void setData(object data)
 	{
 		RoomInviteItemCtrl roomInviteItemCtrl = this;
 		RoomInviteItemCtrl roomInviteItemCtrl2 = this;
@@ -45,7 +45,7 @@ public class RoomInviteItemCtrl : ScrollWidgetCtrl
 		}
 		label.text = (string)obj;
 	}
-	public override void onClickBtnInvite()
+	public virtual void onClickBtnInvite()
 	{
 		// Without an open poker room there is no room id to invite into, so the click does
 		// nothing.

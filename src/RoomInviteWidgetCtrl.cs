@@ -13,7 +13,7 @@ public class RoomInviteWidgetCtrl : ScrollWidgetCtrl
 	public DataListCtrl List;
 	public UILabel AlertLabel;
 	public GameObject Loader;
-	public override void Awake()
+	public virtual void Awake()
 	{
 		AlertLabel.gameObject.SetActive(value: false);
 	}
@@ -64,14 +64,14 @@ public class RoomInviteWidgetCtrl : ScrollWidgetCtrl
 		Loader.SetActive(value: false);
 		Reposition();
 	}
-	public override void Reposition()
+	public virtual void Reposition()
 	{
 		((UITable)List.GetComponent(typeof(UITable))).Reposition();
 		// Repositions once now and again after a short wait, so rows created this frame are laid
 		// out once their sizes settle.
 		base.StartCoroutine(_Reposition());
 	}
-	public override IEnumerator _Reposition()
+	public virtual IEnumerator _Reposition()
 	{
 		yield return new WaitForSeconds(0.01f);
 		((UITable)List.GetComponent(typeof(UITable))).Reposition();

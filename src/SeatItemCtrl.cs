@@ -84,7 +84,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 			string text = _data[(object)"u"].ToString();
 			// The user may be fetched asynchronously, so name, photo and level fill in later;
 			// _data must still belong to this seat then.
-			Main.instance.userStore.getOrFetchUser(text, delegate(UserBase user)
+			Main.instance.userStore.getOrFetchUser(text, new CallableAction<UserBase>(delegate(UserBase user)
 			{
 				SeatItemCtrl seatItemCtrl2 = this;
 				if (RuntimeServices.EqualityOperator(user, null))
@@ -95,7 +95,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 				setName(_data);
 				setPhoto(_data);
 				seatItemCtrl2.setLevel();
-			});
+			}));
 			bool flag2 = _room.isPlayer(seat_id);
 			bool flag3 = ((!(_room.getPlayerStatus(seat_id) == "fld")) ? false : true);
 			// Spectators and folded players are drawn dimmed and shrunk.

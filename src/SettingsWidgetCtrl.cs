@@ -58,7 +58,7 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 		return;
 	}
 
-	public override void onClickBtnVibrate()
+	public virtual void onClickBtnVibrate()
 	{
 		this.toogleValue("vbr");
 		// Vibrates after every tap, including the one that turns vibration off.
@@ -67,7 +67,7 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 		return;
 	}
 
-	public override void onClickBtnSound()
+	public virtual void onClickBtnSound()
 	{
 		this.toogleValue("snd");
 		this.setBtn(BtnSound, "snd");
@@ -76,7 +76,7 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 		return;
 	}
 
-	public override void onClickBtnMusic()
+	public virtual void onClickBtnMusic()
 	{
 		this.toogleValue("mus");
 		this.setBtn(BtnMusic, "mus");
@@ -84,7 +84,7 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 		return;
 	}
 
-	public override void onClickBtnPushNotify()
+	public virtual void onClickBtnPushNotify()
 	{
 		this.toogleValue("stpn");
 		this.setBtn(BtnPushNotify, "stpn");

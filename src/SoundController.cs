@@ -84,7 +84,7 @@ public class SoundController : MonoBehaviour
 			bg_source = _source;
 		}
 		
-		Assets.get_audio(url, delegate(AudioClip response) {
+		Assets.get_audio(url, new CallableAction<AudioClip>(delegate(AudioClip response) {
 			// The clip loads asynchronously, so the source may already be destroyed, for example
 			// by stopBackgroundMusic, before the clip arrives.
 			if(_source != null) {
@@ -98,7 +98,7 @@ public class SoundController : MonoBehaviour
 				}
 				_source.Play();
 			}
-		});
+		}));
 		return _source;
 	}
 	public virtual void stopBackgroundMusic() {

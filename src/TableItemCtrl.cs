@@ -16,7 +16,7 @@ public class TableItemCtrl : ScrollWidgetCtrl
 	/// Expects data["item"] to hold "n", "C" and "C"["mnbi"]. long.Parse throws if the buy-in is
 	/// missing or not numeric.
 	/// </summary>
-	public override void setData(object data)
+	public virtual void setData(object data)
 	{
 		this._data = data as Hashtable;
 		var setting = this._data["item"] as Hashtable;
@@ -40,7 +40,7 @@ public class TableItemCtrl : ScrollWidgetCtrl
 		return;
 	}
 
-	public override void onClickTable()
+	public virtual void onClickTable()
 	{
 		var item_id = (this._data["item"] as Hashtable)["item_id"];
 		// The id reaches the buy-in window only if it is stored as a string; any other type passes
@@ -50,13 +50,13 @@ public class TableItemCtrl : ScrollWidgetCtrl
 		return;
 	}
 
-	public override void onTablePress()
+	public virtual void onTablePress()
 	{
 		this.TableGlow.SetActive(true);
 		return;
 	}
 
-	public override void onTableRelease()
+	public virtual void onTableRelease()
 	{
 		this.TableGlow.SetActive(false);
 		return;

@@ -50,14 +50,14 @@ public class TablesWidgetCtrl : ScrollWidgetCtrl
 	/// Lays the table out now and again 0.01 s later, so rows added during this frame are placed
 	/// too.
 	/// </summary>
-	public override void Reposition()
+	public virtual void Reposition()
 	{
 		((List.GetComponent(typeof(UITable))) as UITable).Reposition();
 		this.StartCoroutine(this._Reposition());
 		return;
 	}
 
-	public override System.Collections.IEnumerator  _Reposition()
+	public virtual System.Collections.IEnumerator  _Reposition()
 	{
 		yield return new UnityEngine.WaitForSeconds(0.01f);
 

@@ -10,7 +10,7 @@ public class TabsWidgetTabCtrl : ScrollWidgetCtrl
 
     private System.Collections.Hashtable _data;
 
-    public override void setData(object data)
+    public virtual void setData(object data)
     {
         _data = data as System.Collections.Hashtable;
         var item_raw = _data["item"];
@@ -50,7 +50,7 @@ public class TabsWidgetTabCtrl : ScrollWidgetCtrl
         ((UIWidget)((UnityEngine.Component)(this)).GetComponent(typeof(UIWidget))).width = ((UILabel)((UnityEngine.Component)Label).GetComponent(typeof(UILabel))).width + 60;
     }
 
-    public override void onClickTab()
+    public virtual void onClickTab()
     {
         // Requires a TabsWidgetCtrl on this object or an ancestor; otherwise tab_ctrl is null.
         var tab_ctrl =
@@ -58,7 +58,7 @@ public class TabsWidgetTabCtrl : ScrollWidgetCtrl
         tab_ctrl.onClickTab(this);
     }
 
-    public override void setSelected(bool selected)
+    public virtual void setSelected(bool selected)
     {
         if (selected)
         {
@@ -70,7 +70,7 @@ public class TabsWidgetTabCtrl : ScrollWidgetCtrl
         }
     }
 
-    public override System.Collections.Hashtable getData()
+    public virtual System.Collections.Hashtable getData()
     {
         // Returns the inner item table, not the wrapper passed to setData.
         return _data["item"] as System.Collections.Hashtable;

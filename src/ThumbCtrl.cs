@@ -14,12 +14,12 @@ public class ThumbCtrl : MonoEventDispatcher
         atlas_name = string.Empty;
     }
 
-    public override void setUrl(string url)
+    public virtual void setUrl(string url)
     {
         // An empty URL leaves the current picture untouched.
         if (url == string.Empty) return;
         Assets.get_texture(url
-            , (response) =>
+            , new CallableAction<object>((response) =>
             {
                 var texture = ((UnityEngine.Texture2D)response);
                 // The download may finish after this component is destroyed; Unity's overloaded ==
@@ -38,10 +38,10 @@ public class ThumbCtrl : MonoEventDispatcher
                     _textureObj = texture;
                     // listen to texture atlas updates
                     Main.instance.atlasManager.addEventListener("ON_ATLAS_UPDATE"
-                        , this.onAtlasUpdate);
+                        , new CallableAction<System.Collections.Hashtable>(this.onAtlasUpdate));
                     setTextureFromAtlas();
                 }
-            }
+            })
         );
     }
 
@@ -90,7 +90,7 @@ public class ThumbCtrl : MonoEventDispatcher
         }
     }
 
-    public override void setAvatar(UserBase user)
+    public virtual void setAvatar(UserBase user)
     {
         string avatar = null;
         var avh_raw = user.info("avh", string.Empty);
@@ -112,11 +112,11 @@ public class ThumbCtrl : MonoEventDispatcher
         setUrl(avatar);
     }
 
-    public override void OnDestroy()
+    public virtual void OnDestroy()
     {
         // Main may already be destroyed during scene teardown, so the listener is removed only
         // while it exists.
         if ((bool)(UnityEngine.Object)Main.instance)
-            Main.instance.atlasManager.removeEventListener("ON_ATLAS_UPDATE", this.onAtlasUpdate);
+            Main.instance.atlasManager.removeEventListener("ON_ATLAS_UPDATE", new CallableAction<System.Collections.Hashtable>(this.onAtlasUpdate));
     }
 }

@@ -22,7 +22,7 @@ public class ToggleButtonCtrl : MonoEventDispatcher
         setState(state);
     }
 
-    public override void toggle()
+    public virtual void toggle()
     {
         var new_state = state + 1;
         // The state count comes from state_labels; with "Off/On", state 1 wraps to 0.
@@ -34,7 +34,7 @@ public class ToggleButtonCtrl : MonoEventDispatcher
         setState(new_state);
     }
 
-    public override void setState(int new_state)
+    public virtual void setState(int new_state)
     {
         // new_state must be below the length of both lists, or the index throws.
         state = new_state;

@@ -452,6 +452,17 @@ public static class Util
     return lastDenomination;
   }
 
+  /// <summary>
+  /// The names of the cards (CARDS item ids), such as "QH", in the same order.
+  /// </summary>
+  public static UnityScript.Lang.Array getCardNames(UnityScript.Lang.Array cards)
+  {
+    UnityScript.Lang.Array names = new UnityScript.Lang.Array();
+    foreach (object card in cards)
+      names.push(Items.getItem(card.ToString())[(object) "card_name"]);
+    return names;
+  }
+
   public static long getCurrentTimeStamp()
   {
     return (long) (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;

@@ -55,9 +55,9 @@ public class Main : MonoBehaviour
 		showSplash();
 		// init runs one second after Start through lazyExec, so the splash window shown just
 		// before it can appear first.
-		Util.lazyExec ("main_init", 1, () => {
+		Util.lazyExec ("main_init", 1, new CallableAction(() => {
 			init();
-		}, null);
+		}), null);
 	}
 	private void init() {
 		initSettings();
@@ -71,13 +71,13 @@ public class Main : MonoBehaviour
 		checkConnectivity();
 		
 		// CHECK CLIENT UPDATE
-		updateManager.checkUpdates(delegate()
+		updateManager.checkUpdates(new CallableAction(delegate()
 		{
 			setSplashText("Loading Chips...");
 			setSplashProgress(10);
 
 			// ITEMS
-			Items.init(delegate()
+			Items.init(new CallableAction(delegate()
 			{
 				// Store event handlers are set before SoomlaStore.Initialize so that no store
 				// event raised during start-up is missed.
@@ -97,12 +97,12 @@ public class Main : MonoBehaviour
 				setSplashProgress(50);
                 
                 // LOGIN
-                Login.setCallback(onLoginCallback);
+                Login.setCallback(new CallableAction<string>(onLoginCallback));
                 // Login starts only once the update check and item loading have finished, since
                 // the purchase and sound code looks up item configs.
                 Login.init();
-			});
-	    });
+			}));
+	    }));
 	}
 	
 	
@@ -165,7 +165,7 @@ public class Main : MonoBehaviour
 		setSplashText("Loading User...");
 		setSplashProgress(80);
 		Util.showNotification("Please wait...", "gf");
-		instance.user.init(session_data, delegate(bool status) {
+		instance.user.init(session_data, new CallableAction<bool>(delegate(bool status) {
 			if(status==true) {
 				// A "blk" flag of "1" stops start-up here: the suspension message appears, and
 				// initDone is never reached.
@@ -183,14 +183,14 @@ public class Main : MonoBehaviour
 					
 					// The one-second delay leaves the 100% splash state visible before the splash
 					// closes.
-					Util.lazyExec ("init_done", 1, () => {
+					Util.lazyExec ("init_done", 1, new CallableAction(() => {
 						initDone();
-					}, null);
+					}), null);
 				}
 		  	} else {
 				Login.showLogin(new Hash());
 		  	}
-		});
+		}));
 	}
 
 

@@ -227,7 +227,7 @@ public class Rooms : EventDispatcher {
     /// Must run once before any server response, or rooms delivered in "_rooms" are never recorded.
     /// </summary>
     public virtual void init() {
-        ((EventDispatcher)Main.instance.io).addEventListener("ON_IO_RESPONSE", ((e) => onIOResponse(e)));
+        ((EventDispatcher)Main.instance.io).addEventListener("ON_IO_RESPONSE", (new CallableAction<System.Collections.Hashtable>((e) => onIOResponse(e))));
     }
     public virtual RoomBase getRoomInstance(string room_id) {
         return (RoomBase)Boo.Lang.Runtime.RuntimeServices.Coerce(_rooms[room_id], typeof(RoomBase));

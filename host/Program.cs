@@ -1,0 +1,8 @@
+using System;
+
+public static class Program
+{
+	public static void Main(string[] args)
+	{
+	}
+}

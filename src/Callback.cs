@@ -1,0 +1,4 @@
+/// <summary>
+/// A parameterless callback.
+/// </summary>
+public delegate void Callback();

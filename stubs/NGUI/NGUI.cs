@@ -1,0 +1,295 @@
+// Replacement for the NGUI toolkit's widgets and events (labels, inputs, buttons, sliders, toggles, panels, tables, EventDelegate): keeps their state and runs their events; nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>A call to a method of a behaviour, by name (private methods too), or to a callback.</summary>
+public class EventDelegate : ICopiedWithObject {
+	public delegate void Callback();
+
+	public MonoBehaviour target;
+	public string methodName;
+	private Callback mCallback;
+
+	public EventDelegate() {}
+
+	public EventDelegate(Callback call) {
+		mCallback = call;
+	}
+
+	public EventDelegate(MonoBehaviour target, string methodName) {
+		this.target = target;
+		this.methodName = methodName;
+	}
+
+	public bool Execute() {
+		if (mCallback != null) {
+			Object owner = mCallback.Target as Object;
+			if (!ReferenceEquals(owner, null) && owner == null) return false;
+			mCallback();
+			return true;
+		}
+		if (target == null || string.IsNullOrEmpty(methodName)) return false;
+		for (Type t = target.GetType(); t != null; t = t.BaseType) {
+			MethodInfo m = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+			if (m != null) {
+				m.Invoke(target, null);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public static void Execute(List<EventDelegate> list) {
+		if (list == null) return;
+		foreach (EventDelegate d in list.ToArray()) d.Execute();
+	}
+
+	public static EventDelegate Set(List<EventDelegate> list, Callback callback) {
+		EventDelegate d = new EventDelegate(callback);
+		Set(list, d);
+		return d;
+	}
+
+	public static void Set(List<EventDelegate> list, EventDelegate del) {
+		list.Clear();
+		list.Add(del);
+	}
+
+	object ICopiedWithObject.CopyWith(Func<Object, Object> remap) {
+		EventDelegate copy = new EventDelegate((MonoBehaviour) remap(target), methodName);
+		Object owner = mCallback == null ? null : mCallback.Target as Object;
+		copy.mCallback = ReferenceEquals(owner, null) ? mCallback : (Callback) Delegate.CreateDelegate(typeof(Callback), remap(owner), mCallback.Method);
+		return copy;
+	}
+}
+
+public static class NGUITools {
+	public static float soundVolume = 1f;
+
+	public static void DestroyImmediate(Object obj) {
+		Object.DestroyImmediate(obj);
+	}
+}
+
+public abstract class UIRect : MonoBehaviour {
+	public class AnchorPoint {
+		public int absolute;
+	}
+
+	public AnchorPoint leftAnchor = new AnchorPoint();
+
+	public abstract float alpha { get; set; }
+}
+
+public class UIWidget : UIRect {
+	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+
+	public Color color = Color.white;
+	public int depth;
+	public int width = 100;
+	public int height = 100;
+
+	public override float alpha {
+		get { return color.a; }
+		set { color.a = value; }
+	}
+
+	public virtual Texture mainTexture { get; set; }
+	public virtual Material material { get; set; }
+}
+
+public class UILabel : UIWidget {
+	private static readonly Regex codes = new Regex(@"\[([0-9a-fA-F]{6}|-|/?[bisuc]|sub|sup|/sub|/sup)\]");
+
+	[SerializeField]
+	private string mText = "";
+
+	public string text {
+		get { return mText; }
+		set { mText = value ?? ""; }
+	}
+
+	/// <summary>The text as shown: without its colour and style codes, its lines joined by " / ".</summary>
+	internal override string Describe() {
+		string shown = codes.Replace(mText, "").Trim().Replace("\r", "").Replace("\n", " / ");
+		return shown.Length == 0 ? null : "\"" + shown + "\"";
+	}
+}
+
+public class UIBasicSprite : UIWidget {
+	public enum Flip { Nothing, Horizontally, Vertically, Both }
+
+	public Flip flip;
+	public float fillAmount = 1f;
+}
+
+public class UISprite : UIBasicSprite {
+	public string spriteName;
+}
+
+public class UITexture : UIBasicSprite {
+	public Rect uvRect = new Rect(0, 0, 1, 1);
+}
+
+public class UIPanel : UIRect {
+	public int depth;
+	[SerializeField]
+	private float mAlpha = 1f;
+	public float width = Screen.width;
+	public float height = Screen.height;
+
+	public override float alpha {
+		get { return mAlpha; }
+		set { mAlpha = value; }
+	}
+
+	public void SetRect(float x, float y, float width, float height) {
+		transform.localPosition = new Vector3(x, y, 0);
+		this.width = width;
+		this.height = height;
+	}
+}
+
+public class UIInput : MonoBehaviour {
+	[SerializeField]
+	private string mValue = "";
+
+	public string value {
+		get { return mValue; }
+		set { mValue = value ?? ""; }
+	}
+
+	public string text {
+		get { return value; }
+		set { this.value = value; }
+	}
+
+	internal override string Describe() {
+		return "[input \"" + mValue + "\"]";
+	}
+
+	internal override string Typed(string text) {
+		value = text;
+		return "";
+	}
+}
+
+public class UIButtonColor : MonoBehaviour {
+	public enum State { Normal, Hover, Pressed, Disabled }
+
+	public State state;
+
+	public void SetState(State state, bool instant) {
+		this.state = state;
+	}
+}
+
+public class UIButton : UIButtonColor {
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public string normalSprite;
+	[SerializeField]
+	private bool mEnabled = true;
+
+	public bool isEnabled {
+		get { return mEnabled; }
+		set { mEnabled = value; }
+	}
+
+	internal override string Describe() {
+		return mEnabled ? "[button]" : "[button, disabled]";
+	}
+
+	internal override string Clicked() {
+		if (!mEnabled) return "the button is disabled";
+		EventDelegate.Execute(onClick);
+		return "";
+	}
+}
+
+public class UIProgressBar : MonoBehaviour {
+	public int numberOfSteps;
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	[SerializeField]
+	private float mValue = 1f;
+
+	/// <summary>The value from 0 to 1, on one of the steps when there are steps; a change runs onChange.</summary>
+	public float value {
+		get { return mValue; }
+		set {
+			float v = Mathf.Clamp01(value);
+			if (numberOfSteps > 1) v = (float) Math.Round(v * (numberOfSteps - 1)) / (numberOfSteps - 1);
+			if (v == mValue) return;
+			mValue = v;
+			EventDelegate.Execute(onChange);
+		}
+	}
+}
+
+public class UISlider : UIProgressBar {
+	public float sliderValue {
+		get { return value; }
+		set { this.value = value; }
+	}
+
+	internal override string Describe() {
+		return "[slider " + value.ToString("0.###", CultureInfo.InvariantCulture) + "]";
+	}
+
+	internal override string Slid(float value) {
+		this.value = value;
+		return "";
+	}
+}
+
+public class UIToggle : MonoBehaviour {
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	[SerializeField]
+	private bool mIsActive;
+
+	/// <summary>Whether it is ticked; a change runs onChange.</summary>
+	public bool value {
+		get { return mIsActive; }
+		set {
+			if (mIsActive == value) return;
+			mIsActive = value;
+			EventDelegate.Execute(onChange);
+		}
+	}
+
+	internal override string Describe() {
+		return mIsActive ? "[toggle on]" : "[toggle off]";
+	}
+
+	internal override string Clicked() {
+		value = !value;
+		return "";
+	}
+}
+
+public class UIScrollView : MonoBehaviour {
+	public UIWidget.Pivot contentPivot;
+
+	public void ResetPosition() {
+		transform.localPosition = Vector3.zero;
+	}
+}
+
+/// <summary>Lays its active children out in a column, each below the one before.</summary>
+public class UITable : MonoBehaviour {
+	public int padding;
+
+	public void Reposition() {
+		float y = 0;
+		foreach (Transform child in transform) {
+			if (!child.gameObject.activeSelf) continue;
+			child.localPosition = new Vector3(child.localPosition.x, -y, child.localPosition.z);
+			UIWidget widget = (UIWidget) child.gameObject.GetComponent(typeof(UIWidget));
+			y += (widget != null ? widget.height : 0) + padding;
+		}
+	}
+}
