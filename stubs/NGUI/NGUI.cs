@@ -130,6 +130,15 @@ public class UIBasicSprite : UIWidget {
 
 public class UISprite : UIBasicSprite {
 	public string spriteName;
+
+	/// <summary>What the code set on the sprite: its image, its width unless the default, how much of it is filled.</summary>
+	internal override string Describe() {
+		List<string> shown = new List<string>();
+		if (!string.IsNullOrEmpty(spriteName)) shown.Add("sprite " + spriteName);
+		if (width != 100) shown.Add("width " + width);
+		if (fillAmount < 1f) shown.Add("fill " + fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
+		return shown.Count == 0 ? null : "[" + string.Join(", ", shown) + "]";
+	}
 }
 
 public class UITexture : UIBasicSprite {
@@ -200,7 +209,9 @@ public class UIButton : UIButtonColor {
 		set { mEnabled = value; }
 	}
 
+	/// <summary>A button that calls something; one that calls nothing is only decoration.</summary>
 	internal override string Describe() {
+		if (onClick.Count == 0) return null;
 		return mEnabled ? "[button]" : "[button, disabled]";
 	}
 

@@ -48,6 +48,25 @@ namespace UnityEngine {
 		internal static bool escapeUp;
 		private static bool escapeNext;
 
+		/// <summary>Starts the player afresh, as a new run of the engine: the scene and all its state are gone.</summary>
+		public static void Reset() {
+			foreach (GameObject root in roots.ToArray()) root.DestroyNow();
+			Action dropped;
+			while (posted.TryDequeue(out dropped)) {}
+			routines.Clear();
+			toStart.Clear();
+			started.Clear();
+			updaters.Clear();
+			toDestroy.Clear();
+			Errors.Clear();
+			Reports.Clear();
+			SceneBuilder = null;
+			QuitRequested = loadPending = escapeNext = false;
+			Application.reachable = true;
+			Time.time = 0f;
+			FrameCount = 0;
+		}
+
 		/// <summary>Runs an action on the main thread at the start of the next frame.</summary>
 		public static void Post(Action action) {
 			posted.Enqueue(action);

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading;
+using Xunit;
+
+/// <summary>
+/// One run of the game through the real start (the scene builder and the frame loop), with fast
+/// frames, a fresh data folder and a device id of its own. Each run loads the game and the engine
+/// stand-in afresh, as a new process would, so Restart is a new run on the same device.
+/// </summary>
+public sealed class GameRun
+{
+	private sealed class Fresh : AssemblyLoadContext
+	{
+		protected override Assembly Load(AssemblyName name)
+		{
+			string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+			return name.Name == "Game" || name.Name == "Stubs" || name.Name == "Host" ? LoadFromAssemblyPath(path) : null;
+		}
+	}
+
+	public readonly string DataPath = Directory.CreateTempSubdirectory("game").FullName;
+	private Type player;
+
+	public GameRun(string server, string device = "test-device")
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", device);
+		Environment.SetEnvironmentVariable("GAME_SERVER", server);
+		Restart();
+	}
+
+	/// <summary>An address where no server answers.</summary>
+	public static string NoServer()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+		listener.Stop();
+		return "http://127.0.0.1:" + port;
+	}
+
+	/// <summary>Starts the game again, as a new process on the same device would.</summary>
+	public void Restart()
+	{
+		Fresh context = new Fresh();
+		player = context.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Player");
+		context.LoadFromAssemblyName(new AssemblyName("Host")).GetType("Scene").GetMethod("Start").Invoke(null, null);
+	}
+
+	private object Call(string method, params object[] args)
+	{
+		return player.GetMethod(method).Invoke(null, args);
+	}
+
+	private object Field(string name)
+	{
+		return player.GetField(name).GetValue(null);
+	}
+
+	public List<string> Errors
+	{
+		get { return (List<string>) Field("Errors"); }
+	}
+
+	/// <summary>What the engine reported: OpenURL, Quit, Vibrate.</summary>
+	public List<string> Reports
+	{
+		get { return (List<string>) Field("Reports"); }
+	}
+
+	public bool QuitRequested
+	{
+		get { return (bool) Field("QuitRequested"); }
+	}
+
+	/// <summary>Runs frames of 0.1 s for that much game time.</summary>
+	public void Wait(float seconds)
+	{
+		for (float t = 0; t < seconds; t += 0.1f) Frame();
+	}
+
+	/// <summary>Runs frames until the screen shows the text, for at most 20 s of real time.</summary>
+	public string WaitFor(string text)
+	{
+		DateTime end = DateTime.Now.AddSeconds(20);
+		while (!Screen.Contains(text))
+		{
+			Assert.True(DateTime.Now < end, "the screen never showed " + text + ":\n" + Screen + string.Join("\n", Errors));
+			Frame();
+		}
+		return Screen;
+	}
+
+	private void Frame()
+	{
+		Call("Frame", 0.1f);
+		Thread.Sleep(1);
+	}
+
+	public string Screen
+	{
+		get { return (string) Call("ScreenText"); }
+	}
+
+	/// <summary>The name the screen shows for the object that holds the line showing text, such as a list row over its label.</summary>
+	public string Holder(string text)
+	{
+		string[] lines = Screen.Split('\n');
+		int at = Array.FindIndex(lines, l => l.Contains(text));
+		int depth = lines[at].Length - lines[at].TrimStart().Length;
+		while (lines[at].Length - lines[at].TrimStart().Length >= depth) at--;
+		return lines[at].Trim().Split(' ')[0];
+	}
+
+	/// <summary>Types a command as the player would and lets a frame pass.</summary>
+	public string Do(string command)
+	{
+		string shown = (string) Call("Command", command);
+		Frame();
+		return shown;
+	}
+}
