@@ -65,8 +65,13 @@ public static class Scene
 
 	/// <summary>Handlers reached otherwise than by a button of their own.</summary>
 	private static readonly HashSet<string> notButtons = new HashSet<string> {
-		"onClickAndroidBack", "onClickWindowMask", "PokerRoomPanelCtrl.onClickBtnCheck", "PokerRoomPanelCtrl.onClickBtnCall",
+		"onClickAndroidBack", "onClickWindowMask", "SplashScreenCtrl.onClickBtnClose", "CityTableSelectPanelCtrl.onClickBtnClose", "PokerRoomPanelCtrl.onClickBtnCheck", "PokerRoomPanelCtrl.onClickBtnCall",
 		"PokerRoomPanelCtrl.onClickBtnRaise", "PokerRoomPanelCtrl.onClickBtnFold", "PokerRoomPanelCtrl.onClickBtnAllIn",
+	};
+
+	/// <summary>Objects that lie inside another field's object, so they hide with it.</summary>
+	private static readonly Dictionary<string, string> inside = new Dictionary<string, string> {
+		{ "BusyLoaderCtrl.Msg", "Container" }, { "AvatarWindowCtrl.Gravatar", "GravatarOption" }, { "AvatarWindowCtrl.BtnConfirm", "GravatarOption" },
 	};
 
 	/// <summary>Button labels of the poker move templates, which the room recognises by their text.</summary>
@@ -125,6 +130,9 @@ public static class Scene
 		{
 			Wire(component);
 			Route(component);
+			foreach (KeyValuePair<string, string> place in inside)
+				if (place.Key.StartsWith(type.Name + "."))
+					go.transform.Find(place.Key.Substring(type.Name.Length + 1)).parent = go.transform.Find(place.Value);
 		}
 		return component;
 	}
@@ -179,6 +187,7 @@ public static class Scene
 				value = Child(component.gameObject, field.Name, isObject ? null : field.FieldType, key);
 			field.SetValue(component, isObject ? (object) value : value.GetComponent(field.FieldType));
 		}
+
 	}
 
 	/// <summary>The game's behaviour class X or XCtrl, if there is one.</summary>

@@ -103,7 +103,7 @@ public static class Accounts {
 		options.Add("msg", "Are you sure you want unlink this account?");
 		options.Add("buttons", "Cancel, Yes. Continue");
 		options.Add("hide_close", true);
-		options.Add("callback", new System.Action<int>(delegate(int btn_index) {
+		options.Add("callback", new CallableAction<int>(delegate(int btn_index) {
 			
 			// Button index 1 is "Yes. Continue"; Cancel and any other index report false without
 			// calling the server.

@@ -668,7 +668,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 					{"buttons", "Okay"},
 					{"hide_close", true},
 					{"no_queue", false},
-					{"callback", new Action<int>(delegate(int btn_index) {})}
+					{"callback", new CallableAction<int>(delegate(int btn_index) {})}
 				});
 				break;
 
@@ -678,7 +678,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 					{"buttons", "Okay"},
 					{"hide_close", true},
 					{"no_queue", false},
-					{"callback", new Action<int>(delegate(int btn_index) {onLeaveRoom();})}
+					{"callback", new CallableAction<int>(delegate(int btn_index) {onLeaveRoom();})}
 				});
 				break;
 
@@ -1476,7 +1476,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 			{"msg","Are you sure you want to leave the room?"},
 			{"buttons","No | Yes"},
 			{"hide_close", true},
-			{"callback", new Action<int>(delegate(int btn_index) {
+			{"callback", new CallableAction<int>(delegate(int btn_index) {
 				switch(btn_index) {
 					case 1:
 					{
@@ -1799,7 +1799,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 					{"msg", "Game server not found!"},
 					{"buttons", "Leave Room"},
 					{"hide_close", true},
-					{"callback", new Action<int>(delegate(int btn_index) {
+					{"callback", new CallableAction<int>(delegate(int btn_index) {
 						this.onLeaveRoom();
 					})}
 				});

@@ -205,7 +205,7 @@ public class Main : MonoBehaviour
 			{"hide_close", true},
 			{"no_queue", false},
 			{"no_close", true},
-			{"callback", new System.Action<int>((int btn_index) => {
+			{"callback", new CallableAction<int>((int btn_index) => {
 						if(btn_index == 0) Application.Quit();
 						else if(btn_index == 1) {
 							string url = "mailto:" + __Config.DEV_EMAIL + "?subject=dtcasino%20#" + instance.user.user_id + "%20suspended";

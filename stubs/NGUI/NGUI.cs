@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -116,7 +117,7 @@ public class UILabel : UIWidget {
 
 	/// <summary>The text as shown: without its colour and style codes, its lines joined by " / ".</summary>
 	internal override string Describe() {
-		string shown = codes.Replace(mText, "").Trim().Replace("\r", "").Replace("\n", " / ");
+		string shown = string.Join(" / ", codes.Replace(mText, "").Split('\n').Select(line => line.Trim()).Where(line => line.Length > 0));
 		return shown.Length == 0 ? null : "\"" + shown + "\"";
 	}
 }

@@ -25,6 +25,11 @@ namespace UnityEngine {
 	/// <summary>A download (GET, or POST of a form) over HTTP, or a read of a file:// address; done when isDone.</summary>
 	public class WWW : IDisposable, IYield {
 		private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+		/// <summary>Downloads finish on the thread pool: keep it from starving while the frame loop holds a thread.</summary>
+		static WWW() {
+			System.Threading.ThreadPool.SetMinThreads(16, 16);
+		}
 		private volatile bool _done;
 		private byte[] _bytes = new byte[0];
 		private string _error;
@@ -215,19 +220,23 @@ namespace UnityEngine {
 		}
 	}
 
-	/// <summary>A sound player that plays nothing but keeps its state.</summary>
+	/// <summary>A sound player that plays nothing but keeps its state; the screen shows a sound while it would be heard.</summary>
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
 		public bool loop;
 		public float volume = 1f;
-		public bool isPlaying { get; private set; }
+		private float playedAt = float.NaN;
 
-		public void Play() {
-			isPlaying = clip != null;
+		public bool isPlaying {
+			get { return clip != null && (loop ? !float.IsNaN(playedAt) : Time.time < playedAt + clip.length); }
 		}
 
-		public void Stop() {
-			isPlaying = false;
+		public void Play() {
+			playedAt = Time.time;
+		}
+
+		internal override string Describe() {
+			return isPlaying && volume > 0f ? (loop ? "[sound playing, looped]" : "[sound playing]") : null;
 		}
 	}
 

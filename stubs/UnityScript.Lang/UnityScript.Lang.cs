@@ -33,8 +33,10 @@ namespace UnityScript.Lang {
 
 		private static readonly object Null = new NullType();
 
+		/// <summary>What a for-in loop walks: nothing for null, else the collection's items.</summary>
 		public static IEnumerator GetEnumerator(object collection) {
-			return ((IEnumerable) collection).GetEnumerator();
+			if (collection == null) return new object[0].GetEnumerator();
+			return collection as IEnumerator ?? ((IEnumerable) collection).GetEnumerator();
 		}
 
 		/// <summary>The type of a value; for null a marker whose name is "Null".</summary>

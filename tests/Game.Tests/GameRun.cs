@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -91,7 +92,7 @@ public sealed class GameRun
 		DateTime end = DateTime.Now.AddSeconds(20);
 		while (!Screen.Contains(text))
 		{
-			Assert.True(DateTime.Now < end, "the screen never showed " + text + ":\n" + Screen + string.Join("\n", Errors));
+			Assert.True(DateTime.Now < end, "the screen never showed " + text + ":\n" + Screen + string.Join("\n", Errors) + string.Join("\n", ServerRun.Shared.Log.Where(l => !l.Contains("check_sync"))));
 			Frame();
 		}
 		return Screen;
@@ -118,9 +119,10 @@ public sealed class GameRun
 		return lines[at].Trim().Split(' ')[0];
 	}
 
-	/// <summary>Types a command as the player would and lets a frame pass.</summary>
+	/// <summary>Types a command as the player would, who takes half a second to react, and lets a frame pass.</summary>
 	public string Do(string command)
 	{
+		Wait(0.5f);
 		string shown = (string) Call("Command", command);
 		Frame();
 		return shown;

@@ -21,10 +21,12 @@ public class StartTests
 	{
 		GameRun game = new GameRun(GameRun.NoServer());
 		game.WaitFor("\"fps\"");
+		game.Wait(1);
 		Assert.Equal("", game.Do("click " + game.Holder("\"fps\"")));
 		Assert.Contains(game.Holder("\"fps\"") + "  [toggle off]", game.Screen);
 		game.Restart();
 		game.WaitFor("\"fps\"");
+		game.Wait(1);
 		Assert.Contains(game.Holder("\"fps\"") + "  [toggle off]", game.Screen);
 		Assert.Contains(game.Holder("\"console\"") + "  [toggle on]", game.Screen);
 	}
