@@ -72,6 +72,10 @@ public static class Scene
 	/// <summary>Objects that lie inside another field's object, so they hide with it.</summary>
 	private static readonly Dictionary<string, string> inside = new Dictionary<string, string> {
 		{ "BusyLoaderCtrl.Msg", "Container" }, { "AvatarWindowCtrl.Gravatar", "GravatarOption" }, { "AvatarWindowCtrl.BtnConfirm", "GravatarOption" },
+		{ "SeatItemCtrl.ChipThumb", "Chips" }, { "SeatItemCtrl.ChipCash", "Chips" }, { "SeatItemCtrl.BtnGift", "PopUp" },
+		{ "SeatItemCtrl.BtnProfile", "PopUp" }, { "SeatItemCtrl.BtnMessage", "PopUp" }, { "PokerRoomPanelCtrl.PotSize", "ChipsPanel" },
+		{ "PokerRoomPanelCtrl.Chip", "ChipsPanel" }, { "PokerRoomPanelCtrl.SliderLabel", "RaiseSlider" },
+		{ "PokerRoomPanelCtrl.RaisePlus", "RaiseSlider" }, { "PokerRoomPanelCtrl.RaiseMinus", "RaiseSlider" },
 	};
 
 	/// <summary>Button labels of the poker move templates, which the room recognises by their text.</summary>

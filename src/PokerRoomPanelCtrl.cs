@@ -1085,9 +1085,9 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		var slider = RaiseSlider.GetComponent<UISlider>();
 		float current = slider.sliderValue;
 		float numberOfSteps = slider.numberOfSteps;
-		// The step index is truncated here, whereas getCurrentRaiseSliderValue rounds it. The new
-		// value is set exactly on a step boundary so the two agree afterwards.
-		int currentStepIndex = (int) (current * (numberOfSteps - 1));
+		// The step index is rounded, as in getCurrentRaiseSliderValue: a value on a step boundary
+		// can come back from float as just below its step.
+		int currentStepIndex = (int) Mathf.Round(current * (numberOfSteps - 1));
 		int nextIndex = currentStepIndex + 1;
 		// At the last step the button does nothing, so the slider never goes past 1.
 		if (nextIndex > numberOfSteps - 1) return;
@@ -1100,7 +1100,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		var slider = RaiseSlider.GetComponent<UISlider>();
 		float current = slider.sliderValue;
 		float numberOfSteps = slider.numberOfSteps;
-		int currentStepIndex = (int) (current * (numberOfSteps - 1));
+		int currentStepIndex = (int) Mathf.Round(current * (numberOfSteps - 1));
 		int nextIndex = currentStepIndex - 1;
 		// At step 0 the button does nothing, so the slider never goes below 0.
 		if (nextIndex < 0) return;
@@ -1357,7 +1357,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 			seat.transform.localPosition = position;
 			// This maps each server seat to a visual slot counted from the user's own seat. For
 			// example, with mpc 9 and the user in s3, seat s1 maps to (1-3) mod 9 = 7.
-			_seat_map["s"+i] = Util.getModulus((i - offset), mpc);
+			_seat_map["s"+i] = (int) Util.getModulus((i - offset), mpc);
 
 			seat.setData("s"+i, _room);
 		}

@@ -112,6 +112,7 @@ namespace BestHTTP.SocketIO {
 			client.OnError += (sender, error) => Post("error", null);
 			listened.Clear();
 			foreach (string eventName in Socket.EventNames.ToArray()) Listen(eventName);
+			Player.Quitting += Close;
 			SocketIOClient.SocketIO connecting = client;
 			Task.Run(async () => {
 				try {
@@ -137,6 +138,7 @@ namespace BestHTTP.SocketIO {
 		}
 
 		public void Close() {
+			Player.Quitting -= Close;
 			SocketIOClient.SocketIO closing = client;
 			client = null;
 			if (closing != null) Task.Run(async () => {

@@ -85,6 +85,15 @@ public abstract class UIRect : MonoBehaviour {
 	public AnchorPoint leftAnchor = new AnchorPoint();
 
 	public abstract float alpha { get; set; }
+
+	/// <summary>Whether a player could see the component: neither it nor anything above it is faded out.</summary>
+	internal static bool Seen(Component c) {
+		for (Transform t = c.transform; t != null; t = t.parent) {
+			foreach (Component rect in t.gameObject.GetComponents(typeof(UIRect)))
+				if (((UIRect) rect).alpha < 0.01f) return false;
+		}
+		return true;
+	}
 }
 
 public class UIWidget : UIRect {
@@ -117,6 +126,7 @@ public class UILabel : UIWidget {
 
 	/// <summary>The text as shown: without its colour and style codes, its lines joined by " / ".</summary>
 	internal override string Describe() {
+		if (!Seen(this)) return null;
 		string shown = string.Join(" / ", codes.Replace(mText, "").Split('\n').Select(line => line.Trim()).Where(line => line.Length > 0));
 		return shown.Length == 0 ? null : "\"" + shown + "\"";
 	}
@@ -134,6 +144,7 @@ public class UISprite : UIBasicSprite {
 
 	/// <summary>What the code set on the sprite: its image, its width unless the default, how much of it is filled.</summary>
 	internal override string Describe() {
+		if (!Seen(this)) return null;
 		List<string> shown = new List<string>();
 		if (!string.IsNullOrEmpty(spriteName)) shown.Add("sprite " + spriteName);
 		if (width != 100) shown.Add("width " + width);
@@ -144,6 +155,19 @@ public class UISprite : UIBasicSprite {
 
 public class UITexture : UIBasicSprite {
 	public Rect uvRect = new Rect(0, 0, 1, 1);
+
+	/// <summary>The image shown, from the texture or from its part of an atlas; nothing while the texture is turned edge-on.</summary>
+	internal override string Describe() {
+		float turned = transform.localRotation.eulerAngles.y % 180f;
+		if (!Seen(this) || Math.Abs(turned - 90f) < 1f) return null;
+		Texture2D shown = mainTexture as Texture2D;
+		Texture2D atlas = material == null ? null : material.mainTexture as Texture2D;
+		if (atlas != null && atlas.packed != null) {
+			int at = Array.FindIndex(atlas.packedRects, r => r.x == uvRect.x && r.y == uvRect.y && r.width == uvRect.width && r.height == uvRect.height);
+			shown = at < 0 ? null : atlas.packed[at];
+		}
+		return shown == null || shown.source == null ? null : "[image " + shown.source + "]";
+	}
 }
 
 public class UIPanel : UIRect {
@@ -180,6 +204,7 @@ public class UIInput : MonoBehaviour {
 	}
 
 	internal override string Describe() {
+		if (!UIRect.Seen(this)) return null;
 		return "[input \"" + mValue + "\"]";
 	}
 
@@ -212,7 +237,7 @@ public class UIButton : UIButtonColor {
 
 	/// <summary>A button that calls something; one that calls nothing is only decoration.</summary>
 	internal override string Describe() {
-		if (onClick.Count == 0) return null;
+		if (onClick.Count == 0 || !UIRect.Seen(this)) return null;
 		return mEnabled ? "[button]" : "[button, disabled]";
 	}
 
@@ -249,6 +274,7 @@ public class UISlider : UIProgressBar {
 	}
 
 	internal override string Describe() {
+		if (!UIRect.Seen(this)) return null;
 		return "[slider " + value.ToString("0.###", CultureInfo.InvariantCulture) + "]";
 	}
 
@@ -274,6 +300,7 @@ public class UIToggle : MonoBehaviour {
 	}
 
 	internal override string Describe() {
+		if (!UIRect.Seen(this)) return null;
 		return mIsActive ? "[toggle on]" : "[toggle off]";
 	}
 

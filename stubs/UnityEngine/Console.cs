@@ -147,6 +147,7 @@ namespace UnityEngine {
 				Thread.Sleep(Math.Max(1, 33 - (int) ((clock.Elapsed.TotalSeconds - now) * 1000)));
 			}
 			Broadcast("OnApplicationQuit", null);
+			Reset();
 		}
 	}
 }

@@ -84,13 +84,14 @@ namespace UnityEngine {
 		public Texture2D texture {
 			get {
 				Texture2D texture = new Texture2D(1, 1);
-				texture.LoadImage(bytes);
+				LoadImageIntoTexture(texture);
 				return texture;
 			}
 		}
 
 		public void LoadImageIntoTexture(Texture2D texture) {
 			texture.LoadImage(bytes);
+			texture.source = Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath);
 		}
 
 		public AudioClip GetAudioClip(bool threeD) {
@@ -123,6 +124,11 @@ namespace UnityEngine {
 		/// <summary>A blank 1x1 PNG image.</summary>
 		internal static readonly byte[] BlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
 		private byte[] _bytes = new byte[0];
+		/// <summary>The file the image came from, without its extension: what the screen shows of it.</summary>
+		internal string source;
+		/// <summary>After PackTextures: the images in this atlas and where each lies.</summary>
+		internal Texture2D[] packed;
+		internal Rect[] packedRects;
 
 		public Texture2D(int width, int height) {
 			this.width = width;
@@ -185,6 +191,8 @@ namespace UnityEngine {
 				width = PowerOfTwo(used);
 				height = PowerOfTwo(y + row);
 				for (int i = 0; i < rects.Length; i++) rects[i] = new Rect(rects[i].x / width, rects[i].y / height, rects[i].width / width, rects[i].height / height);
+				packed = textures;
+				packedRects = rects;
 				return rects;
 			}
 		}

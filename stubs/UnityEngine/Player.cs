@@ -48,8 +48,13 @@ namespace UnityEngine {
 		internal static bool escapeUp;
 		private static bool escapeNext;
 
+		/// <summary>Raised when the application ends (the player quits or starts afresh): what is still open closes.</summary>
+		public static event Action Quitting;
+
 		/// <summary>Starts the player afresh, as a new run of the engine: the scene and all its state are gone.</summary>
 		public static void Reset() {
+			if (Quitting != null) Quitting();
+			Quitting = null;
 			foreach (GameObject root in roots.ToArray()) root.DestroyNow();
 			Action dropped;
 			while (posted.TryDequeue(out dropped)) {}

@@ -2,7 +2,10 @@
 // serves the bootloader, the media (bootstrap file, catalogue, blank placeholder images and sounds),
 // the HTTP API (POST /api/<area>/<action>) and socket.io for the poker rooms; players are kept in memory.
 // Settings: PORT (3010), MIN_VERSION_CODE (19), BLOCKED_LOGINS (comma-separated login ids, e.g. device ids,
-// whose players are suspended).
+// whose players are suspended), START_CHIPS (20000), and for the poker rooms NPC_DELAY, NEXT_HAND_DELAY (ms),
+// SOCKET_CLOSE_AFTER (s) and SEED (deals the same cards every run).
+// Poker is a plain hand script, not the game's rules: the other seats are NPCs of the catalogue, and the
+// winner is the player with the highest cards.
 'use strict';
 const http = require('http');
 const fs = require('fs');
@@ -10,9 +13,21 @@ const path = require('path');
 const crypto = require('crypto');
 const querystring = require('querystring');
 
+const { Server } = require('socket.io');
+
 const PORT = Number(process.env.PORT || 3010);
 const MIN_VERSION_CODE = Number(process.env.MIN_VERSION_CODE || 19);
 const BLOCKED_LOGINS = (process.env.BLOCKED_LOGINS || '').split(',').filter(Boolean);
+const NPC_DELAY = Number(process.env.NPC_DELAY || 1500);           // ms an NPC takes to move
+const NEXT_HAND_DELAY = Number(process.env.NEXT_HAND_DELAY || 8000); // ms from the end of a hand to the next
+const SOCKET_CLOSE_AFTER = Number(process.env.SOCKET_CLOSE_AFTER || 0); // s after which the server closes a room link (0: never)
+const START_CHIPS = Number(process.env.START_CHIPS || 20000);        // chips of a new player
+let seed = Number(process.env.SEED || 0);                             // with a seed, the same deals every run
+const random = () => {
+  if (!seed) return Math.random();
+  seed = (seed * 1103515245 + 12345) % 2147483648;
+  return seed / 2147483648;
+};
 
 const catalogue = JSON.parse(fs.readFileSync(path.join(__dirname, 'catalogue.json'), 'utf8'));
 const items = {};
@@ -47,7 +62,7 @@ function newUser(login) {
   const uid = 'u' + (++lastUid);
   const user = {
     uid, token: crypto.randomBytes(8).toString('hex'),
-    stats: { c: 20000, l: 1, xp: 0, wc: 0, bw: 0 },
+    stats: { c: START_CHIPS, l: 1, xp: 0, wc: 0, bw: 0 },
     info: { n: 'Player ' + lastUid, avh: '', av: '', pcd: String(1000000 + lastUid), _rfpcd: '', tj: now(), rtt: now(), tlgs: {} },
     achievements: [], offers: {}, settings: { stpn: '1' }, accounts: {},
   };
@@ -78,8 +93,10 @@ const api = {
     if (created) user = newUser(login);
     user.accounts[login].tla = now();
     if (BLOCKED_LOGINS.includes(login.split(':')[1])) user.info.blk = '1';
+    const room = rooms[user.info.rmid];
+    if (!room || !seatOf(room, user.uid)) user.info.rmid = '';
     return {
-      status: 's', _newin: created ? 1 : 0, server_time: now(),
+      status: 's', _newin: created ? 1 : 0, server_time: now(), _rooms: room && user.info.rmid ? [roomRecord(room, user.uid)] : [],
       _auth: { t: user.token, u: user.uid, u1: '' }, uid: user.uid,
       stats: user.stats, info: user.info, achievements: user.achievements,
       offers: user.offers, settings: user.settings, accounts: user.accounts,
@@ -136,6 +153,345 @@ const api = {
     return { status: 's', _lui: { avh: user.info.avh, av: user.info.av } };
   },
 };
+
+// ---- poker rooms ----
+const rooms = {};   // room id -> room
+let lastRoom = 0;
+let io;             // the socket.io server
+
+const gameConf = (name) => groups.GAME_CONFIGS.items.find((i) => i.name === name).C.v;
+const tableOf = (room) => items[room.tbid];
+const blinds = (room) => tableOf(room).C.mbl.split('/').map(Number);
+const host = () => 'http://127.0.0.1:' + PORT + '/socket.io/';
+const seatOf = (room, uid) => Object.keys(room.seats).find((sid) => room.seats[sid] && room.seats[sid].u === uid);
+const isNpc = (uid) => uid.startsWith('npc:');
+
+function newRoom(tbid) {
+  const table = items[tbid];
+  const room = {
+    id: 'r' + (++lastRoom), tbid, token: crypto.randomBytes(6).toString('hex'), evc: 0,
+    seats: {}, game: idleGame(), dealer: -1, sockets: new Set(), timer: null,
+  };
+  for (let i = 0; i < Number(table.C.mpc); i++) room.seats['s' + i] = null;
+  // The NPCs of the catalogue take every other seat, up to three of them.
+  groups.NPCS.items.slice(0, Math.min(3, Number(table.C.mpc) - 1)).forEach((npc, n) => {
+    room.seats['s' + (2 * n + 1)] = { u: 'npc:' + npc.item_id, c: Number(table.C.mnbi) * 5 };
+  });
+  rooms[room.id] = room;
+  return room;
+}
+
+function idleGame() {
+  return { p: {}, moves: [], tblcrds: [], ps: 0 };
+}
+
+// The room as one player sees it: only that player's own cards.
+function roomData(room, uid) {
+  const sid = seatOf(room, uid);
+  const game = Object.assign({}, room.game, { crds: {} });
+  delete game.deck; delete game.hole; delete game.bets; delete game.acted; delete game.turn; delete game.stage;
+  if (sid && room.game.hole && room.game.hole[sid]) game.crds[sid] = room.game.hole[sid];
+  return { seats: room.seats, game };
+}
+
+function roomRecord(room, uid) {
+  return { id: room.id, stats: { evc: room.evc }, info: { tbid: room.tbid, rmtk: room.token }, data: roomData(room, uid) };
+}
+
+// Sends a room_update to everyone linked to the room; a function message is made for each viewer.
+function broadcast(room, message, only) {
+  if (!only) room.evc++;
+  for (const socket of room.sockets) {
+    if (only && socket.uid !== only) continue;
+    const msg = typeof message === 'function' ? message(socket.uid) : message;
+    socket.emit('room_update', only ? msg : Object.assign({ evc: room.evc }, msg));
+  }
+}
+
+function later(room, ms, step) {
+  clearTimeout(room.timer);
+  room.timer = setTimeout(() => {
+    try { step(); } catch (e) { console.error(e); }
+  }, ms);
+}
+
+function sit(room, user, buyin) {
+  const sid = Object.keys(room.seats).find((s) => !room.seats[s]);
+  room.seats[sid] = { u: user.uid, c: buyin };
+  user.stats.c -= buyin;
+  user.info.rmid = room.id;
+  user.info.tbid = room.tbid;
+  broadcast(room, { a: 'j', sid, sd: room.seats[sid] });
+  return sid;
+}
+
+// Starts a hand soon when none is running.
+function wake(room) {
+  if (!room.game.turn) later(room, 1000, () => startHand(room));
+}
+
+function leave(room, user) {
+  const sid = seatOf(room, user.uid);
+  user.info.rmid = '';
+  if (!sid) return;
+  user.stats.c += room.seats[sid].c;
+  if (room.game.p[sid]) room.game.p[sid].s = 'fld';
+  room.seats[sid] = null;
+  delete room.game.p[sid];
+  broadcast(room, { a: 'l', sid });
+  if (room.game.turn === sid) nextTurn(room);
+}
+
+const seated = (room) => Object.keys(room.seats).filter((sid) => room.seats[sid]);
+const inHand = (room) => Object.keys(room.game.p).filter((sid) => room.game.p[sid].s !== 'fld');
+const canAct = (room) => inHand(room).filter((sid) => room.game.p[sid].s !== 'ali');
+
+function startHand(room) {
+  // NPCs who lost their chips buy in again.
+  for (const sid of seated(room)) {
+    const seat = room.seats[sid];
+    if (isNpc(seat.u) && seat.c === 0) {
+      seat.c = Number(tableOf(room).C.mnbi) * 5;
+      broadcast(room, { a: 'bis', sid, sd: seat });
+    }
+  }
+  const players = seated(room).filter((sid) => room.seats[sid].c > 0);
+  if (players.length < 2 || !players.some((sid) => !isNpc(room.seats[sid].u))) {
+    room.game = idleGame();
+    return;
+  }
+  const deck = [];
+  for (let n = 1; n <= 52; n++) deck.splice(Math.floor(random() * (deck.length + 1)), 0, n);
+  room.dealer = (room.dealer + 1) % players.length;
+  const order = players.slice(room.dealer).concat(players.slice(0, room.dealer));
+  const game = { p: {}, moves: [], tblcrds: [], ps: 0, deck, hole: {}, bets: {}, acted: {}, stage: 0 };
+  for (const sid of order) {
+    game.p[sid] = { s: '' };
+    game.hole[sid] = [deck.pop(), deck.pop()];
+    game.bets[sid] = 0;
+  }
+  game.order = order;
+  game.sbl = order[1 % order.length];
+  game.bbl = order[2 % order.length];
+  room.game = game;
+  const [small, big] = blinds(room);
+  pay(room, game.sbl, Math.min(small, room.seats[game.sbl].c), 'sb');
+  pay(room, game.bbl, Math.min(big, room.seats[game.bbl].c), 'bb');
+  broadcast(room, (uid) => ({ a: 'nh', data: roomData(room, uid) }));
+  for (const sid of order) {
+    const uid = room.seats[sid].u;
+    if (!isNpc(uid)) broadcast(room, { a: 'nhcrd', data: { crds: game.hole[sid] } }, uid);
+  }
+  game.turn = game.bbl;
+  nextTurn(room);
+}
+
+function pay(room, sid, chips, action) {
+  room.seats[sid].c -= chips;
+  room.game.bets[sid] += chips;
+  room.game.moves.push({ sid, c: chips, a: action });
+}
+
+const highestBet = (room) => Math.max(...Object.values(room.game.bets));
+
+// The turn passes to the next player who can act; the round ends when everyone has acted and the bets are even.
+function nextTurn(room) {
+  const game = room.game;
+  if (inHand(room).length < 2) return endHand(room);
+  const actors = canAct(room);
+  const even = actors.every((sid) => game.bets[sid] === highestBet(room));
+  if (actors.length === 0 || (even && actors.every((sid) => game.acted[sid]))) return endRound(room);
+  const order = game.order;
+  let at = order.indexOf(game.turn);
+  let sid;
+  do { sid = order[++at % order.length]; } while (!actors.includes(sid));
+  game.turn = sid;
+  const stack = room.seats[sid].c;
+  const call = highestBet(room) - game.bets[sid];
+  const minRaise = blinds(room)[1];
+  let a;
+  if (call === 0) a = stack > minRaise ? 'ch' : 'chali';
+  else a = stack > call ? 'cl' : 'ali';
+  const opt = { a, ts: now(), mra: stack, c: call };
+  game.p[sid] = { s: 'p', opt };
+  broadcast(room, { a: 'p', sid, opt });
+  const uid = room.seats[sid].u;
+  const linked = [...room.sockets].some((socket) => socket.uid === uid);
+  if (!linked && !isNpc(uid)) {
+    // A player with no link to the room (the game closed) checks or folds at once.
+    later(room, NPC_DELAY, () => move(room, sid, call === 0 ? 'ch' : 'fld'));
+  } else if (isNpc(uid)) {
+    later(room, NPC_DELAY, () => {
+      broadcast(room, { a: 'npcp', sid });
+      move(room, sid, call === 0 ? 'ch' : call <= stack / 4 ? 'cl' : 'fld');
+    });
+  } else {
+    // A player who does not move in time folds, or checks when nothing is to call.
+    later(room, Number(gameConf('PWD')) * 1000, () => move(room, sid, call === 0 ? 'ch' : 'fld'));
+  }
+}
+
+function move(room, sid, action, raise) {
+  const game = room.game;
+  if (game.turn !== sid) return false;
+  const seat = room.seats[sid];
+  const call = highestBet(room) - game.bets[sid];
+  if (action === 'ch' && call > 0) action = 'cl';
+  const chips = { ch: 0, fld: 0, cl: Math.min(call, seat.c), rs: Math.min(Math.max(Number(raise) || 0, call), seat.c), ali: seat.c }[action];
+  if (chips === undefined) return false;
+  if (action !== 'fld' && chips === seat.c) action = 'ali';
+  pay(room, sid, chips, action);
+  if (action === 'rs' || action === 'ali') game.acted = {};
+  game.acted[sid] = true;
+  game.p[sid] = { s: action };
+  broadcast(room, { a: 'nm', move: { a: action, sid }, pd: game.p[sid], sid, sd: seat, c: game.bets[sid] });
+  later(room, Math.min(300, NPC_DELAY), () => nextTurn(room));
+  return true;
+}
+
+function endRound(room) {
+  const game = room.game;
+  for (const sid of Object.keys(game.bets)) {
+    game.ps += game.bets[sid];
+    game.bets[sid] = 0;
+  }
+  game.acted = {};
+  game.stage++;
+  if (game.stage > 3) return endHand(room);
+  if (canAct(room).length < 2) {
+    while (game.tblcrds.length < 5) game.tblcrds.push(game.deck.pop());
+    game.stage = 4;
+    return endHand(room);
+  }
+  const deal = game.stage === 1 ? 3 : 1;
+  for (let n = 0; n < deal; n++) game.tblcrds.push(game.deck.pop());
+  for (const sid of canAct(room)) game.p[sid] = { s: '' };
+  broadcast(room, (uid) => ({ a: 'nr', data: roomData(room, uid), tblcrds: game.tblcrds, ps: game.ps, stg: ['', 'Flop', 'Turn', 'River'][game.stage] }));
+  game.turn = game.order[game.order.length - 1];
+  later(room, Math.min(800, 2 * NPC_DELAY), () => nextTurn(room));
+}
+
+// The plain choice of a winner: the highest cards in hand (by rank, then the other card).
+const rank = (card) => (card - 1) % 13;
+const strength = (cards) => Math.max(...cards.map(rank)) * 13 + Math.min(...cards.map(rank));
+
+function endHand(room) {
+  const game = room.game;
+  clearTimeout(room.timer);
+  for (const sid of Object.keys(game.bets)) {
+    game.ps += game.bets[sid];
+    game.bets[sid] = 0;
+  }
+  const left = inHand(room);
+  const showdown = left.length > 1;
+  const winner = left.sort((a, b) => strength(game.hole[b]) - strength(game.hole[a]))[0];
+  const won = game.ps;
+  room.seats[winner].c += won;
+  const w = { [winner]: { w: won, scr: 1, sd: room.seats[winner] } };
+  if (showdown) w[winner].crds = game.hole[winner].map(String);
+  const opcrds = {};
+  if (showdown) for (const sid of left) opcrds[sid] = game.hole[sid];
+  for (const sid of Object.keys(game.p)) {
+    const user = users[room.seats[sid] && room.seats[sid].u];
+    if (!user) continue;
+    user.stats.xp += sid === winner ? 20 : 10;
+    if (sid === winner) {
+      user.stats.wc += 1;
+      user.stats.bw = Math.max(user.stats.bw, won);
+    }
+  }
+  const bin = seated(room).filter((sid) => room.seats[sid].c === 0);
+  room.game = idleGame();
+  broadcast(room, (uid) => ({ a: 'eoh', data: roomData(room, uid), ps: won, w, opcrds, bin }));
+  later(room, NEXT_HAND_DELAY, () => startHand(room));
+}
+
+function roomFor(user, params) {
+  if (params.rmid) return rooms[params.rmid];
+  const table = items[String(params.tbid).replace('item:', '')];
+  if (!table) return null;
+  return Object.values(rooms).find((r) => r.tbid === table.item_id && (seatOf(r, user.uid) || Object.values(r.seats).includes(null)))
+    || newRoom(table.item_id);
+}
+
+Object.assign(api, {
+  'rooms/join': (p, user) => {
+    const room = roomFor(user, p);
+    if (!room) return { status: 'f', err: 'nor' };
+    const table = tableOf(room);
+    if (p.buyin !== undefined) {
+      const buyin = p.buyin === 'min' ? Number(table.C.mnbi) : Number(p.buyin);
+      const sid = seatOf(room, user.uid);
+      if (buyin > user.stats.c) return { status: 'f', err: 'dbue' };
+      if (sid) {
+        user.stats.c -= buyin;
+        room.seats[sid].c += buyin;
+        broadcast(room, { a: 'bis', sid, sd: room.seats[sid] });
+      } else if (!Object.values(room.seats).includes(null)) {
+        return { status: 'f', err: 'arb' };
+      } else {
+        sit(room, user, buyin);
+      }
+      wake(room);
+    }
+    return { status: 's', rmid: room.id, host: host(), _rooms: [roomRecord(room, user.uid)], _ls: { c: user.stats.c } };
+  },
+
+  'rooms/leave': (p, user) => {
+    const room = rooms[String(p.rs || '').split(':')[0]];
+    if (room) leave(room, user);
+    return { status: 's', _ls: { c: user.stats.c } };
+  },
+
+  'rooms/player_move': (p, user) => {
+    const room = rooms[p.rid];
+    const sid = room && seatOf(room, user.uid);
+    if (!sid || sid !== p.sid || !move(room, sid, p.e, p.c)) return { status: 'f', err: 'turn' };
+    return { status: 's' };
+  },
+
+  'rooms/get_socket_address': (p) => (rooms[p.rmid] ? { status: 's', host: host() } : { status: 'f', err: 'nor' }),
+
+  'user/callback_update_level': (p, user) => {
+    const reply = { status: 's', _ls: user.stats };
+    const levels = groups.LEVELS.items;
+    const level = levels.find((l) => Number(l.name) === user.stats.l);
+    if (level && user.stats.xp >= Number(level.C.xp) && levels.some((l) => Number(l.name) === user.stats.l + 1)) {
+      user.stats.l += 1;
+      const reward = 1000 * user.stats.l;
+      user.stats.c += reward;
+      Object.assign(reply, { _lvu: 1, _olu: { _dbup: { c: reward } } });
+    }
+    return reply;
+  },
+});
+
+function socketLink(socket) {
+  socket.on('join', (p) => {
+    const [uid, token] = String(p && p.us || '').split(':');
+    const [rmid, rmtk] = String(p && p.rs || '').split(':');
+    const room = rooms[rmid];
+    if (!users[uid] || users[uid].token !== token || !room || room.token !== rmtk) return;
+    socket.uid = uid;
+    socket.room = room;
+    room.sockets.add(socket);
+    console.log('socket join ' + rmid + ' ' + uid);
+    if (seatOf(room, uid)) wake(room);
+  });
+  socket.on('leave', () => {
+    if (socket.room) socket.room.sockets.delete(socket);
+  });
+  socket.on('disconnect', () => {
+    if (socket.room) socket.room.sockets.delete(socket);
+  });
+  if (SOCKET_CLOSE_AFTER > 0) {
+    setTimeout(() => {
+      console.log('socket close');
+      socket.emit('close');
+      setTimeout(() => socket.disconnect(true), 200);
+    }, SOCKET_CLOSE_AFTER * 1000);
+  }
+}
 
 // Endpoints answered before the caller has a token.
 const unsigned = ['items/get', 'user/get'];
@@ -199,5 +555,8 @@ const server = http.createServer((req, res) => {
     send(res, 404, 'text/plain', 'not found');
   });
 });
+
+io = new Server(server, { allowEIO3: true, cors: { origin: '*' } });
+io.on('connection', socketLink);
 
 server.listen(PORT, '127.0.0.1', () => console.log('listening on ' + PORT));

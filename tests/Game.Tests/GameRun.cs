@@ -26,6 +26,7 @@ public sealed class GameRun
 	}
 
 	public readonly string DataPath = Directory.CreateTempSubdirectory("game").FullName;
+	private static Type running;
 	private Type player;
 
 	public GameRun(string server, string device = "test-device")
@@ -46,11 +47,12 @@ public sealed class GameRun
 		return "http://127.0.0.1:" + port;
 	}
 
-	/// <summary>Starts the game again, as a new process on the same device would.</summary>
+	/// <summary>Starts the game again, as a new process on the same device would; the game that ran before ends.</summary>
 	public void Restart()
 	{
+		if (running != null) running.GetMethod("Reset").Invoke(null, null);
 		Fresh context = new Fresh();
-		player = context.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Player");
+		running = player = context.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Player");
 		context.LoadFromAssemblyName(new AssemblyName("Host")).GetType("Scene").GetMethod("Start").Invoke(null, null);
 	}
 
@@ -86,16 +88,17 @@ public sealed class GameRun
 		for (float t = 0; t < seconds; t += 0.1f) Frame();
 	}
 
-	/// <summary>Runs frames until the screen shows the text, for at most 20 s of real time.</summary>
-	public string WaitFor(string text)
+	/// <summary>Runs frames until the screen shows one of the texts, for at most 20 s of real time.</summary>
+	public string WaitFor(params string[] texts)
 	{
 		DateTime end = DateTime.Now.AddSeconds(20);
-		while (!Screen.Contains(text))
+		string screen;
+		while (!texts.Any((screen = Screen).Contains))
 		{
-			Assert.True(DateTime.Now < end, "the screen never showed " + text + ":\n" + Screen + string.Join("\n", Errors) + string.Join("\n", ServerRun.Shared.Log.Where(l => !l.Contains("check_sync"))));
+			Assert.True(DateTime.Now < end, "the screen never showed " + string.Join(" or ", texts) + ":\n" + screen + string.Join("\n", Errors));
 			Frame();
 		}
-		return Screen;
+		return screen;
 	}
 
 	private void Frame()

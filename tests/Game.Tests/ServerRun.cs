@@ -24,7 +24,7 @@ public sealed class ServerRun : IDisposable
 	{
 		string port = GameRun.NoServer().Split(':')[2];
 		string dir = AppContext.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "stubs/server/server.js"))) dir = Path.GetDirectoryName(dir);
+		while (!File.Exists(Path.Combine(dir, "stubs/server/server.js"))) dir = Path.GetDirectoryName(dir) ?? Directory.GetCurrentDirectory();
 		ProcessStartInfo start = new ProcessStartInfo("node", "server.js");
 		start.WorkingDirectory = Path.Combine(dir, "stubs/server");
 		start.RedirectStandardOutput = true;
