@@ -76,6 +76,14 @@ public static class Scene
 		{ "SeatItemCtrl.BtnProfile", "PopUp" }, { "SeatItemCtrl.BtnMessage", "PopUp" }, { "PokerRoomPanelCtrl.PotSize", "ChipsPanel" },
 		{ "PokerRoomPanelCtrl.Chip", "ChipsPanel" }, { "PokerRoomPanelCtrl.SliderLabel", "RaiseSlider" },
 		{ "PokerRoomPanelCtrl.RaisePlus", "RaiseSlider" }, { "PokerRoomPanelCtrl.RaiseMinus", "RaiseSlider" },
+		{ "ProfileWidgetCtrl.EditName", "BtnEditName" }, { "ProfileWidgetCtrl.EditAvatar", "PhotoEdit" },
+	};
+
+	/// <summary>The rows of the friends list share one class; each row template has only its own buttons.</summary>
+	private static readonly Dictionary<string, string[]> rowButtons = new Dictionary<string, string[]> {
+		{ "FriendItem", new[] { "onClickBtnDelete", "onClickBtnGift", "onClickUserAvatar" } },
+		{ "InviteItem", new[] { "onClickBtnAccept", "onClickBtnReject", "onClickUserAvatar" } },
+		{ "GiftItem", new[] { "onClickBtnOpen", "onClickUserAvatar" } },
 	};
 
 	/// <summary>Button labels of the poker move templates, which the room recognises by their text.</summary>
@@ -265,12 +273,14 @@ public static class Scene
 	{
 		Type type = component.GetType();
 		if (type == typeof(PokerOptionsBtnCtrl)) return;
+		string[] only = null;
+		if (type == typeof(FriendsItemCtrl)) rowButtons.TryGetValue(component.name, out only);
 		foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
 		{
 			string name = method.Name;
 			if (method.GetParameters().Length > 0 || method.ReturnType != typeof(void) || method.DeclaringType.Assembly != game
 				|| !(name.StartsWith("onClick") || name.StartsWith("onShow") || name == "closeAvatarWindow")
-				|| notButtons.Contains(name) || notButtons.Contains(type.Name + "." + name)) continue;
+				|| notButtons.Contains(name) || notButtons.Contains(type.Name + "." + name) || only != null && !only.Contains(name)) continue;
 			string target = name == "onClickCasino" ? "Thumb" : name.StartsWith("onShow") ? name.Substring(6) : name.StartsWith("onClick") ? name.Substring(7) : name;
 			GameObject go = component.gameObject;
 			if (name == "onClickCheckBox")

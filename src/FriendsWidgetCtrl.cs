@@ -43,7 +43,7 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 				if ((response["status"] as string) == "s") {
 					Array items = response["invites"] as Array;
 					if (items.length > 0) {
-						InvitesList.renderItems(new Hashtable { { "items", items }, { "componentType", InviteItem }, { "options", _options } });
+						InvitesList.renderItems(new Hashtable { { "items", items }, { "componentType", InviteItem }, { "options", new Hashtable { { "type", "invites" } } } });
 					}
 					Reposition();
 				}

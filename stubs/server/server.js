@@ -60,13 +60,10 @@ let lastUid = 1000;
 
 function newUser(login) {
   const uid = 'u' + (++lastUid);
-  const user = {
-    uid, token: crypto.randomBytes(8).toString('hex'),
-    stats: { c: START_CHIPS, l: 1, xp: 0, wc: 0, bw: 0 },
-    info: { n: 'Player ' + lastUid, avh: '', av: '', pcd: String(1000000 + lastUid), _rfpcd: '', tj: now(), rtt: now(), tlgs: {} },
-    achievements: [], offers: {}, settings: { stpn: '1' }, accounts: {},
-  };
-  users[uid] = user;
+  const user = users[uid] = newUserRecord(uid, 'Player ' + lastUid);
+  user.stats.c = START_CHIPS;
+  user.info.pcd = String(1000000 + lastUid);
+  user.settings.stpn = '1';
   link(user, login);
   return user;
 }
@@ -278,6 +275,7 @@ function startHand(room) {
   pay(room, game.sbl, Math.min(small, room.seats[game.sbl].c), 'sb');
   pay(room, game.bbl, Math.min(big, room.seats[game.bbl].c), 'bb');
   broadcast(room, (uid) => ({ a: 'nh', data: roomData(room, uid) }));
+  addGameAction(room, { a: 'nh' });
   for (const sid of order) {
     const uid = room.seats[sid].u;
     if (!isNpc(uid)) broadcast(room, { a: 'nhcrd', data: { crds: game.hole[sid] } }, uid);
@@ -367,6 +365,7 @@ function endRound(room) {
   for (let n = 0; n < deal; n++) game.tblcrds.push(game.deck.pop());
   for (const sid of canAct(room)) game.p[sid] = { s: '' };
   broadcast(room, (uid) => ({ a: 'nr', data: roomData(room, uid), tblcrds: game.tblcrds, ps: game.ps, stg: ['', 'Flop', 'Turn', 'River'][game.stage] }));
+  addGameAction(room, { a: 'tc', c: game.tblcrds });
   game.turn = game.order[game.order.length - 1];
   later(room, Math.min(800, 2 * NPC_DELAY), () => nextTurn(room));
 }
@@ -403,6 +402,8 @@ function endHand(room) {
   const bin = seated(room).filter((sid) => room.seats[sid].c === 0);
   room.game = idleGame();
   broadcast(room, (uid) => ({ a: 'eoh', data: roomData(room, uid), ps: won, w, opcrds, bin }));
+  addGameAction(room, { a: 'w', w: Object.assign({ u: room.seats[winner].u }, w[winner]) });
+  recordWin(room, room.seats[winner].u, won);
   later(room, NEXT_HAND_DELAY, () => startHand(room));
 }
 
@@ -493,6 +494,263 @@ function socketLink(socket) {
   }
 }
 
+// ---- social ----
+let lastKey = 0;
+const key = () => 'k' + (++lastKey);
+const GIFT_CHIPS = 100;       // chips in a friend's daily gift
+const MAX_REFERRALS = 10;     // players one code may refer
+
+// The accounts whose walls are the release notes and the feedback wall.
+for (const [uid, name] of [[gameConf('RELEASE_NOTES_UID'), 'Release Notes'], [gameConf('DEV_WALL_UID'), 'Feedback']]) {
+  users[uid] = newUserRecord(uid, name);
+}
+users[gameConf('RELEASE_NOTES_UID')].wall.push({ k: key(), f: gameConf('RELEASE_NOTES_UID'), m: 'Build 0.0.19 plays against the server stand-in.', t: now() });
+
+function newUserRecord(uid, name) {
+  return {
+    uid, token: crypto.randomBytes(8).toString('hex'), stats: { c: 0, l: 1, xp: 0, wc: 0, bw: 0 },
+    info: { n: name, avh: '', av: '', pcd: '', _rfpcd: '', tj: now(), rtt: now(), tlgs: {} },
+    achievements: [], offers: {}, settings: {}, accounts: {},
+    friends: {}, invites: {}, wall: [], blocked: [], notifications: [], unread: 0, gifts: [], referrals: 0,
+  };
+}
+
+// Tells a player about something (the notifications list and its badge).
+function notify(uid, from, n) {
+  const user = users[uid];
+  if (!user) return;
+  user.notifications.push({ f: from.uid, t: now(), n });
+  user.unread++;
+}
+
+// The players a reply names, for the client's store (NPCs and unknown ids left out).
+const lsui = (uids) => [...new Set(uids)].filter((uid) => users[uid]).map((uid) => shared(users[uid]));
+
+// Another player as the viewer sees them: with the friend flag.
+function profile(user, viewer) {
+  const record = shared(user);
+  record.info = Object.assign({}, user.info, { isf: viewer.friends[user.uid] ? 1 : 0 });
+  if (user === viewer) record.offers = user.offers;
+  return record;
+}
+
+const day = (offset) => new Date((now() + 86400 * Number(offset || 0)) * 1000).toISOString().slice(0, 10);
+const leaders = {}; // "<day>:<table or all>" -> { uid: { wc_d, bw_d } }
+
+function recordWin(room, uid, won) {
+  for (const board of [day(0) + ':' + room.tbid, day(0) + ':all']) {
+    leaders[board] = leaders[board] || {};
+    const row = leaders[board][uid] = leaders[board][uid] || { uid, wc_d: 0, bw_d: 0 };
+    row.wc_d += 1;
+    row.bw_d = Math.max(row.bw_d, won);
+  }
+}
+
+// The table's recent activity, as the chat panel shows it; each new item also goes out as a "ga" event.
+function addGameAction(room, n) {
+  const item = { f: '', t: now(), n };
+  room.feed = (room.feed || []).concat([item]).slice(-20);
+  broadcast(room, { a: 'ga', f: item });
+}
+
+const feeds = {
+  profile_comments: (p, user) => {
+    const owner = users[p.touid];
+    return owner ? owner.wall : [];
+  },
+  notifications: (p, user) => {
+    user.unread = 0;
+    return user.notifications;
+  },
+  gifts: (p, user) => user.gifts,
+  game_action: (p) => (rooms[p.touid] && rooms[p.touid].feed) || [],
+};
+
+Object.assign(api, {
+  'feed/get_feeds': (p, user) => {
+    const items = (feeds[p.type] || (() => []))(p, user);
+    return { status: 's', [p.type]: items, _lsui: lsui(items.map((i) => i.f).concat(items.map((i) => i.n && i.n.u))) };
+  },
+
+  'feed/add_feed': (p, user) => {
+    const owner = users[p.touid];
+    if (!owner) return { status: 'f', err: 'inr' };
+    if (owner.uid === gameConf('RELEASE_NOTES_UID') && user !== owner) return { status: 'f', err: 'devblk' };
+    if (owner.blocked.includes(user.uid)) return { status: 'f', err: 'blk' };
+    const item = { k: key(), f: user.uid, m: String(p.m || ''), t: now() };
+    owner.wall.push(item);
+    if (owner !== user) notify(owner.uid, user, { t: 'cmt' });
+    return { status: 's', nfo: item, _lsui: lsui([user.uid]) };
+  },
+
+  'feed/delete_feed': (p, user) => {
+    const owner = users[p.touid];
+    const item = owner && owner.wall.find((i) => i.k === p.k);
+    if (!item || (item.f !== user.uid && owner !== user)) return { status: 'f', err: 'inr' };
+    owner.wall.splice(owner.wall.indexOf(item), 1);
+    return { status: 's' };
+  },
+
+  'feed/block_user': (p, user) => {
+    if (p.touid !== user.uid || !users[p.f]) return { status: 'f', err: 'inr' };
+    if (!user.blocked.includes(p.f)) user.blocked.push(p.f);
+    return { status: 's' };
+  },
+
+  'feed/get_blocked_list': (p, user) => ({ status: 's', blocked: user.blocked, _lsui: lsui(user.blocked) }),
+
+  'feed/unblock_user': (p, user) => {
+    user.blocked = user.blocked.filter((uid) => uid !== p.f);
+    return { status: 's' };
+  },
+
+  'friend/get_friends': (p, user) => ({ status: 's', friends: Object.keys(user.friends), _lsui: lsui(Object.keys(user.friends)) }),
+
+  'friend/get_invites': (p, user) => ({ status: 's', invites: Object.keys(user.invites), _lsui: lsui(Object.keys(user.invites)) }),
+
+  'friend/get_count': (p, user) => ({
+    status: 's', count: { f: Object.keys(user.friends).length, g: user.gifts.filter((g) => !g._c).length },
+  }),
+
+  'friend/send_invite': (p, user) => {
+    const other = users[p.oid];
+    if (!other || other === user) return { status: 'f', err: 'inr' };
+    if (user.friends[other.uid]) return { status: 'f', err: 'isf' };
+    if (other.invites[user.uid] || user.invites[other.uid]) return { status: 'f', err: 'ias' };
+    other.invites[user.uid] = now();
+    notify(other.uid, user, { t: 'fr' });
+    return { status: 's' };
+  },
+
+  'friend/accept_invite': (p, user) => {
+    const other = users[p.oid];
+    if (!other) return { status: 'f', err: 'inr' };
+    if (user.friends[other.uid]) return { status: 'f', err: 'isf' };
+    if (!user.invites[other.uid]) return { status: 'f', err: 'noinv' };
+    delete user.invites[other.uid];
+    user.friends[other.uid] = other.friends[user.uid] = true;
+    notify(other.uid, user, { t: 'fa' });
+    return { status: 's', _lsui: lsui([other.uid]) };
+  },
+
+  'friend/delete_invite': (p, user) => {
+    delete user.invites[p.oid];
+    return { status: 's' };
+  },
+
+  'friend/delete_friend': (p, user) => {
+    const other = users[p.oid];
+    if (!other || !user.friends[other.uid]) return { status: 'f', err: 'nf' };
+    delete user.friends[other.uid];
+    delete other.friends[user.uid];
+    return { status: 's' };
+  },
+
+  'gift/send_gift': (p, user) => {
+    if (!user.friends[p.oid]) return { status: 'f', error: 'nf' };
+    if (now() < (user.info.tlgs[p.oid] || 0) + Number(gameConf('FGRI'))) return { status: 'f', error: 'dl' };
+    users[p.oid].gifts.push({ k: key(), f: user.uid, t: now(), _c: 0, dbup: { c: GIFT_CHIPS } });
+    notify(p.oid, user, { t: 'fg' });
+    user.info.tlgs[p.oid] = now();
+    return { status: 's', _lui: { tlgs: user.info.tlgs } };
+  },
+
+  'gift/send_gift_to_all': (p, user) => {
+    const sent = Object.keys(user.friends).filter((uid) => api['gift/send_gift']({ oid: uid }, user).status === 's');
+    return { status: sent.length ? 's' : 'f', _lui: { tlgs: user.info.tlgs } };
+  },
+
+  'gift/open_gift': (p, user) => {
+    const gift = user.gifts.find((g) => g.k === p.k);
+    if (!gift || gift._c) return { status: 'f', err: 'inr' };
+    gift._c = 1;
+    user.stats.c += gift.dbup.c;
+    return { status: 's', _ls: { c: user.stats.c } };
+  },
+
+  'gift/accept_gifts_from_all': (p, user) => {
+    const opened = user.gifts.filter((g) => api['gift/open_gift']({ k: g.k }, user).status === 's');
+    return { status: opened.length ? 's' : 'f', _ls: { c: user.stats.c } };
+  },
+
+  'user/search': (p, user) => {
+    const wanted = String(p.n || '').toLowerCase();
+    const found = Object.values(users).filter((u) => u !== user && u.info.n.toLowerCase().includes(wanted));
+    return { status: 's', _lsui: found.map(shared) };
+  },
+
+  'user/get_profile_data': (p, user) => {
+    const other = users[p.uid];
+    return other ? { status: 's', _lpd: profile(other, user) } : { status: 'f', err: 'inr' };
+  },
+
+  'leaders/get_daily_leaders': (p) => {
+    const stat = p.s === 'bw_d' ? 'bw_d' : 'wc_d';
+    const rows = Object.values(leaders[day(p.d) + ':' + (p.tbid || 'all')] || {}).sort((a, b) => b[stat] - a[stat]);
+    return { status: 's', leaders: rows, _lsui: lsui(rows.map((r) => r.uid)) };
+  },
+
+  'offers/refer_friend': (p, user) => {
+    const code = String(p.pcd || '').trim();
+    if (!code) return { status: 'f', err: 'inr' };
+    const referrer = Object.values(users).find((u) => u.info.pcd === code);
+    if (!referrer) return { status: 'f', err: 'inpcd' };
+    if (referrer === user) return { status: 'f', err: 'ouid' };
+    if (user.info._rfpcd) return { status: 'f', err: '_rfpcd' };
+    if (referrer.referrals >= MAX_REFERRALS) return { status: 'f', err: 'RFMC' };
+    user.info._rfpcd = code;
+    referrer.referrals++;
+    referrer.stats.c += Number(groups.PROMOTIONS.items.find((i) => i.name === 'REFER_FRIEND').OC.dbup.c);
+    notify(referrer.uid, user, { t: 'pcd' });
+    return { status: 's', _lui: { _rfpcd: code } };
+  },
+
+  'achievements/validate': (p, user) => {
+    const granted = [];
+    for (const list of groups.ACHIEVEMENTS_LIST.items) {
+      for (const id of Object.keys(list.C.al)) {
+        const achievement = items[id];
+        if (user.achievements.includes(id) || user.stats[achievement.C.ac] < Number(achievement.C.cfm)) continue;
+        user.achievements.push(id);
+        for (const [stat, amount] of Object.entries(achievement.OR.dbup)) user.stats[stat] += Number(amount);
+        granted.push(id);
+      }
+    }
+    return { status: 's', _lna: granted, _ls: user.stats };
+  },
+
+  'rooms/send_message': (p, user) => {
+    const room = rooms[p.rmid];
+    if (!room || !seatOf(room, user.uid)) return { status: 'f', err: 'room' };
+    addGameAction(room, { a: 'pc', u: user.uid, m: String(p.msg || '') });
+    return { status: 's' };
+  },
+
+  'rooms/send_table_gift': (p, user) => {
+    const room = rooms[p.rmid];
+    const from = room && seatOf(room, user.uid);
+    if (!from) return { status: 'f', error: 'room' };
+    const gift = items[p.gid];
+    if (!gift || !groups.TABLE_GIFTS.items.includes(gift)) return { status: 'f', error: 'gift' };
+    const toids = String(p.uids || '').split(',').map((uid) => seatOf(room, uid)).filter((sid) => sid && sid !== from);
+    const cost = -Number(gift.C.v) * Number(tableOf(room).C.gm) * toids.length;
+    if (!toids.length) return { status: 'f', error: 'room' };
+    if (cost > user.stats.c) return { status: 'f', error: 'chips' };
+    user.stats.c -= cost;
+    broadcast(room, { a: 'g', gid: gift.item_id, f: from, toids });
+    return { status: 's', _ls: { c: user.stats.c } };
+  },
+
+  'rooms/invite_to_room': (p, user) => {
+    const room = rooms[p.rmid];
+    if (!room || !user.friends[p.uid]) return { status: 'f', err: 'inr' };
+    notify(p.uid, user, { t: 'ri', rmid: room.id, tbid: room.tbid });
+    return { status: 's' };
+  },
+
+  'stats/update_appstats': () => ({ status: 's' }),
+});
+
 // Endpoints answered before the caller has a token.
 const unsigned = ['items/get', 'user/get'];
 
@@ -505,7 +763,9 @@ function callApi(endpoint, params) {
     user = users[uid];
     if (!user || user.token !== token) return { status: 'f', err: 'auth' };
   }
-  return handler(params, user);
+  const reply = handler(params, user);
+  if (user) reply._lat = { n: user.unread };
+  return reply;
 }
 
 // ---- media ----

@@ -25,6 +25,20 @@ public class BootTests
 		return game;
 	}
 
+	/// <summary>Starts the game of a player who has played before, up to the city, closing the windows that open there.</summary>
+	public static GameRun ReturningPlayerInTheCity(string device, string server)
+	{
+		GameRun game = new GameRun(server, device);
+		game.WaitFor("\"Rookie Table\"");
+		game.Wait(2);
+		for (string screen = game.Screen; screen.Contains("DTCPokerPromoWindow(Clone)") || screen.Contains("DailyBonusWindow(Clone)"); screen = game.Screen)
+		{
+			game.Do(screen.Contains("DTCPokerPromoWindow(Clone)") ? "click BtnLater" : "click DailyBonusWindow(Clone)/BtnClose");
+			game.Wait(1);
+		}
+		return game;
+	}
+
 	[Fact]
 	public void AFirstStartDownloadsTheTablesSignsInWithTheDeviceAndShowsTheCity()
 	{

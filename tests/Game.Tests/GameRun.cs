@@ -29,11 +29,12 @@ public sealed class GameRun
 	private static Type running;
 	private Type player;
 
+	private readonly string server, device;
+
 	public GameRun(string server, string device = "test-device")
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
-		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", device);
-		Environment.SetEnvironmentVariable("GAME_SERVER", server);
+		this.server = server;
+		this.device = device;
 		Restart();
 	}
 
@@ -51,6 +52,9 @@ public sealed class GameRun
 	public void Restart()
 	{
 		if (running != null) running.GetMethod("Reset").Invoke(null, null);
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", device);
+		Environment.SetEnvironmentVariable("GAME_SERVER", server);
 		Fresh context = new Fresh();
 		running = player = context.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Player");
 		context.LoadFromAssemblyName(new AssemblyName("Host")).GetType("Scene").GetMethod("Start").Invoke(null, null);
@@ -110,6 +114,12 @@ public sealed class GameRun
 	public string Screen
 	{
 		get { return (string) Call("ScreenText"); }
+	}
+
+	/// <summary>The name the screen shows for the object whose line shows text.</summary>
+	public string Named(string text)
+	{
+		return Screen.Split('\n').First(l => l.Contains(text)).Trim().Split(' ')[0];
 	}
 
 	/// <summary>The name the screen shows for the object that holds the line showing text, such as a list row over its label.</summary>

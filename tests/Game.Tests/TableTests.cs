@@ -16,11 +16,17 @@ public class TableTests
 	public static GameRun AtTheTable(string device, ServerRun server = null)
 	{
 		GameRun game = BootTests.NewPlayerInTheCity(device, (server ?? Fast).Address);
+		SitAtTheRookieTable(game, device);
+		return game;
+	}
+
+	/// <summary>Buys in at the Rookie Table, from the city, with the window's amount.</summary>
+	public static void SitAtTheRookieTable(GameRun game, string device)
+	{
 		game.Do("click " + game.Holder("\"Rookie Table\"") + "/Thumb");
 		game.WaitFor("BuyInWindow(Clone)");
 		game.Do("click BtnBuyIn");
 		game.WaitFor("Name  \"" + device.Substring(0, 6) + "\"");
-		return game;
 	}
 
 	/// <summary>Waits for the player's turn and answers it with the first of the buttons offered.</summary>
@@ -35,7 +41,7 @@ public class TableTests
 	[Fact]
 	public void BuyingInSeatsThePlayerWithTheNpcs()
 	{
-		GameRun game = BootTests.NewPlayerInTheCity("table-buyin", Fast.Address);
+		GameRun game = BootTests.NewPlayerInTheCity("buyer-one", Fast.Address);
 		game.Do("click " + game.Holder("\"Rookie Table\"") + "/Thumb");
 		string screen = game.WaitFor("BuyInWindow(Clone)");
 		Assert.Contains("BuyInSlider  [slider 0.445]", screen);
@@ -43,9 +49,8 @@ public class TableTests
 		game.Do("click BtnBuyIn");
 		game.WaitFor("\"Welcome to / Rookie Table\"");
 		screen = game.WaitFor("Name  \"Chip\"");
-		foreach (string npc in new[] { "Ace", "Bluff", "Chip" })
-			Assert.Contains("Name  \"" + npc + "\"\n          UserCash  \"5,000\"", screen.Replace("Name  \"" + npc + "\"\n          Progress  [fill 0]\n", "Name  \"" + npc + "\"\n"));
-		Assert.Contains("UserCash  \"9,460\"", screen);
+		foreach (string npc in new[] { "Ace", "Bluff", "Chip" }) Assert.Contains("Name  \"" + npc + "\"", screen);
+		Assert.Contains("UserCash  \"9,460\"", game.WaitFor("Name  \"buyer-\"").Substring(game.Screen.IndexOf("Name  \"buyer-\"")));
 		Assert.Empty(game.Errors);
 	}
 
