@@ -123,6 +123,9 @@ public static class Scene
 		__Config.api_path = Server + "/api";
 		__Config.media_path = Server + "/media";
 		__Config.bootloader_path = Server + "/boot";
+		// The picture services of e-mail and Facebook avatars can't be had: their pictures come from the server stand-in.
+		Player.Hosts["secure.gravatar.com"] = Server + "/media/gravatar";
+		Player.Hosts["graph.facebook.com"] = Server + "/media/facebook";
 	}
 
 	private static GameObject Root(string name, params Type[] types)

@@ -57,7 +57,7 @@ public class DataListCtrl : MonoEventDispatcher
 		 for (int i = _itemsCount; i < _instances.Count; i++)
 		 {
 		     _element = (_instances[i] as GameObject);
-		     _element.SetActive(false);
+		     if (_element != null) _element.SetActive(false);
 		 }
 		
 		 

@@ -42,12 +42,20 @@ namespace UnityEngine {
 			Task.Run(() => Fetch(form));
 		}
 
+		/// <summary>The address a request really goes to: a host of Player.Hosts is replaced by its address there.</summary>
+		private string Address() {
+			Uri uri = new Uri(url);
+			string to;
+			return Player.Hosts.TryGetValue(uri.Host, out to) ? to + uri.PathAndQuery : url;
+		}
+
 		private async Task Fetch(WWWForm form) {
 			try {
 				if (url.StartsWith("file://")) {
 					_bytes = File.ReadAllBytes(new Uri(url).LocalPath);
 				} else {
-					HttpResponseMessage response = form == null ? await client.GetAsync(url) : await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
+					string address = Address();
+					HttpResponseMessage response = form == null ? await client.GetAsync(address) : await client.PostAsync(address, new FormUrlEncodedContent(form.fields));
 					_bytes = await response.Content.ReadAsByteArrayAsync();
 					if (!response.IsSuccessStatusCode) _error = (int) response.StatusCode + " " + response.ReasonPhrase;
 				}

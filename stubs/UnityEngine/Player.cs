@@ -39,6 +39,8 @@ namespace UnityEngine {
 
 		/// <summary>Builds the scene; Application.LoadLevel runs it again after clearing the scene.</summary>
 		public static Action SceneBuilder;
+		/// <summary>The device's host names that resolve elsewhere: requests to such a host go to the address given (scheme, host and port).</summary>
+		public static readonly Dictionary<string, string> Hosts = new Dictionary<string, string>();
 		/// <summary>Exceptions thrown by the game's code during the frames, as the engine logs them.</summary>
 		public static readonly List<string> Errors = new List<string>();
 		/// <summary>What the stand-in engine reports on the console (OpenURL, Quit, Vibrate), in order.</summary>

@@ -137,6 +137,7 @@ public sealed class GameRun
 	{
 		Wait(0.5f);
 		string shown = (string) Call("Command", command);
+		if (shown.StartsWith("nothing on the screen") || shown.Contains(" is ambiguous: ")) throw new System.InvalidOperationException(shown + "\n" + Screen);
 		Frame();
 		return shown;
 	}

@@ -59,7 +59,7 @@ public class TableSocialTests
 			Assert.Contains("Value  \"$200\"", screen);
 			game.Do("click BtnSend");
 			game.WaitFor("\"Select Gift\"");
-			game.Do("click MessageWindowButton(Clone)");
+			game.Do("click MessageWindow(Clone)/BtnClose");
 			game.Do("click " + game.Holder("Value  \"$200\""));
 			Assert.Contains("BtnSend  [button, disabled]", game.Screen);
 			game.Do("click " + game.Holder("Value  \"$50\""));

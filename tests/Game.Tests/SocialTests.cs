@@ -1,0 +1,215 @@
+using System.Linq;
+using Xunit;
+
+/// <summary>Profiles, walls, friends, friends' gifts, search, referrals, notifications and the daily leaderboard.</summary>
+public class SocialTests
+{
+	private static ServerRun Server
+	{
+		get { return TableTests.Fast; }
+	}
+
+	/// <summary>Opens a tab of the window shown, by its caption.</summary>
+	private static void Tab(GameRun game, string caption)
+	{
+		game.WaitFor("\"" + caption + "\"");
+		game.Do("click " + game.Holder("\"" + caption + "\"") + "/Tab");
+	}
+
+	/// <summary>Finds another player by name (Friends, SEARCH) and opens the profile.</summary>
+	private static void VisitProfile(GameRun game, string name)
+	{
+		game.Do("click Friends");
+		Tab(game, "SEARCH");
+		game.Do("type InputName " + name);
+		game.Do("click BtnSearch");
+		game.WaitFor("Name  \"" + name + "\"");
+		game.Do("click VisitProfile");
+		game.WaitFor("TitleLabel  \"Profile\"");
+	}
+
+	[Fact]
+	public void TheOwnProfileShowsTheStatsAndTheWallTakesPosts()
+	{
+		GameRun game = BootTests.NewPlayerInTheCity("wall-owner", Server.Address);
+		game.Do("click UserAvatar");
+		string screen = game.WaitFor("TitleLabel  \"Profile\"");
+		foreach (string shown in new[] { "Name  \"wall-owner\"", "RankName  \"Rookie\"", "Chips  \"$20,000\"", "Level  \"1\"", "XP  \"0/100\"", "Wins  \"0\"", "Winnings  \"$0\"", "\"WALL\"", "\"REPS\"", "EditName  [button]" })
+			Assert.Contains(shown, screen);
+		game.Do("click BtnPostComment");
+		game.WaitFor("\"Please enter the message first!\"");
+		game.Do("click MessageWindowButton(Clone)");
+		game.Do("type FeedPostWidget(Clone)/TxtMessage what a badword day");
+		game.Do("click BtnPostComment");
+		Assert.Contains("UserName  \"wall-owner\"", game.WaitFor("Message  \"what a b*****d day\""));
+		Tab(game, "REPS");
+		game.WaitFor("Next  \"Next >> First Win: 0 / 1\"");
+		Assert.Empty(game.Errors);
+	}
+
+	[Fact]
+	public void AnotherPlayersProfileOffersAddFriendThenSaysAlreadyFriends()
+	{
+		TableSocialTests.Befriend("profile-a", "profile-b", Server);
+		GameRun game = BootTests.ReturningPlayerInTheCity("profile-a", Server.Address);
+		VisitProfile(game, "profile-b");
+		string screen = game.Screen;
+		Assert.Contains("BtnAddFriendLabel  \"Already Friends\"", screen);
+		Assert.Contains("BtnAddFriend  [button, disabled]", screen);
+		Assert.DoesNotContain("EditName", screen);
+		Assert.Empty(game.Errors);
+	}
+
+	[Fact]
+	public void ANameIsChangedWhenNotBlankNorFoul()
+	{
+		GameRun game = BootTests.NewPlayerInTheCity("name-changer", Server.Address);
+		game.Do("click UserAvatar");
+		game.WaitFor("EditName  [button]");
+		game.Do("click EditName");
+		game.WaitFor("NameWindow(Clone)");
+		game.Do("type NameWindow(Clone)/Name ");
+		game.Do("click BtnSave");
+		game.WaitFor("\"The name cannot be left blank\"");
+		game.Do("click MessageWindowButton(Clone)");
+		game.Do("type NameWindow(Clone)/Name foulword guy");
+		game.Do("click BtnSave");
+		game.WaitFor("Some disallowed words or phrases were detected");
+		Assert.Contains("Name  [input \"f******d guy\"]", game.Screen);
+		game.Do("click MessageWindowButton(Clone)");
+		game.Do("type NameWindow(Clone)/Name Nice Guy");
+		game.Do("click BtnSave");
+		game.WaitFor("PlayModeComponents(Clone)\n      CoinsPanel\n        Value  \"$20,000\"\n      Photo  [image avatar_0]\n      Name  \"Nice Guy\"");
+		Assert.Empty(game.Errors);
+	}
+
+	[Fact]
+	public void AnAvatarIsChangedToAnEmailPictureOrAPreset()
+	{
+		GameRun game = BootTests.NewPlayerInTheCity("avatar-changer", Server.Address);
+		game.Do("click UserAvatar");
+		game.WaitFor("EditAvatar  [button]");
+		game.Do("click EditAvatar");
+		game.WaitFor("Gravatar  [input \"\"]");
+		game.Do("click BtnConfirm");
+		game.WaitFor("\"Enter the E-mail\"");
+		game.Do("click MessageWindow(Clone)/BtnClose");
+		game.Do("type Gravatar me@example.com");
+		game.Do("click BtnConfirm");
+		game.WaitFor("Photo  [image 2e0d5407ce8609047b8255c50405d7b1]");
+		game.Do("click EditAvatar");
+		game.WaitFor("AvatarWindow(Clone)");
+		game.Do("click AvatarItem(Clone)#4/AvatarItem");
+		game.WaitFor("Photo  [image avatar_3]");
+		Assert.Empty(game.Errors);
+	}
+
+	[Fact]
+	public void AWallPostIsDeletedItsAuthorBlockedAndUnblocked()
+	{
+		GameRun owner = BootTests.NewPlayerInTheCity("wall-keeper", Server.Address);
+		GameRun poster = BootTests.NewPlayerInTheCity("wall-poster", Server.Address);
+		VisitProfile(poster, "wall-keeper");
+		poster.Do("type FeedPostWidget(Clone)/TxtMessage hello keeper");
+		poster.Do("click BtnPostComment");
+		poster.WaitFor("Message  \"hello keeper\"");
+		owner = BootTests.ReturningPlayerInTheCity("wall-keeper", Server.Address);
+		owner.Do("click UserAvatar");
+		owner.WaitFor("Message  \"hello keeper\"");
+		owner.Do("click FeedItem(Clone)/BtnDelete");
+		owner.WaitFor("Message  \"Message has been deleted!\"");
+		owner.Do("click BtnBlockUser");
+		owner.WaitFor("\"You have blocked wall-poster from posting on your wall\"");
+		owner.Do("click BtnManageBlocks");
+		owner.WaitFor("BlockedUserItem(Clone)");
+		Assert.Contains("Name  \"wall-poster\"", owner.Screen);
+		owner.Do("click BtnUnblock");
+		owner.Wait(1);
+		Assert.DoesNotContain("BlockedUserItem(Clone)", owner.Screen);
+		Assert.Empty(owner.Errors);
+	}
+
+	[Fact]
+	public void FriendRequestsAreAcceptedOrRejectedAndFriendsRemoved()
+	{
+		TableSocialTests.Befriend("friend-keeper", "friend-one", Server);
+		BootTests.NewPlayerInTheCity("friend-two", Server.Address);
+		GameRun asker = BootTests.ReturningPlayerInTheCity("friend-two", Server.Address);
+		VisitProfile(asker, "friend-keeper");
+		asker.Do("click BtnAddFriend");
+		asker.WaitFor("to be your friend");
+		GameRun game = BootTests.ReturningPlayerInTheCity("friend-keeper", Server.Address);
+		game.Do("click Friends");
+		string screen = game.WaitFor("InviteItem(Clone)");
+		Assert.Contains("Name  \"friend-two\"", screen);
+		Assert.Contains("Name  \"friend-one\"", screen);
+		game.Do("click BtnReject");
+		game.Wait(1);
+		Assert.DoesNotContain("InviteItem(Clone)", game.Screen);
+		game.Do("click FriendItem(Clone)/BtnDelete");
+		game.WaitFor("\"You are no more friends with friend-one\"");
+		Assert.DoesNotContain("Name  \"friend-one\"", game.Screen);
+		Assert.Empty(game.Errors);
+	}
+
+	[Fact]
+	public void AFriendsGiftIsSentOnceADayAndOpened()
+	{
+		TableSocialTests.Befriend("gift-sender", "gift-taker", Server);
+		GameRun game = BootTests.ReturningPlayerInTheCity("gift-sender", Server.Address);
+		game.Do("click Friends");
+		game.WaitFor("FriendItem(Clone)");
+		game.Do("click FriendItem(Clone)/BtnGift");
+		game.WaitFor("\"Gift sent successfully!\"");
+		Assert.Contains("BtnGift  [button, disabled]", game.Screen);
+		GameRun taker = BootTests.ReturningPlayerInTheCity("gift-taker", Server.Address);
+		taker.Do("click Friends");
+		Tab(taker, "GIFT");
+		taker.WaitFor("GiftItem(Clone)");
+		Assert.Contains("Name  \"gift-sender\"", taker.Screen);
+		taker.Do("click GiftItem(Clone)/BtnOpen");
+		taker.WaitFor("Cash  \"$100\"");
+		Assert.Empty(taker.Errors);
+	}
+
+	[Fact]
+	public void SendAndAcceptAllGivesEveryFriendAGiftAndOpensTheOnesWaiting()
+	{
+		TableSocialTests.Befriend("all-sender", "all-taker", Server);
+		GameRun game = BootTests.ReturningPlayerInTheCity("all-sender", Server.Address);
+		game.Do("click Friends");
+		Tab(game, "GIFT");
+		game.WaitFor("BtnSendAccept  [button]");
+		game.Do("click BtnSendAccept");
+		game.Wait(1);
+		Assert.Contains("BtnSendAccept  [button, disabled]", game.Screen);
+		GameRun taker = BootTests.ReturningPlayerInTheCity("all-taker", Server.Address);
+		taker.Do("click Friends");
+		Tab(taker, "GIFT");
+		taker.WaitFor("GiftItem(Clone)");
+		taker.Do("click BtnSendAccept");
+		taker.WaitFor("Cash  \"$100\"");
+		Assert.Empty(taker.Errors);
+	}
+
+	[Fact]
+	public void PlayersAreFoundByNameAgainAndAgain()
+	{
+		foreach (string name in new[] { "seek-one", "seek-two", "seek-three" }) BootTests.NewPlayerInTheCity(name, Server.Address);
+		GameRun game = BootTests.ReturningPlayerInTheCity("seek-one", Server.Address);
+		game.Do("click Friends");
+		Tab(game, "SEARCH");
+		game.Do("click BtnSearch");
+		game.WaitFor("\"Enter the name!\"");
+		game.Do("click MessageWindowButton(Clone)");
+		game.Do("type InputName seek-t");
+		game.Do("click BtnSearch");
+		game.WaitFor("FriendSearchItem(Clone)#2");
+		game.Do("type InputName seek-three");
+		game.Do("click BtnSearch");
+		game.WaitFor("Name  \"seek-three\"");
+		game.Wait(1);
+		Assert.DoesNotContain("seek-two", game.Screen);
+		Assert.Empty(game.Errors);
+	}
+}
