@@ -77,6 +77,7 @@ public static class Scene
 		{ "PokerRoomPanelCtrl.Chip", "ChipsPanel" }, { "PokerRoomPanelCtrl.SliderLabel", "RaiseSlider" },
 		{ "PokerRoomPanelCtrl.RaisePlus", "RaiseSlider" }, { "PokerRoomPanelCtrl.RaiseMinus", "RaiseSlider" },
 		{ "ProfileWidgetCtrl.EditName", "BtnEditName" }, { "ProfileWidgetCtrl.EditAvatar", "PhotoEdit" },
+		{ "PromoWidgetCtrl.InputReferralCode", "Form" }, { "PromoWidgetCtrl.BtnSubmitCode", "Form" }, { "NotificationItemCtrl.BtnAction", "BtnActionLabel" },
 	};
 
 	/// <summary>The rows of the friends list share one class; each row template has only its own buttons.</summary>

@@ -62,7 +62,7 @@ function newUser(login) {
   const uid = 'u' + (++lastUid);
   const user = users[uid] = newUserRecord(uid, 'Player ' + lastUid);
   user.stats.c = START_CHIPS;
-  user.info.pcd = String(1000000 + lastUid);
+  user.info.pcd = String(100100100 + (lastUid - 1000) * 1001001); // groups of three digits, as the client shows them
   user.settings.stpn = '1';
   link(user, login);
   return user;

@@ -29,6 +29,13 @@ public class BootTests
 	public static GameRun ReturningPlayerInTheCity(string device, string server)
 	{
 		GameRun game = new GameRun(server, device);
+		CloseTheCitysWindows(game);
+		return game;
+	}
+
+	/// <summary>Waits for the city and closes the promotion and offer windows that open there.</summary>
+	public static void CloseTheCitysWindows(GameRun game)
+	{
 		game.WaitFor("\"Rookie Table\"");
 		game.Wait(2);
 		for (string screen = game.Screen; screen.Contains("DTCPokerPromoWindow(Clone)") || screen.Contains("DailyBonusWindow(Clone)"); screen = game.Screen)
@@ -36,7 +43,6 @@ public class BootTests
 			game.Do(screen.Contains("DTCPokerPromoWindow(Clone)") ? "click BtnLater" : "click DailyBonusWindow(Clone)/BtnClose");
 			game.Wait(1);
 		}
-		return game;
 	}
 
 	[Fact]

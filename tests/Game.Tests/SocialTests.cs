@@ -212,4 +212,110 @@ public class SocialTests
 		Assert.DoesNotContain("seek-two", game.Screen);
 		Assert.Empty(game.Errors);
 	}
+
+	/// <summary>The player's own referral code, as the RECOMMEND tab shows it, without its spaces.</summary>
+	private static string ReferralCode(GameRun game)
+	{
+		game.Do("click Friends");
+		Tab(game, "RECOMMEND");
+		return System.Text.RegularExpressions.Regex.Match(game.WaitFor("PromoCode  \""), "PromoCode  \"([0-9 ]+)\"").Groups[1].Value.Replace(" ", "");
+	}
+
+	[Fact]
+	public void AFriendsReferralCodeIsTakenOnceAndRewardsTheReferrer()
+	{
+		string code = ReferralCode(BootTests.NewPlayerInTheCity("referrer", Server.Address));
+		GameRun game = BootTests.NewPlayerInTheCity("referred", Server.Address);
+		string own = ReferralCode(game);
+		game.Do("click BtnSubmitCode");
+		game.WaitFor("\"You need to enter a promo code!\"");
+		game.Do("click MessageWindowButton(Clone)");
+		game.Do("type InputReferralCode " + own);
+		game.Do("click BtnSubmitCode");
+		game.WaitFor("\"You can't refer yourself\"");
+		game.Do("click MessageWindowButton(Clone)");
+		game.Do("type InputReferralCode " + code);
+		game.Do("click BtnSubmitCode");
+		string screen = game.WaitFor("ReferralCode  \"");
+		Assert.Contains("ReferralCode  \"" + System.Text.RegularExpressions.Regex.Replace(code, "(?<=.)(?=(...)+$)", " ") + "\"", screen);
+		Assert.DoesNotContain("BtnSubmitCode", screen);
+		Assert.Empty(game.Errors);
+		GameRun referrer = BootTests.ReturningPlayerInTheCity("referrer", Server.Address);
+		Assert.Contains("Value  \"$25,000\"", referrer.Screen);
+		referrer.Do("click Notifications");
+		referrer.WaitFor("\"You have recieved $5K for referring referred\"");
+	}
+
+	[Fact]
+	public void NotificationsTellOfWallPostsGiftsAndRequestsAndGoWhereTheySay()
+	{
+		TableSocialTests.Befriend("notice-friend", "notice-owner", Server);
+		GameRun friend = BootTests.ReturningPlayerInTheCity("notice-friend", Server.Address);
+		friend.Do("click Friends");
+		friend.WaitFor("FriendItem(Clone)");
+		friend.Do("click FriendItem(Clone)/BtnGift");
+		friend.WaitFor("\"Gift sent successfully!\"");
+		friend.Do("click FriendItem(Clone)/UserAvatar");
+		friend.WaitFor("TitleLabel  \"Profile\"");
+		friend.Do("type FeedPostWidget(Clone)/TxtMessage hello owner");
+		friend.Do("click BtnPostComment");
+		friend.WaitFor("Message  \"hello owner\"");
+		GameRun game = BootTests.ReturningPlayerInTheCity("notice-owner", Server.Address);
+		Assert.Contains("NotificationCount  \"3\"", game.Screen);
+		game.Do("click Notifications");
+		string screen = game.WaitFor("NotificationItem(Clone)#3");
+		foreach (string shown in new[] { "notice-friend posted a message on your wall.\"", "notice-friend has sent you a gift.\"", "notice-friend sent you a friend request.\"", "\"Goto Wall\"", "\"Goto Gifts\"", "\"Goto Friends\"" })
+			Assert.Contains(shown, screen);
+		game.Do("click " + game.Holder("\"notice-friend has sent you a gift.\"") + "/BtnActionLabel/BtnAction");
+		Assert.Contains("Name  \"notice-friend\"", game.WaitFor("GiftItem(Clone)"));
+		Assert.Empty(game.Errors);
+	}
+
+	[Fact]
+	public void TheDailyLeaderboardStepsBackSixDays()
+	{
+		GameRun game = TableTests.AtTheTable("daily-leader");
+		while (!game.WaitFor("ButtonList", " won $").Contains(" won $")) TableTests.Answer(game, "BtnCheck", "BtnCall");
+		game.Do("click BtnBack");
+		game.WaitFor("\"Are you sure you want to leave the room?\"");
+		game.Do("click MessageWindowButton(Clone)#2");
+		BootTests.CloseTheCitysWindows(game);
+		game.Do("click Leaderboard");
+		string screen = game.WaitFor("SlNo  \"Rank 1\"");
+		Assert.Contains("TitleLabel  \"DAILY LEADERBOARD\"", screen);
+		Assert.Contains("Day  \"" + System.DateTime.Now.ToString("dd MMM yyyy") + "\"", screen);
+		Assert.Contains("BtnNextDay  [button, disabled]", screen);
+		for (int day = 1; day <= 6; day++) game.Do("click BtnPreviousDay");
+		screen = game.WaitFor("Day  \"" + System.DateTime.Now.AddDays(-6).ToString("dd MMM yyyy") + "\"");
+		Assert.Contains("BtnPreviousDay  [button, disabled]", screen);
+		Assert.DoesNotContain("Rank 1", screen);
+		game.Do("click BtnNextDay");
+		Assert.Contains("BtnPreviousDay  [button]", game.WaitFor("Day  \"" + System.DateTime.Now.AddDays(-5).ToString("dd MMM yyyy") + "\""));
+		Assert.Empty(game.Errors);
+	}
+
+	[Fact]
+	public void HandsBringTheLevelUpAndTheFirstWinAchievementNotices()
+	{
+		GameRun game = TableTests.AtTheTable("notice-player");
+		bool level = false, achievement = false;
+		while (!level || !achievement)
+		{
+			string screen = achievement ? game.WaitFor("ButtonList", "LEVEL-2") : game.WaitFor("ButtonList", "LEVEL-2", "Achievement Unlocked");
+			if (screen.Contains("Achievement Unlocked"))
+			{
+				Assert.Contains("NotificationBar  \"Achievement Unlocked: First Win / Reward: 500 Chips\"", screen);
+				achievement = true;
+			}
+			if (screen.Contains("LEVEL-2"))
+			{
+				Assert.Contains("Message  \"You reached LEVEL-2. Received 2000 chips FREE as reward!\"", screen);
+				game.Do("click MessageWindowButton(Clone)");
+				level = true;
+			}
+			else if (screen.Contains("ButtonList")) TableTests.Answer(game, "BtnCheck", "BtnCall");
+		}
+		game.WaitFor("Level  \"2\"");
+		Assert.Empty(game.Errors);
+	}
 }

@@ -111,6 +111,11 @@ public class TableSocialTests
 		Assert.Contains("NotificationCount  \"", invited.Screen);
 		invited.Do("click Notifications");
 		invited.WaitFor("\"inviter-a has invited you to play with him in Rookie Table\"");
+		invited.Do("click " + invited.Holder("\"inviter-a has invited you to play with him in Rookie Table\"") + "/BtnActionLabel/BtnAction");
+		string screen = invited.WaitFor("Name  \"invite\"");
+		Assert.Contains("DealerMessage  \"Welcome to / Rookie Table\"", screen);
+		Assert.Contains("BtnRejoin  [button]", screen);
+		Assert.Empty(invited.Errors);
 	}
 
 	[Fact]
