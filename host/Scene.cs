@@ -76,7 +76,7 @@ public static class Scene
 		{ "SeatItemCtrl.BtnProfile", "PopUp" }, { "SeatItemCtrl.BtnMessage", "PopUp" }, { "PokerRoomPanelCtrl.PotSize", "ChipsPanel" },
 		{ "PokerRoomPanelCtrl.Chip", "ChipsPanel" }, { "PokerRoomPanelCtrl.SliderLabel", "RaiseSlider" },
 		{ "PokerRoomPanelCtrl.RaisePlus", "RaiseSlider" }, { "PokerRoomPanelCtrl.RaiseMinus", "RaiseSlider" },
-		{ "ProfileWidgetCtrl.EditName", "BtnEditName" }, { "ProfileWidgetCtrl.EditAvatar", "PhotoEdit" },
+		{ "ProfileWidgetCtrl.EditName", "BtnEditName" },
 		{ "PromoWidgetCtrl.InputReferralCode", "Form" }, { "PromoWidgetCtrl.BtnSubmitCode", "Form" }, { "NotificationItemCtrl.BtnAction", "BtnActionLabel" },
 	};
 
@@ -285,7 +285,7 @@ public static class Scene
 			if (method.GetParameters().Length > 0 || method.ReturnType != typeof(void) || method.DeclaringType.Assembly != game
 				|| !(name.StartsWith("onClick") || name.StartsWith("onShow") || name == "closeAvatarWindow")
 				|| notButtons.Contains(name) || notButtons.Contains(type.Name + "." + name) || only != null && !only.Contains(name)) continue;
-			string target = name == "onClickCasino" ? "Thumb" : name.StartsWith("onShow") ? name.Substring(6) : name.StartsWith("onClick") ? name.Substring(7) : name;
+			string target = name == "onClickCasino" ? "Thumb" : name == "onClickEditAvatar" ? "PhotoFrame" : name.StartsWith("onShow") ? name.Substring(6) : name.StartsWith("onClick") ? name.Substring(7) : name;
 			GameObject go = component.gameObject;
 			if (name == "onClickCheckBox")
 			{

@@ -188,12 +188,11 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 					item.gameObject.SetActive(false);
 					Reposition();
 				}
+				// The friend lists are requested again once the accept request has finished.
+				getFriends();
 			},
 			new Hashtable()
 		);
-		// The friend lists are requested again right away, without waiting for the accept request
-		// to finish.
-		getFriends();
 	}
 
 	virtual public void onClickBtnReject(FriendsItemCtrl item) {
@@ -208,10 +207,10 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 					item.gameObject.SetActive(false);
 					Reposition();
 				}
+				getFriends();
 			},
 			new Hashtable()
 		);
-		getFriends();
 	}
 
 	virtual public void onClickBtnOpen(FriendsItemCtrl item) {

@@ -57,6 +57,7 @@ public class SocialTests
 		Assert.Contains("BtnAddFriendLabel  \"Already Friends\"", screen);
 		Assert.Contains("BtnAddFriend  [button, disabled]", screen);
 		Assert.DoesNotContain("EditName", screen);
+		Assert.Contains("PhotoFrame  [button, disabled]", screen);
 		Assert.Empty(game.Errors);
 	}
 
@@ -88,8 +89,8 @@ public class SocialTests
 	{
 		GameRun game = BootTests.NewPlayerInTheCity("avatar-changer", Server.Address);
 		game.Do("click UserAvatar");
-		game.WaitFor("EditAvatar  [button]");
-		game.Do("click EditAvatar");
+		game.WaitFor("PhotoFrame  [button]");
+		game.Do("click PhotoFrame");
 		game.WaitFor("Gravatar  [input \"\"]");
 		game.Do("click BtnConfirm");
 		game.WaitFor("\"Enter the E-mail\"");
@@ -97,7 +98,7 @@ public class SocialTests
 		game.Do("type Gravatar me@example.com");
 		game.Do("click BtnConfirm");
 		game.WaitFor("Photo  [image 2e0d5407ce8609047b8255c50405d7b1]");
-		game.Do("click EditAvatar");
+		game.Do("click PhotoFrame");
 		game.WaitFor("AvatarWindow(Clone)");
 		game.Do("click AvatarItem(Clone)#4/AvatarItem");
 		game.WaitFor("Photo  [image avatar_3]");
@@ -133,20 +134,24 @@ public class SocialTests
 	public void FriendRequestsAreAcceptedOrRejectedAndFriendsRemoved()
 	{
 		TableSocialTests.Befriend("friend-keeper", "friend-one", Server);
-		BootTests.NewPlayerInTheCity("friend-two", Server.Address);
-		GameRun asker = BootTests.ReturningPlayerInTheCity("friend-two", Server.Address);
-		VisitProfile(asker, "friend-keeper");
-		asker.Do("click BtnAddFriend");
-		asker.WaitFor("to be your friend");
+		foreach (string asking in new[] { "friend-two", "friend-three" })
+		{
+			GameRun asker = BootTests.NewPlayerInTheCity(asking, Server.Address);
+			VisitProfile(asker, "friend-keeper");
+			asker.Do("click BtnAddFriend");
+			asker.WaitFor("to be your friend");
+		}
 		GameRun game = BootTests.ReturningPlayerInTheCity("friend-keeper", Server.Address);
 		game.Do("click Friends");
-		string screen = game.WaitFor("InviteItem(Clone)");
-		Assert.Contains("Name  \"friend-two\"", screen);
-		Assert.Contains("Name  \"friend-one\"", screen);
-		game.Do("click BtnReject");
+		Assert.Contains("Name  \"friend-one\"", game.WaitFor("InviteItem(Clone)#2"));
+		game.Do("click " + game.Holder("Name  \"friend-two\"") + "/BtnAccept");
+		game.WaitFor("\"You are now friends with friend-two\"");
+		game.Wait(1);
+		Assert.StartsWith("FriendItem(Clone)", game.Holder("Name  \"friend-two\""));
+		game.Do("click " + game.Holder("Name  \"friend-three\"") + "/BtnReject");
 		game.Wait(1);
 		Assert.DoesNotContain("InviteItem(Clone)", game.Screen);
-		game.Do("click FriendItem(Clone)/BtnDelete");
+		game.Do("click " + game.Holder("Name  \"friend-one\"") + "/BtnDelete");
 		game.WaitFor("\"You are no more friends with friend-one\"");
 		Assert.DoesNotContain("Name  \"friend-one\"", game.Screen);
 		Assert.Empty(game.Errors);
