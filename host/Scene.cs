@@ -69,7 +69,7 @@ public static class Scene
 		"PokerRoomPanelCtrl.onClickBtnRaise", "PokerRoomPanelCtrl.onClickBtnFold", "PokerRoomPanelCtrl.onClickBtnAllIn",
 	};
 
-	/// <summary>Objects that lie inside another field's object, so they hide with it.</summary>
+	/// <summary>Objects that lie inside another field's object, so they hide with it, or inside a row of their own.</summary>
 	private static readonly Dictionary<string, string> inside = new Dictionary<string, string> {
 		{ "BusyLoaderCtrl.Msg", "Container" }, { "AvatarWindowCtrl.Gravatar", "GravatarOption" }, { "AvatarWindowCtrl.BtnConfirm", "GravatarOption" },
 		{ "SeatItemCtrl.ChipThumb", "Chips" }, { "SeatItemCtrl.ChipCash", "Chips" }, { "SeatItemCtrl.BtnGift", "PopUp" },
@@ -78,6 +78,8 @@ public static class Scene
 		{ "PokerRoomPanelCtrl.RaisePlus", "RaiseSlider" }, { "PokerRoomPanelCtrl.RaiseMinus", "RaiseSlider" },
 		{ "ProfileWidgetCtrl.EditName", "BtnEditName" },
 		{ "PromoWidgetCtrl.InputReferralCode", "Form" }, { "PromoWidgetCtrl.BtnSubmitCode", "Form" }, { "NotificationItemCtrl.BtnAction", "BtnActionLabel" },
+		{ "SettingsWidgetCtrl.BtnSound", "Sound" }, { "SettingsWidgetCtrl.BtnMusic", "Music" }, { "SettingsWidgetCtrl.BtnVibrate", "Vibrate" },
+		{ "SettingsWidgetCtrl.BtnPushNotify", "PushNotify" },
 	};
 
 	/// <summary>The rows of the friends list share one class; each row template has only its own buttons.</summary>
@@ -119,6 +121,7 @@ public static class Scene
 			Root("Main", typeof(Main)),
 		};
 		Main main = roots[4].GetComponent<Main>();
+		roots[3].GetComponent<CommBridge>().FBRoot.AddComponent(typeof(Facebook.FacebookSignIn));
 		main.atlasManager.AtlasMaterial = new Material();
 		foreach (GameObject root in roots) root.SetActive(true);
 		__Config.api_path = Server + "/api";
@@ -148,7 +151,12 @@ public static class Scene
 			Route(component);
 			foreach (KeyValuePair<string, string> place in inside)
 				if (place.Key.StartsWith(type.Name + "."))
-					go.transform.Find(place.Key.Substring(type.Name.Length + 1)).parent = go.transform.Find(place.Value);
+				{
+					Transform holder = go.transform.Find(place.Value) ?? Child(go, place.Value, null, "").transform;
+					go.transform.Find(place.Key.Substring(type.Name.Length + 1)).parent = holder;
+					// Each switch of the settings has its icon beside it.
+					if (type == typeof(SettingsWidgetCtrl)) Child(holder.gameObject, "Icon", typeof(UISprite), "");
+				}
 		}
 		return component;
 	}
@@ -229,7 +237,6 @@ public static class Scene
 		}
 		if (key == "ProfileWidgetCtrl.BestHandPanel") Cards(Child(child, "Cards", null, ""));
 		if (key == "PokerHandItemCtrl.Cards") Cards(child);
-		if (key.StartsWith("SettingsWidgetCtrl.Btn") && parent.transform.Find("Icon") == null) Child(parent, "Icon", typeof(UISprite), "");
 		return child;
 	}
 
@@ -285,7 +292,7 @@ public static class Scene
 			if (method.GetParameters().Length > 0 || method.ReturnType != typeof(void) || method.DeclaringType.Assembly != game
 				|| !(name.StartsWith("onClick") || name.StartsWith("onShow") || name == "closeAvatarWindow")
 				|| notButtons.Contains(name) || notButtons.Contains(type.Name + "." + name) || only != null && !only.Contains(name)) continue;
-			string target = name == "onClickCasino" ? "Thumb" : name == "onClickEditAvatar" ? "PhotoFrame" : name.StartsWith("onShow") ? name.Substring(6) : name.StartsWith("onClick") ? name.Substring(7) : name;
+			string target = name == "onClickCasino" ? "Thumb" : name == "onClickEditAvatar" ? "PhotoFrame" : name == "onClickButton" ? "" : name.StartsWith("onShow") ? name.Substring(6) : name.StartsWith("onClick") ? name.Substring(7) : name;
 			GameObject go = component.gameObject;
 			if (name == "onClickCheckBox")
 			{

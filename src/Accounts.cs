@@ -101,7 +101,7 @@ public static class Accounts {
 		
 		Hashtable options = new Hash();
 		options.Add("msg", "Are you sure you want unlink this account?");
-		options.Add("buttons", "Cancel, Yes. Continue");
+		options.Add("buttons", "Cancel | Yes. Continue");
 		options.Add("hide_close", true);
 		options.Add("callback", new CallableAction<int>(delegate(int btn_index) {
 			

@@ -64,5 +64,6 @@ public class AccountsWidgetItemCtrl : ScrollWidgetCtrl
 
 	public virtual void onClickBtnRemove()
 	{
+		Accounts.unlinkAccount(_data["key"] as string, new CallableAction<bool>(delegate(bool removed) {}));
 	}
 }

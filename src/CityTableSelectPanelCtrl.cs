@@ -250,7 +250,7 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 													{
 														string content = __Config.DEV_EMAIL;
 														content = "mailto:" + content;
-														content += "?subject=dtcasino%20#" + Main.instance.user.user_id + "%20suggestion";
+														content += "?subject=dtcasino%20%23" + Main.instance.user.user_id + "%20suggestion";
 														Application.OpenURL(content);
 													}	
 												})

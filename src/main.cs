@@ -208,7 +208,7 @@ public class Main : MonoBehaviour
 			{"callback", new CallableAction<int>((int btn_index) => {
 						if(btn_index == 0) Application.Quit();
 						else if(btn_index == 1) {
-							string url = "mailto:" + __Config.DEV_EMAIL + "?subject=dtcasino%20#" + instance.user.user_id + "%20suspended";
+							string url = "mailto:" + __Config.DEV_EMAIL + "?subject=dtcasino%20%23" + instance.user.user_id + "%20suspended";
           					Application.OpenURL(url);
 						}
 						showBlockedMessage();

@@ -2,8 +2,8 @@
 // serves the bootloader, the media (bootstrap file, catalogue, blank placeholder images and sounds),
 // the HTTP API (POST /api/<area>/<action>) and socket.io for the poker rooms; players are kept in memory.
 // Settings: PORT (3010), MIN_VERSION_CODE (19), BLOCKED_LOGINS (comma-separated login ids, e.g. device ids,
-// whose players are suspended), START_CHIPS (20000), and for the poker rooms NPC_DELAY, NEXT_HAND_DELAY (ms),
-// SOCKET_CLOSE_AFTER (s) and SEED (deals the same cards every run).
+// whose players are suspended), START_CHIPS (20000), JOINED_AGO (0: seconds since a new player joined), and
+// for the poker rooms NPC_DELAY, NEXT_HAND_DELAY (ms), SOCKET_CLOSE_AFTER (s) and SEED (the same deals every run).
 // Poker is a plain hand script, not the game's rules: the other seats are NPCs of the catalogue, and the
 // winner is the player with the highest cards.
 'use strict';
@@ -22,6 +22,7 @@ const NPC_DELAY = Number(process.env.NPC_DELAY || 1500);           // ms an NPC 
 const NEXT_HAND_DELAY = Number(process.env.NEXT_HAND_DELAY || 8000); // ms from the end of a hand to the next
 const SOCKET_CLOSE_AFTER = Number(process.env.SOCKET_CLOSE_AFTER || 0); // s after which the server closes a room link (0: never)
 const START_CHIPS = Number(process.env.START_CHIPS || 20000);        // chips of a new player
+const JOINED_AGO = Number(process.env.JOINED_AGO || 0);               // s since a new player joined (hourly bonus, rate prompt)
 let seed = Number(process.env.SEED || 0);                             // with a seed, the same deals every run
 const random = () => {
   if (!seed) return Math.random();
@@ -62,6 +63,8 @@ function newUser(login) {
   const uid = 'u' + (++lastUid);
   const user = users[uid] = newUserRecord(uid, 'Player ' + lastUid);
   user.stats.c = START_CHIPS;
+  user.primary = login;
+  user.info.tj = user.info.rtt = now() - JOINED_AGO;
   user.info.pcd = String(100100100 + (lastUid - 1000) * 1001001); // groups of three digits, as the client shows them
   user.settings.stpn = '1';
   link(user, login);
@@ -749,6 +752,60 @@ Object.assign(api, {
   },
 
   'stats/update_appstats': () => ({ status: 's' }),
+});
+
+// ---- chips, offers, settings, linked logins ----
+Object.assign(api, {
+  // The store's receipt names the chip pack; a pack is credited as the catalogue gives it (the receipt is not verified).
+  'purchase/buy': (p, user) => {
+    let receipt;
+    try { receipt = JSON.parse(p.sd || ''); } catch (e) { return { status: 'f', err: 'sd' }; }
+    const pack = groups.INAPP_PURCHASES.items.find((i) => i.C.prid === receipt.productId);
+    if (!pack) return { status: 'f', err: 'prid' };
+    user.stats.c += Number(pack.OB.dbup.c);
+    return { status: 's', _ls: { c: user.stats.c } };
+  },
+
+  // Repeating offers wait their interval (rgi) from the last claim; the others are claimed once.
+  'offers/claim': (p, user) => {
+    const offer = items[p.ofid];
+    if (!offer || !groups.OFFERS.items.concat(groups.FEEDBACK_REWARDS.items).includes(offer)) return { status: 'f', err: 'inr' };
+    const last = user.offers[offer.item_id];
+    if (offer.C.rgi ? now() < (last || 0) + Number(offer.C.rgi) : last !== undefined) return { status: 'f', err: 'clm' };
+    if (offer.C.vt && now() > Number(offer.C.vt)) return { status: 'f', err: 'exp' };
+    const chips = Number(offer.OC.dbup.c) * (offer.name === 'HOURLY_BONUS' ? user.stats.l : 1);
+    user.stats.c += chips;
+    user.offers[offer.item_id] = offer.C.rgi ? now() : 1;
+    return { status: 's', _ofcl: { dbup: { c: chips } }, _lof: { [offer.item_id]: user.offers[offer.item_id] }, _ls: { c: user.stats.c } };
+  },
+
+  'settings/set': (p, user) => {
+    user.settings[p.k] = p.v;
+    return { status: 's' };
+  },
+
+  'user/rate_game': (p, user) => {
+    user.info.rtt = now();
+    return { status: 's', _lui: { rtt: user.info.rtt } };
+  },
+
+  'accounts/link': (p, user) => {
+    const login = loginOf(p.otherUIDKey);
+    const owner = users[logins[login]];
+    if (owner && owner !== user) return { status: 'f', err: 'exists', oauid: owner.uid, _lsui: lsui([owner.uid]) };
+    if (!owner) link(user, login);
+    return { status: 's', _lacct: user.accounts };
+  },
+
+  // The login the player was made with (the primary one) can't be removed.
+  'accounts/unlink': (p, user) => {
+    const login = loginOf(p.otherUIDKey);
+    if (!user.accounts[login]) return { status: 'f', err: 'nol' };
+    if (login === user.primary) return { status: 'f', err: 'isp' };
+    delete user.accounts[login];
+    delete logins[login];
+    return { status: 's', _lacct: user.accounts };
+  },
 });
 
 // Endpoints answered before the caller has a token.

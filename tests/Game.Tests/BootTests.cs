@@ -15,7 +15,7 @@ public class BootTests
 		game.Do("click BtnSave");
 		game.WaitFor("DTCPokerPromoWindow(Clone)");
 		game.Do("click BtnLater");
-		for (int offer = 0; offer < 2; offer++)
+		for (int offer = 0; offer < 3; offer++)
 		{
 			game.WaitFor("DailyBonusWindow(Clone)");
 			game.Do("click DailyBonusWindow(Clone)/BtnClose");
@@ -125,7 +125,7 @@ public class BootTests
 			GameRun game = new GameRun(server.Address, "boot-blocked");
 			game.WaitFor("This account has been permanently suspended");
 			game.Do("click MessageWindowButton(Clone)#2");
-			Assert.Contains("OpenURL mailto:dev@gameserver.example?subject=dtcasino%20#u", string.Join("\n", game.Reports));
+			Assert.Contains("OpenURL mailto:dev@gameserver.example?subject=dtcasino%20%23u", string.Join("\n", game.Reports));
 			game.Wait(1);
 			Assert.Contains("This account has been permanently suspended", game.Screen);
 			game.Do("click MessageWindowButton(Clone)#1");

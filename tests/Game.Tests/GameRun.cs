@@ -81,6 +81,12 @@ public sealed class GameRun
 		get { return (List<string>) Field("Reports"); }
 	}
 
+	/// <summary>Makes the billing stand-in of this run answer purchases paid.</summary>
+	public void AnswerPaid()
+	{
+		player.Assembly.GetType("Soomla.Store.StoreInventory").GetMethod("AnswerPaidForTest").Invoke(null, new object[] { true });
+	}
+
 	public bool QuitRequested
 	{
 		get { return (bool) Field("QuitRequested"); }

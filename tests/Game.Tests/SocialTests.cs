@@ -10,7 +10,7 @@ public class SocialTests
 	}
 
 	/// <summary>Opens a tab of the window shown, by its caption.</summary>
-	private static void Tab(GameRun game, string caption)
+	internal static void Tab(GameRun game, string caption)
 	{
 		game.WaitFor("\"" + caption + "\"");
 		game.Do("click " + game.Holder("\"" + caption + "\"") + "/Tab");
@@ -315,8 +315,8 @@ public class SocialTests
 			if (screen.Contains("LEVEL-2"))
 			{
 				Assert.Contains("Message  \"You reached LEVEL-2. Received 2000 chips FREE as reward!\"", screen);
-				game.Do("click MessageWindowButton(Clone)");
 				level = true;
+				game.Wait(1);
 			}
 			else if (screen.Contains("ButtonList")) TableTests.Answer(game, "BtnCheck", "BtnCall");
 		}

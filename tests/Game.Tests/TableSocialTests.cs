@@ -14,7 +14,8 @@ public class TableSocialTests
 		game.WaitFor("TableCard3");
 		int mark = server.Log.Count;
 		game.Do("click BtnChat");
-		string screen = game.WaitFor("\"Starting new hand\"");
+		game.WaitFor("\"Starting new hand\"");
+		string screen = game.WaitFor("Cards  \"");
 		Assert.Matches("Cards  \"[2-9TJQKA][shdc] [2-9TJQKA][shdc] [2-9TJQKA][shdc]\"", screen);
 		game.Do("click BtnSendMessage");
 		Assert.DoesNotContain("POST /api/rooms/send_message", server.Log.Skip(mark));
