@@ -19,7 +19,7 @@ public class HudTests
 	}
 
 	/// <summary>Opens the options and adds a login through the login window's button.</summary>
-	private static void AddLogin(GameRun game, string button, string via)
+	internal static void AddLogin(GameRun game, string button, string via)
 	{
 		if (!game.Screen.Contains("BtnAddLogin")) game.Do("click Settings");
 		game.WaitFor("BtnAddLogin");

@@ -85,7 +85,7 @@ public class SocialTests
 	}
 
 	[Fact]
-	public void AnAvatarIsChangedToAnEmailPictureOrAPreset()
+	public void AnAvatarIsChangedToAnEmailPictureAPresetOrTheFacebookPhoto()
 	{
 		GameRun game = BootTests.NewPlayerInTheCity("avatar-changer", Server.Address);
 		game.Do("click UserAvatar");
@@ -102,6 +102,15 @@ public class SocialTests
 		game.WaitFor("AvatarWindow(Clone)");
 		game.Do("click AvatarItem(Clone)#4/AvatarItem");
 		game.WaitFor("Photo  [image avatar_3]");
+		game.Do("click ScrollWindow(Clone)/BtnClose");
+		System.Environment.SetEnvironmentVariable("GAME_FACEBOOK_ID", "fb-of-avatar-changer");
+		HudTests.AddLogin(game, "FbLogin", "Facebook");
+		game.Do("click ScrollWindowFSWT(Clone)/BtnClose");
+		game.Do("click UserAvatar");
+		game.Do("click PhotoFrame");
+		game.Do("click BtnFacebook");
+		game.WaitFor("Photo  [image picture]");
+		Assert.Contains("GET /media/facebook/fb-of-avatar-changer/picture", Server.Log);
 		Assert.Empty(game.Errors);
 	}
 
