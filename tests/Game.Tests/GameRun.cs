@@ -111,6 +111,19 @@ public sealed class GameRun
 		return screen;
 	}
 
+	/// <summary>Runs frames until the screen no longer shows the text, for at most 20 s of real time.</summary>
+	public string WaitGone(string text)
+	{
+		DateTime end = DateTime.Now.AddSeconds(20);
+		string screen;
+		while ((screen = Screen).Contains(text))
+		{
+			Assert.True(DateTime.Now < end, "the screen still showed " + text + ":\n" + screen);
+			Frame();
+		}
+		return screen;
+	}
+
 	private void Frame()
 	{
 		Call("Frame", 0.1f);

@@ -134,8 +134,7 @@ public class SocialTests
 		owner.WaitFor("BlockedUserItem(Clone)");
 		Assert.Contains("Name  \"wall-poster\"", owner.Screen);
 		owner.Do("click BtnUnblock");
-		owner.Wait(1);
-		Assert.DoesNotContain("BlockedUserItem(Clone)", owner.Screen);
+		owner.WaitGone("BlockedUserItem(Clone)");
 		Assert.Empty(owner.Errors);
 	}
 
@@ -152,14 +151,14 @@ public class SocialTests
 		}
 		GameRun game = BootTests.ReturningPlayerInTheCity("friend-keeper", Server.Address);
 		game.Do("click Friends");
-		Assert.Contains("Name  \"friend-one\"", game.WaitFor("InviteItem(Clone)#2"));
+		game.WaitFor("InviteItem(Clone)#2");
+		game.WaitFor("Name  \"friend-one\"");
 		game.Do("click " + game.Holder("Name  \"friend-two\"") + "/BtnAccept");
 		game.WaitFor("\"You are now friends with friend-two\"");
-		game.Wait(1);
+		game.WaitFor("FriendItem(Clone)#2");
 		Assert.StartsWith("FriendItem(Clone)", game.Holder("Name  \"friend-two\""));
 		game.Do("click " + game.Holder("Name  \"friend-three\"") + "/BtnReject");
-		game.Wait(1);
-		Assert.DoesNotContain("InviteItem(Clone)", game.Screen);
+		game.WaitGone("InviteItem(Clone)");
 		game.Do("click " + game.Holder("Name  \"friend-one\"") + "/BtnDelete");
 		game.WaitFor("\"You are no more friends with friend-one\"");
 		Assert.DoesNotContain("Name  \"friend-one\"", game.Screen);
@@ -195,8 +194,7 @@ public class SocialTests
 		Tab(game, "GIFT");
 		game.WaitFor("BtnSendAccept  [button]");
 		game.Do("click BtnSendAccept");
-		game.Wait(1);
-		Assert.Contains("BtnSendAccept  [button, disabled]", game.Screen);
+		game.WaitFor("BtnSendAccept  [button, disabled]");
 		GameRun taker = BootTests.ReturningPlayerInTheCity("all-taker", Server.Address);
 		taker.Do("click Friends");
 		Tab(taker, "GIFT");
@@ -222,8 +220,7 @@ public class SocialTests
 		game.Do("type InputName seek-three");
 		game.Do("click BtnSearch");
 		game.WaitFor("Name  \"seek-three\"");
-		game.Wait(1);
-		Assert.DoesNotContain("seek-two", game.Screen);
+		game.WaitGone("seek-two");
 		Assert.Empty(game.Errors);
 	}
 

@@ -22,7 +22,7 @@ public class TableSocialTests
 		game.Do("type TxtMessage hello table");
 		game.Do("click BtnSendMessage");
 		game.WaitFor("Message  \"hello table\"");
-		Assert.DoesNotContain("PlayerChatPanel(Clone)", game.Screen);
+		game.WaitGone("PlayerChatPanel(Clone)");
 		Assert.Equal(2, server.Log.Skip(mark).Count(l => l == "POST /api/stats/update_appstats"));
 		game.Do("click BtnChat");
 		Assert.Contains("Name  \"chat-player\"\n            Message  \"hello table\"", game.WaitFor("Name  \"chat-player\""));
@@ -67,8 +67,7 @@ public class TableSocialTests
 			Assert.Contains("BtnSend  [button]", game.Screen);
 			game.Do("click BtnSend");
 			Assert.Contains("Thumb  [image gift_drink]", game.WaitFor("GiftBox(Clone)"));
-			game.Wait(1);
-			Assert.DoesNotContain("GiftWindow(Clone)", game.Screen);
+			game.WaitGone("GiftWindow(Clone)");
 			Assert.Empty(game.Errors);
 		}
 	}
