@@ -436,7 +436,8 @@ Object.assign(api, {
       } else {
         sit(room, user, buyin);
       }
-      wake(room);
+      // A new player's hand starts once the game has linked to the room (socket join).
+      if ([...room.sockets].some((socket) => socket.uid === user.uid)) wake(room);
     }
     return { status: 's', rmid: room.id, host: host(), _rooms: [roomRecord(room, user.uid)], _ls: { c: user.stats.c } };
   },
@@ -486,7 +487,14 @@ function socketLink(socket) {
     if (socket.room) socket.room.sockets.delete(socket);
   });
   socket.on('disconnect', () => {
-    if (socket.room) socket.room.sockets.delete(socket);
+    const room = socket.room;
+    if (!room) return;
+    room.sockets.delete(socket);
+    // A player whose game closed during their turn checks or folds at once, as one with no link does.
+    const sid = seatOf(room, socket.uid);
+    if (sid && room.game.turn === sid && ![...room.sockets].some((other) => other.uid === socket.uid)) {
+      later(room, NPC_DELAY, () => move(room, sid, highestBet(room) === room.game.bets[sid] ? 'ch' : 'fld'));
+    }
   });
   if (SOCKET_CLOSE_AFTER > 0) {
     setTimeout(() => {
