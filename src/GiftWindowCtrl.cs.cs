@@ -82,8 +82,9 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 		}
 
 		long chips = (Main.instance.user).stats("c");
-		// The cost is stored negated, so a "C.v" of -50 becomes a cost of 50.
-		int cost = UnityBuiltins.parseInt((item["C"] as Hashtable)["v"] as string) * -1;
+		// The cost is stored negated and multiplied by the table's "C.gm", as the gift items show it:
+		// a "C.v" of -50 at a "C.gm" of 10 costs 500.
+		int cost = UnityBuiltins.parseInt((item["C"] as Hashtable)["v"] as string) * -1 * Util.getInt(Items.getItem(table_id), "C.gm", 1);
 		// Counts table recipients other than the player; with 5 users at a cost of 50, the table
 		// send needs 200 chips.
 		int users = PokerRoomPanelCtrl.instance._room.getUsers().length - 1;

@@ -174,7 +174,7 @@ function newRoom(tbid) {
   };
   for (let i = 0; i < Number(table.C.mpc); i++) room.seats['s' + i] = null;
   // The NPCs of the catalogue take every other seat, up to three of them.
-  groups.NPCS.items.slice(0, Math.min(3, Number(table.C.mpc) - 1)).forEach((npc, n) => {
+  groups.NPCS.items.slice(0, Math.min(3, Math.floor(Number(table.C.mpc) / 2))).forEach((npc, n) => {
     room.seats['s' + (2 * n + 1)] = { u: 'npc:' + npc.item_id, c: Number(table.C.mnbi) * 5 };
   });
   rooms[room.id] = room;

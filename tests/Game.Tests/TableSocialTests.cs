@@ -47,7 +47,7 @@ public class TableSocialTests
 	[Fact]
 	public void AGiftIsSentToAnotherPlayerWhenTheChipsCoverIt()
 	{
-		using (ServerRun server = new ServerRun("NPC_DELAY=50", "START_CHIPS=1100"))
+		using (ServerRun server = new ServerRun("NPC_DELAY=50", "START_CHIPS=1300"))
 		{
 			SeatedWithMinimum("giftee-b", server);
 			GameRun game = SeatedWithMinimum("giver-a", server);
@@ -56,14 +56,14 @@ public class TableSocialTests
 			game.Do("click " + seat + "/UserAvatar");
 			game.Do("click " + seat + "/PopUp/BtnGift");
 			string screen = game.WaitFor("GiftWindow(Clone)");
-			Assert.Contains("Value  \"$50\"", screen);
-			Assert.Contains("Value  \"$200\"", screen);
+			Assert.Contains("Value  \"$100\"", screen);
+			Assert.Contains("Value  \"$400\"", screen);
 			game.Do("click BtnSend");
 			game.WaitFor("\"Select Gift\"");
 			game.Do("click MessageWindow(Clone)/BtnClose");
-			game.Do("click " + game.Holder("Value  \"$200\""));
+			game.Do("click " + game.Holder("Value  \"$400\""));
 			Assert.Contains("BtnSend  [button, disabled]", game.Screen);
-			game.Do("click " + game.Holder("Value  \"$50\""));
+			game.Do("click " + game.Holder("Value  \"$100\""));
 			Assert.Contains("BtnSend  [button]", game.Screen);
 			game.Do("click BtnSend");
 			Assert.Contains("Thumb  [image gift_drink]", game.WaitFor("GiftBox(Clone)"));
