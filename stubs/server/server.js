@@ -859,7 +859,8 @@ const server = http.createServer((req, res) => {
   req.on('end', () => {
     if (!url.pathname.startsWith('/api/')) console.log(req.method + ' ' + url.pathname);
     if (url.pathname === '/boot/bootloader.json') {
-      return send(res, 200, 'application/json', JSON.stringify({ bootstrap_file: 'standin/bootstrap.json' }));
+      // The name changes with the minimum version, so a game that holds the older file downloads it again.
+      return send(res, 200, 'application/json', JSON.stringify({ bootstrap_file: 'standin/bootstrap.json?v=' + MIN_VERSION_CODE }));
     }
     if (url.pathname.startsWith('/media/')) {
       const found = media(decodeURIComponent(url.pathname.slice(7)));
