@@ -368,7 +368,7 @@ function endRound(room) {
   for (let n = 0; n < deal; n++) game.tblcrds.push(game.deck.pop());
   for (const sid of canAct(room)) game.p[sid] = { s: '' };
   broadcast(room, (uid) => ({ a: 'nr', data: roomData(room, uid), tblcrds: game.tblcrds, ps: game.ps, stg: ['', 'Flop', 'Turn', 'River'][game.stage] }));
-  addGameAction(room, { a: 'tc', c: game.tblcrds });
+  addGameAction(room, { a: 'tc', c: game.tblcrds.slice() });
   game.turn = game.order[game.order.length - 1];
   later(room, Math.min(800, 2 * NPC_DELAY), () => nextTurn(room));
 }
