@@ -218,7 +218,7 @@ public class HudTests
 	public void TheRatePromptComesAfterAMonthAndPlayAndAsksForSuggestions()
 	{
 		GameRun game = TableTests.AtTheTable("rate-player", Aged);
-		while (!game.WaitFor("ButtonList", " won $").Contains(" won $")) TableTests.Answer(game, "BtnCheck", "BtnCall");
+		TableTests.PlayToTheWinner(game);
 		game.WaitFor("XPUpdate(Clone)");
 		game.Do("click BtnBack");
 		game.WaitFor("\"Are you sure you want to leave the room?\"");

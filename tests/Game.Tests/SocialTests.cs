@@ -286,7 +286,7 @@ public class SocialTests
 	public void TheDailyLeaderboardStepsBackSixDays()
 	{
 		GameRun game = TableTests.AtTheTable("daily-leader");
-		while (!game.WaitFor("ButtonList", " won $").Contains(" won $")) TableTests.Answer(game, "BtnCheck", "BtnCall");
+		TableTests.PlayToTheWinner(game);
 		game.Do("click BtnBack");
 		game.WaitFor("\"Are you sure you want to leave the room?\"");
 		game.Do("click MessageWindowButton(Clone)#2");

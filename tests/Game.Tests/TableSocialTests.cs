@@ -32,25 +32,13 @@ public class TableSocialTests
 		Assert.Empty(game.Errors);
 	}
 
-	/// <summary>A new player seated at the Rookie Table with the minimum buy-in.</summary>
-	private static GameRun SeatedWithMinimum(string device, ServerRun server)
-	{
-		GameRun game = BootTests.NewPlayerInTheCity(device, server.Address);
-		game.Do("click " + game.Holder("\"Rookie Table\"") + "/Thumb");
-		game.WaitFor("BuyInWindow(Clone)");
-		game.Do("slide BuyInSlider 0");
-		game.Do("click BtnBuyIn");
-		game.WaitFor("Name  \"" + device.Substring(0, 6) + "\"");
-		return game;
-	}
-
 	[Fact]
 	public void AGiftIsSentToAnotherPlayerWhenTheChipsCoverIt()
 	{
 		using (ServerRun server = new ServerRun("NPC_DELAY=50", "START_CHIPS=1300"))
 		{
-			SeatedWithMinimum("giftee-b", server);
-			GameRun game = SeatedWithMinimum("giver-a", server);
+			TableTests.AtTheTable("giftee-b", server, true);
+			GameRun game = TableTests.AtTheTable("giver-a", server, true);
 			game.WaitFor("Name  \"giftee\"");
 			string seat = game.Holder("Name  \"giftee\"");
 			game.Do("click " + seat + "/UserAvatar");
@@ -122,7 +110,7 @@ public class TableSocialTests
 	public void TheTablesLeaderboardRanksTheDaysWinners()
 	{
 		GameRun game = TableTests.AtTheTable("board-player");
-		while (!game.WaitFor("ButtonList", " won $").Contains(" won $")) TableTests.Answer(game, "BtnCheck", "BtnCall");
+		TableTests.PlayToTheWinner(game);
 		game.Do("click Leaderboard");
 		string screen = game.WaitFor("SlNo  \"Rank 1\"");
 		Assert.Contains("TitleLabel  \"Rookie Table\"", screen);

@@ -12,19 +12,21 @@ public class TableTests
 		get { return fast ?? (fast = new ServerRun("NPC_DELAY=50", "NEXT_HAND_DELAY=500")); }
 	}
 
-	/// <summary>A new player who has bought in at the Rookie Table with the window's amount.</summary>
-	public static GameRun AtTheTable(string device, ServerRun server = null)
+	/// <summary>A new player who has bought in at the Rookie Table with the window's amount, or its minimum.</summary>
+	public static GameRun AtTheTable(string device, ServerRun server = null, bool minimum = false)
 	{
 		GameRun game = BootTests.NewPlayerInTheCity(device, (server ?? Fast).Address);
-		SitAtTheRookieTable(game, device);
+		SitAtTheRookieTable(game, device, minimum);
 		return game;
 	}
 
-	/// <summary>Buys in at the Rookie Table, from the city, with the window's amount.</summary>
-	public static void SitAtTheRookieTable(GameRun game, string device)
+	/// <summary>Buys in at the Rookie Table, from the city, with the window's amount, or its minimum.</summary>
+	public static void SitAtTheRookieTable(GameRun game, string device, bool minimum = false)
 	{
 		game.Do("click " + game.Holder("\"Rookie Table\"") + "/Thumb");
 		game.WaitFor("BuyInWindow(Clone)");
+		if (minimum)
+			game.Do("slide BuyInSlider 0");
 		game.Do("click BtnBuyIn");
 		game.WaitFor("Name  \"" + device.Substring(0, 6) + "\"");
 	}
@@ -36,6 +38,12 @@ public class TableTests
 		string button = buttons.First(b => screen.Contains(b + "(Clone)"));
 		game.Do("click " + button + "(Clone)");
 		return button;
+	}
+
+	/// <summary>Checks or calls at each turn until the hand's winner is told.</summary>
+	public static void PlayToTheWinner(GameRun game)
+	{
+		while (!game.WaitFor("ButtonList", " won $").Contains(" won $")) Answer(game, "BtnCheck", "BtnCall");
 	}
 
 	[Fact]
@@ -113,11 +121,7 @@ public class TableTests
 	{
 		using (ServerRun server = new ServerRun("NPC_DELAY=50", "NEXT_HAND_DELAY=500", "SEED=7"))
 		{
-			GameRun game = BootTests.NewPlayerInTheCity("table-bust", server.Address);
-			game.Do("click " + game.Holder("\"Rookie Table\"") + "/Thumb");
-			game.WaitFor("BuyInWindow(Clone)");
-			game.Do("slide BuyInSlider 0");
-			game.Do("click BtnBuyIn");
+			GameRun game = AtTheTable("table-bust", server, true);
 			game.WaitFor("BtnRaise(Clone)");
 			game.Do("slide RaiseSlider 1");
 			game.Do("click BtnRaise(Clone)");
