@@ -229,8 +229,9 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 	{
 		if (this == null) return;
 		if (address == null) return;
-		// The existing socket is reused when it already points at the same host and is connected.
-		if (address == socket_address && _socket != null && _socket.isConnected()) return;
+		// The existing socket is reused when it already points at the same host and is connected;
+		// the callback still runs.
+		if (address == socket_address && _socket != null && _socket.isConnected()) { if (callback != null) callback(); return; }
 		
 		// The old socket leaves the room before a new one is opened, so updates never arrive from
 		// two servers.
@@ -405,7 +406,8 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		if (_room.isPlaying()) {
 			drawCards_other(false);
 			if (game_data["crds"] != null) {
-				drawCards_user(game_data["crds"] as UnityScript.Lang.Array, false);
+				// The room data keeps hole cards by seat; the user's own are under the user's seat.
+				drawCards_user(_seat_id == null ? null : (game_data["crds"] as Hashtable)[_seat_id] as UnityScript.Lang.Array, false);
 				resync_setPlaying_user();
 			}
 			updateTableCards(game_data["tblcrds"] as UnityScript.Lang.Array, false);

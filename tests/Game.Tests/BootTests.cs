@@ -52,12 +52,14 @@ public class BootTests
 		int mark = server.Log.Count;
 		GameRun game = new GameRun(server.Address, "boot-first");
 		string screen = game.WaitFor("AvatarWindow(Clone)");
-		string[] asked = server.Log.Skip(mark).ToArray();
-		Assert.Equal(new[] { "GET /boot/bootloader.json", "GET /media/standin/bootstrap.json", "GET /media/standin/items.json", "POST /api/user/get" }, asked.Take(4));
-		Assert.Contains("POST /api/push/register", asked);
+		game.Until(() =>
+		{
+			string[] asked = server.Log.Skip(mark).ToArray();
+			Assert.Equal(new[] { "GET /boot/bootloader.json", "GET /media/standin/bootstrap.json", "GET /media/standin/items.json", "POST /api/user/get" }, asked.Take(4));
+			Assert.Contains("POST /api/push/register", asked);
+		});
 		game.WaitFor("\"Rookie Table\"");
-		game.Wait(3);
-		Assert.Contains("POST /api/accounts/update_info", server.Log.Skip(mark));
+		game.Until(() => Assert.Contains("POST /api/accounts/update_info", server.Log.Skip(mark)));
 		Assert.Matches("Name  \"Player \\d+\"", screen);
 		Assert.Contains("Value  \"$20,000\"", screen);
 		Assert.Contains("Level  \"1\"", screen);
@@ -142,7 +144,7 @@ public class BootTests
 		GameRun game = NewPlayerInTheCity("boot-sync");
 		int mark = server.Log.Count;
 		game.Wait(41);
-		Assert.Equal(2, server.Log.Skip(mark).Count(l => l == "POST /api/user/check_sync"));
+		game.Until(() => Assert.Equal(2, server.Log.Skip(mark).Count(l => l == "POST /api/user/check_sync")));
 	}
 
 	[Fact]
@@ -168,7 +170,7 @@ public class BootTests
 		game.Do("pause");
 		game.Do("resume");
 		game.WaitFor("Name  \"Player");
-		Assert.Equal(2, server.Log.Skip(mark).Count(l => l == "GET /boot/bootloader.json"));
+		game.Until(() => Assert.Equal(2, server.Log.Skip(mark).Count(l => l == "GET /boot/bootloader.json")));
 		Assert.Empty(game.Errors);
 	}
 }

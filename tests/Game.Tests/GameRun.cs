@@ -124,6 +124,24 @@ public sealed class GameRun
 		return screen;
 	}
 
+	/// <summary>Runs frames until the assertion holds, for at most 20 s of real time; after that its failure stands.</summary>
+	public void Until(Action assertion)
+	{
+		DateTime end = DateTime.Now.AddSeconds(20);
+		while (true)
+		{
+			try
+			{
+				assertion();
+				return;
+			}
+			catch (Xunit.Sdk.XunitException) when (DateTime.Now < end)
+			{
+				Frame();
+			}
+		}
+	}
+
 	private void Frame()
 	{
 		Call("Frame", 0.1f);

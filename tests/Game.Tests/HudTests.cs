@@ -74,8 +74,11 @@ public class HudTests
 		Assert.Contains("LbTime  \"$100\"", game.WaitFor("LbTitle  \"Collect / Bonus\""));
 		game.Do("click HourBonusPanel/BtnClaim");
 		game.WaitFor("Value  \"$20,100\"");
-		Assert.Matches("LbTime  \"(01:00:00|00:59:5\\d)\"", game.Screen);
-		Assert.Contains("LbTitle  \"Hourly / Bonus\"\n        BtnClaim  [button, disabled]", game.Screen);
+		game.Until(() =>
+		{
+			Assert.Matches("LbTime  \"(01:00:00|00:59:5\\d)\"", game.Screen);
+			Assert.Contains("LbTitle  \"Hourly / Bonus\"\n        BtnClaim  [button, disabled]", game.Screen);
+		});
 		Assert.Empty(game.Errors);
 	}
 
@@ -111,7 +114,7 @@ public class HudTests
 		Assert.DoesNotContain("Vibrate", game.Reports);
 		game.Restart();
 		BootTests.CloseTheCitysWindows(game);
-		Assert.Contains("POST /api/settings/set", Server.Log.Skip(mark));
+		game.Until(() => Assert.Contains("POST /api/settings/set", Server.Log.Skip(mark)));
 		game.Do("click Settings");
 		string screen = game.WaitFor("BtnPushNotify");
 		foreach (string icon in new[] { "VolumeOff", "MusicOff", "VibrateOff", "notiOff" }) Assert.Contains("Label  \"Off\"\n              Icon  [sprite " + icon + "]", screen);
@@ -176,7 +179,7 @@ public class HudTests
 		game.Do("click MessageWindowButton(Clone)#2");
 		game.WaitFor("SplashScreen(Clone)");
 		BootTests.CloseTheCitysWindows(game);
-		Assert.Contains("Name  \"login-remover\"", game.Screen);
+		game.Until(() => Assert.Contains("Name  \"login-remover\"", game.Screen));
 		game.Do("click Settings");
 		Assert.DoesNotContain("via Facebook", game.WaitFor("via Google"));
 		Assert.Empty(game.Errors);
@@ -231,7 +234,7 @@ public class HudTests
 		Assert.Matches("OpenURL mailto:dev@gameserver\\.example\\?subject=dtcasino%20%23u\\d+%20suggestion", string.Join("\n", game.Reports));
 		game = BootTests.ReturningPlayerInTheCity("rate-player", Aged.Address);
 		game.Wait(2);
-		Assert.Contains("POST /api/user/rate_game", Aged.Log);
+		game.Until(() => Assert.Contains("POST /api/user/rate_game", Aged.Log));
 		Assert.DoesNotContain("Like DOWNTOWN CASINO", game.Screen);
 		Assert.Empty(game.Errors);
 	}

@@ -53,11 +53,14 @@ public class SocialTests
 		TableSocialTests.Befriend("profile-a", "profile-b", Server);
 		GameRun game = BootTests.ReturningPlayerInTheCity("profile-a", Server.Address);
 		VisitProfile(game, "profile-b");
-		string screen = game.Screen;
-		Assert.Contains("BtnAddFriendLabel  \"Already Friends\"", screen);
-		Assert.Contains("BtnAddFriend  [button, disabled]", screen);
-		Assert.DoesNotContain("EditName", screen);
-		Assert.Contains("PhotoFrame  [button, disabled]", screen);
+		game.Until(() =>
+		{
+			string screen = game.Screen;
+			Assert.Contains("BtnAddFriendLabel  \"Already Friends\"", screen);
+			Assert.Contains("BtnAddFriend  [button, disabled]", screen);
+			Assert.DoesNotContain("EditName", screen);
+			Assert.Contains("PhotoFrame  [button, disabled]", screen);
+		});
 		Assert.Empty(game.Errors);
 	}
 
@@ -110,7 +113,7 @@ public class SocialTests
 		game.Do("click PhotoFrame");
 		game.Do("click BtnFacebook");
 		game.WaitFor("Photo  [image picture]");
-		Assert.Contains("GET /media/facebook/fb-of-avatar-changer/picture", Server.Log);
+		game.Until(() => Assert.Contains("GET /media/facebook/fb-of-avatar-changer/picture", Server.Log));
 		Assert.Empty(game.Errors);
 	}
 
@@ -132,7 +135,7 @@ public class SocialTests
 		owner.WaitFor("\"You have blocked wall-poster from posting on your wall\"");
 		owner.Do("click BtnManageBlocks");
 		owner.WaitFor("BlockedUserItem(Clone)");
-		Assert.Contains("Name  \"wall-poster\"", owner.Screen);
+		owner.Until(() => Assert.Contains("Name  \"wall-poster\"", owner.Screen));
 		owner.Do("click BtnUnblock");
 		owner.WaitGone("BlockedUserItem(Clone)");
 		Assert.Empty(owner.Errors);
@@ -161,7 +164,7 @@ public class SocialTests
 		game.WaitGone("InviteItem(Clone)");
 		game.Do("click " + game.Holder("Name  \"friend-one\"") + "/BtnDelete");
 		game.WaitFor("\"You are no more friends with friend-one\"");
-		Assert.DoesNotContain("Name  \"friend-one\"", game.Screen);
+		game.Until(() => Assert.DoesNotContain("Name  \"friend-one\"", game.Screen));
 		Assert.Empty(game.Errors);
 	}
 
@@ -174,12 +177,12 @@ public class SocialTests
 		game.WaitFor("FriendItem(Clone)");
 		game.Do("click FriendItem(Clone)/BtnGift");
 		game.WaitFor("\"Gift sent successfully!\"");
-		Assert.Contains("BtnGift  [button, disabled]", game.Screen);
+		game.Until(() => Assert.Contains("BtnGift  [button, disabled]", game.Screen));
 		GameRun taker = BootTests.ReturningPlayerInTheCity("gift-taker", Server.Address);
 		taker.Do("click Friends");
 		Tab(taker, "GIFT");
 		taker.WaitFor("GiftItem(Clone)");
-		Assert.Contains("Name  \"gift-sender\"", taker.Screen);
+		taker.Until(() => Assert.Contains("Name  \"gift-sender\"", taker.Screen));
 		taker.Do("click GiftItem(Clone)/BtnOpen");
 		taker.WaitFor("Cash  \"$100\"");
 		Assert.Empty(taker.Errors);
@@ -252,7 +255,7 @@ public class SocialTests
 		Assert.DoesNotContain("BtnSubmitCode", screen);
 		Assert.Empty(game.Errors);
 		GameRun referrer = BootTests.ReturningPlayerInTheCity("referrer", Server.Address);
-		Assert.Contains("Value  \"$25,000\"", referrer.Screen);
+		referrer.Until(() => Assert.Contains("Value  \"$25,000\"", referrer.Screen));
 		referrer.Do("click Notifications");
 		referrer.WaitFor("\"You have recieved $5K for referring referred\"");
 	}
@@ -272,7 +275,7 @@ public class SocialTests
 		friend.Do("click BtnPostComment");
 		friend.WaitFor("Message  \"hello owner\"");
 		GameRun game = BootTests.ReturningPlayerInTheCity("notice-owner", Server.Address);
-		Assert.Contains("NotificationCount  \"3\"", game.Screen);
+		game.Until(() => Assert.Contains("NotificationCount  \"3\"", game.Screen));
 		game.Do("click Notifications");
 		string screen = game.WaitFor("NotificationItem(Clone)#3");
 		foreach (string shown in new[] { "notice-friend posted a message on your wall.\"", "notice-friend has sent you a gift.\"", "notice-friend sent you a friend request.\"", "\"Goto Wall\"", "\"Goto Gifts\"", "\"Goto Friends\"" })

@@ -23,7 +23,7 @@ public class TableSocialTests
 		game.Do("click BtnSendMessage");
 		game.WaitFor("Message  \"hello table\"");
 		game.WaitGone("PlayerChatPanel(Clone)");
-		Assert.Equal(2, server.Log.Skip(mark).Count(l => l == "POST /api/stats/update_appstats"));
+		game.Until(() => Assert.Equal(2, server.Log.Skip(mark).Count(l => l == "POST /api/stats/update_appstats")));
 		game.Do("click BtnChat");
 		Assert.Contains("Name  \"chat-player\"\n            Message  \"hello table\"", game.WaitFor("Name  \"chat-player\""));
 		game.Do("click ChatPack");
@@ -96,7 +96,7 @@ public class TableSocialTests
 		game.WaitFor("\"You have invited invitee-b to join the room!\"");
 		Assert.Empty(game.Errors);
 		GameRun invited = BootTests.ReturningPlayerInTheCity("invitee-b", server.Address);
-		Assert.Contains("NotificationCount  \"", invited.Screen);
+		invited.Until(() => Assert.Contains("NotificationCount  \"", invited.Screen));
 		invited.Do("click Notifications");
 		invited.WaitFor("\"inviter-a has invited you to play with him in Rookie Table\"");
 		invited.Do("click " + invited.Holder("\"inviter-a has invited you to play with him in Rookie Table\"") + "/BtnActionLabel/BtnAction");

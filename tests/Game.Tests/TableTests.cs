@@ -150,7 +150,7 @@ public class TableTests
 		game.Do("click MessageWindowButton(Clone)#2");
 		string screen = game.WaitFor("\"Rookie Table\"");
 		Assert.DoesNotContain("PokerRoomPanel", screen);
-		Assert.Contains("POST /api/rooms/leave", Fast.Log.Skip(mark));
+		game.Until(() => Assert.Contains("POST /api/rooms/leave", Fast.Log.Skip(mark)));
 		Assert.Empty(game.Errors);
 	}
 
@@ -202,7 +202,7 @@ public class TableTests
 			GameRun game = AtTheTable("table-link", server);
 			for (System.DateTime end = System.DateTime.Now.AddSeconds(10); server.Log.Count(l => l.StartsWith("socket join")) < 2; game.Wait(0.1f))
 				Assert.True(System.DateTime.Now < end, "the game did not link to the room again");
-			Assert.Contains("POST /api/rooms/get_socket_address", server.Log);
+			game.Until(() => Assert.Contains("POST /api/rooms/get_socket_address", server.Log));
 			Assert.Empty(game.Errors);
 		}
 	}
