@@ -106,9 +106,16 @@ namespace UnityEngine {
 			}
 		}
 
+		/// <summary>Touches the first component that takes the touch; a handler that throws is logged, as the engine does, and the game goes on.</summary>
 		private static string Act(GameObject go, Func<Component, string> act, string none) {
 			foreach (Component c in go.components.ToArray()) {
-				string done = act(c);
+				string done;
+				try {
+					done = act(c);
+				} catch (Exception e) {
+					LogError(e);
+					return "";
+				}
 				if (done != null) return done;
 			}
 			return none;
