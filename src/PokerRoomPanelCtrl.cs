@@ -1001,8 +1001,9 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 		TweenRotation tweenRotation = TweenRotation.Begin (card, anim_time, rotation);
 		tweenRotation.from = rotate_from;
 		// The final position is set after the tween so that the cards land exactly even if the
-		// tween is cut short.
+		// tween is cut short, unless a new hand or a resync has destroyed the card meanwhile.
 		yield return new WaitForSeconds (anim_time + 0.2f);
+		if (card == null) yield break;
 		card.transform.localPosition = to;
 		card.transform.localRotation = rotation;
 	}
