@@ -395,12 +395,13 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 	private void resyncRoomEvents_onResponse()
 	{
 		if (this == null) return;
-		// All card, seat and pot visuals are rebuilt from the room's stored game data, so a resync
-		// replaces whatever was animating.
+		// All card, seat, pot and turn button visuals are rebuilt from the room's stored game data,
+		// so a resync replaces whatever was animating or shown.
 		stopAllCoRoutines ();
 		_last_event_time = Main.instance.user.now();
 		_seat_id = _room.getSeatId();
 		destroyCards ();
+		hideOptions ();
 		renderSeats();
 		Hashtable game_data = _room.getGameData();
 		if (_room.isPlaying()) {

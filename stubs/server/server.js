@@ -198,11 +198,11 @@ function roomRecord(room, uid) {
   return { id: room.id, stats: { evc: room.evc }, info: { tbid: room.tbid, rmtk: room.token }, data: roomData(room, uid) };
 }
 
-// Sends a room_update to everyone linked to the room; a function message is made for each viewer.
+// Sends a room_update to everyone linked to the room, but not on a link told to close; a function message is made for each viewer.
 function broadcast(room, message, only) {
   if (!only) room.evc++;
   for (const socket of room.sockets) {
-    if (only && socket.uid !== only) continue;
+    if (socket.closing || (only && socket.uid !== only)) continue;
     const msg = typeof message === 'function' ? message(socket.uid) : message;
     socket.emit('room_update', only ? msg : Object.assign({ evc: room.evc }, msg));
   }
@@ -318,6 +318,8 @@ function nextTurn(room) {
   broadcast(room, { a: 'p', sid, opt });
   const uid = room.seats[sid].u;
   const linked = [...room.sockets].some((socket) => socket.uid === uid);
+  // A turn that found the player's links all closing is told again on the next link.
+  room.missed = linked && ![...room.sockets].some((socket) => socket.uid === uid && !socket.closing);
   if (!linked && !isNpc(uid)) {
     // A player with no link to the room (the game closed) checks or folds at once.
     later(room, NPC_DELAY, () => move(room, sid, call === 0 ? 'ch' : 'fld'));
@@ -479,16 +481,24 @@ function socketLink(socket) {
     if (!users[uid] || users[uid].token !== token || !room || room.token !== rmtk) return;
     socket.uid = uid;
     socket.room = room;
+    // The player's links told to close give way to the new one.
+    for (const old of room.sockets) if (old.uid === uid && old.closing) room.sockets.delete(old);
     room.sockets.add(socket);
     console.log('socket join ' + rmid + ' ' + uid);
-    if (seatOf(room, uid)) wake(room);
+    const sid = seatOf(room, uid);
+    if (sid && room.missed && room.game.turn === sid) {
+      room.missed = false;
+      socket.emit('room_update', { evc: room.evc, a: 'p', sid, opt: room.game.p[sid].opt });
+    }
+    if (sid) wake(room);
   });
   socket.on('leave', () => {
     if (socket.room) socket.room.sockets.delete(socket);
   });
   socket.on('disconnect', () => {
     const room = socket.room;
-    if (!room) return;
+    // A link the server closed stays counted until the game links again.
+    if (!room || socket.closing) return;
     room.sockets.delete(socket);
     // A player whose game closed during their turn checks or folds at once, as one with no link does.
     const sid = seatOf(room, socket.uid);
@@ -500,6 +510,7 @@ function socketLink(socket) {
     setTimeout(() => {
       console.log('socket close');
       socket.emit('close');
+      socket.closing = true;
       setTimeout(() => socket.disconnect(true), 200);
     }, SOCKET_CLOSE_AFTER * 1000);
   }
