@@ -215,8 +215,7 @@ public class TableTests
 			GameRun game = AtTheTable("table-quiet", server);
 			System.Func<string, string> bigBlind = screen => screen.Split("SeatItem(Clone)").First(seat => seat.Contains("\"Big Blind\""));
 			Assert.DoesNotContain("ChipCash", bigBlind(game.WaitFor("ButtonList")));
-			for (System.DateTime end = System.DateTime.Now.AddSeconds(20); server.Log.Count(l => l == "POST /api/rooms/join") < 2; game.Wait(0.1f))
-				Assert.True(System.DateTime.Now < end, "the game did not sync the silent room");
+			game.Until(() => Assert.True(server.Log.Count(l => l == "POST /api/rooms/join") >= 2, "the game did not sync the silent room"));
 			game.Until(() => Assert.Contains("ChipCash", bigBlind(game.Screen)));
 			Assert.DoesNotContain("BtnFold(Clone)#2", game.WaitFor("ButtonList"));
 			Assert.Empty(game.Errors);
