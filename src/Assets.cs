@@ -48,8 +48,8 @@ public class Assets {
 				options.Add("cache", true);
 			
 			IO.request( url , new Hash() , delegate(Texture2D response) {
-				// On a null response nothing is cached, queued callbacks are not called, and the
-				// url stays marked as requested.
+				// On a null response nothing is cached; the caller and the queued callbacks get
+				// null, and the mark is cleared so that a later call downloads again.
 				if(response) {
 					_cache[url] = response;
 					callback.Call(new object[] { _cache[url] });
@@ -62,6 +62,13 @@ public class Assets {
 						_callbacks.Remove(url);
 						_requested.Remove(url);
 					}
+				}
+				else {
+					UnityScript.Lang.Array arr = _callbacks[url] as UnityScript.Lang.Array;
+					_callbacks.Remove(url);
+					_requested.Remove(url);
+					callback.Call(new object[] { null });
+					if (arr != null) for (int i=0;i<arr.Count;i++) (arr[i] as ICallable).Call(new object[] { null });
 				}
 			} , options);
 		}
@@ -99,6 +106,12 @@ public class Assets {
 						_callbacks.Remove(url);
 						_requested.Remove(url);
 					}
+				}
+				// A failed clip is not played: the mark and the queue are cleared, so a later call
+				// downloads again (a null clip would fail in SoundController.Play).
+				else {
+					_callbacks.Remove(url);
+					_requested.Remove(url);
 				}
 			}, new Hash { { "type", "audio" } } );
 		}

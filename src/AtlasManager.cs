@@ -378,7 +378,7 @@ public class AtlasManager : EventDispatcher
         string textureKey = texture.GetHashCode().ToString();
         this._texture_to_atlas_key.Remove(textureKey);
         int atlasCount = RuntimeServices.UnboxInt32(this._atlas_counter[atlasName]);
-        if (atlasIndex <= atlasCount)
+        if (atlasIndex >= atlasCount)
         {
             this._atlas_counter[atlasName] = atlasIndex + 1;
         }
@@ -552,7 +552,7 @@ public class AtlasManager : EventDispatcher
             // images. An item with neither contributes nothing.
             if (!RuntimeServices.EqualityOperator(config, null) && skipConfigImages == 0)
             {
-                if (atlasName == null)
+                if (atlasName == string.Empty)
                 {
                     atlasName = Util.getStr(config, "atl", "root");
                 }
@@ -641,10 +641,11 @@ public class AtlasManager : EventDispatcher
                 object urlObj = sprite["url"];
                 if (!(urlObj is string)) urlObj = RuntimeServices.Coerce(urlObj, typeof(string));
                 url = (string)urlObj;
+                Hashtable placed = sprite;
 
                 Assets.get_texture(url, new CallableFunction(args =>
                 {
-                    object atlasObj = sprite["atlas"];
+                    object atlasObj = placed["atlas"];
                     if (!(atlasObj is string))
                     {
                         atlasObj = RuntimeServices.Coerce(atlasObj, typeof(string));

@@ -90,7 +90,7 @@ public class ClosableWindowCtrl : MonoEventDispatcher
 		 _tweenAlpha = TweenAlpha.Begin(this.gameObject, 0.2f, ((float) 1));
 		 _tweenAlpha.@from = 0;
 		 _tweenAlpha.method = UITweener.Method.EaseInOut;
-		 _tweenAlpha.SetOnFinished(new EventDelegate.Callback(_onTweenFinish));
+		 _tweenScale.SetOnFinished(new EventDelegate.Callback(_onTweenFinish));
 		 
 	 }
 	 

@@ -44,5 +44,6 @@ public class ResourcePanelCtrl : MonoBehaviour
 	
 	public virtual void Reset(){
 		user_coins=0;
+		init_done=false;
 	}
 }

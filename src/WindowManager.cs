@@ -110,26 +110,29 @@ public class WindowManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Closes the window at the head of the queue, which is the one currently shown.
+	/// Closes the topmost window, as the back key does, unless it cannot be closed.
 	/// </summary>
 	public virtual void onClickWindowMask()
 	{
-		Hashtable window = (Hashtable) _windows[0];
-		(window["win"] as ClosableWindowCtrl).close();
+		Array windows = (Array) UIController.instance.WindowOverlay.GetComponentsInChildren(typeof(ClosableWindowCtrl));
+		ClosableWindowCtrl window = (ClosableWindowCtrl) windows[windows.length-1];
+		if(!RuntimeServices.ToBool(window._options["no_close"]))
+			window.close();
 	}
 	
 	public virtual ClosableWindowCtrl showWindow(GameObject window, Hashtable options)
 	{	
 		GameObject win = null;
 		
-		// A singleton window is instantiated once and then reused from _singletons on later calls.
+		// A singleton window is instantiated once per template and then reused from _singletons on
+		// later calls.
 		if(RuntimeServices.EqualityOperator(options["singleton"], true))
-			if(_singletons[options["singleton"]] == null)
+			if(_singletons[window] == null)
 			{	
 				win = UnityEngine.Object.Instantiate(window) as GameObject;
-				_singletons[options["singleton"]] = win;
+				_singletons[window] = win;
 			}
-			else win = (GameObject) _singletons[options["singleton"]];
+			else win = (GameObject) _singletons[window];
 		else	
 			win = UnityEngine.Object.Instantiate(window);
 			

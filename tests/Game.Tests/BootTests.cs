@@ -71,6 +71,26 @@ public class BootTests
 	}
 
 	[Fact]
+	public void AFailedDownloadAnswersItsCallersAndIsTriedAgain()
+	{
+		ServerRun server = ServerRun.Shared;
+		GameRun game = new GameRun(server.Address, "boot-missing");
+		game.WaitFor("AvatarWindow(Clone)");
+		int answered = 0;
+		for (int call = 0; call < 2; call++)
+			game.Static("Assets", "get_texture", server.Address + "/missing.png", game.Callable(args => answered += args[0] == null ? 1 : 100));
+		game.Until(() => Assert.Equal(2, answered));
+		game.Static("Assets", "get_texture", server.Address + "/missing.png", game.Callable(args => null));
+		game.Until(() => Assert.Equal(2, server.Log.Count(l => l == "GET /missing.png")));
+		game.Until(() =>
+		{
+			game.Static("Assets", "get_audio", server.Address + "/missing.ogg", game.Callable(args => null));
+			Assert.True(server.Log.Count(l => l == "GET /missing.ogg") >= 2, "a failed sound was not fetched again");
+		});
+		Assert.Empty(game.Errors);
+	}
+
+	[Fact]
 	public void ASecondStartRestoresTheSessionAndDownloadsNothing()
 	{
 		ServerRun server = ServerRun.Shared;

@@ -28,6 +28,7 @@ public sealed class GameRun
 	public readonly string DataPath = Directory.CreateTempSubdirectory("game").FullName;
 	private static Type running;
 	private Type player;
+	private Assembly game;
 
 	private readonly string server, device;
 
@@ -57,6 +58,7 @@ public sealed class GameRun
 		Environment.SetEnvironmentVariable("GAME_SERVER", server);
 		Fresh context = new Fresh();
 		running = player = context.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Player");
+		game = context.LoadFromAssemblyName(new AssemblyName("Game"));
 		context.LoadFromAssemblyName(new AssemblyName("Host")).GetType("Scene").GetMethod("Start").Invoke(null, null);
 	}
 
@@ -68,6 +70,24 @@ public sealed class GameRun
 	private object Field(string name)
 	{
 		return player.GetField(name).GetValue(null);
+	}
+
+	/// <summary>Calls a static method of the game's own code in this run.</summary>
+	public object Static(string type, string method, params object[] args)
+	{
+		return game.GetType(type).GetMethod(method).Invoke(null, args);
+	}
+
+	/// <summary>A callback of the game's own kind (ICallable) that runs body.</summary>
+	public object Callable(Func<object[], object> body)
+	{
+		return Activator.CreateInstance(game.GetType("CallableFunc"), body);
+	}
+
+	/// <summary>The active object at a path as the screen shows it.</summary>
+	public dynamic Object(string path)
+	{
+		return Call("FindPath", path);
 	}
 
 	public List<string> Errors

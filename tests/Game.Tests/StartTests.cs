@@ -37,8 +37,8 @@ public class StartTests
 		GameRun game = new GameRun(GameRun.NoServer());
 		game.WaitFor("\"Connecting...\"");
 		game.Do("click Mask(Clone)");
-		Assert.Contains("WindowManager.onClickWindowMask", Assert.Single(game.Errors));
-		game.Errors.Clear();
+		game.Wait(1);
+		Assert.Contains("\"Connecting...\"", game.Screen);
 		game.Do("back");
 		game.WaitFor("\"Are you sure you want to exit the game?\"");
 		game.Do("click MessageWindowButton(Clone)#1");
