@@ -71,12 +71,12 @@ public class FeedItemCtrl : ScrollWidgetCtrl
 
 	/// <summary>
 	/// After a delete the item stays in place with a placeholder text; blocking is offered only
-	/// when the poster is someone else.
+	/// when the poster is someone else known to the user store.
 	/// </summary>
 	public virtual void setDeleted ()
 	{
 		Message.text = "Message has been deleted!";
-		if (_user != Main.instance.user) {
+		if (_user != null && _user != Main.instance.user) {
 			BtnBlockUser.SetActive (true);
 		}
 	}

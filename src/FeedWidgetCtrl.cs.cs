@@ -247,8 +247,9 @@ public class FeedWidgetCtrl : ScrollWidgetCtrl
 		IO.api ("feed/delete_feed", data, new DelegateCallable (delegate(System.Collections.Hashtable response) {
 
 			if (response != null && object.Equals (response ["status"], "s")) {
-				// The item is only marked deleted; it is not removed from the list.
+				// The item stays in place marked deleted, and its entry leaves the cached list.
 				feedItem.setDeleted ();
+				updateListOnRemove (key);
 			}
 		}), new Boo.Lang.Hash ());
 	}

@@ -56,7 +56,8 @@ public class FriendsItemCtrl : ScrollWidgetCtrl {
 	}
 
 	void onAcceptGift(Hashtable @event) {
-		showCash();
+		// Only gift rows hold a table with the amount; friend and invite rows hold a plain id.
+		if (_data["item"] is Hashtable) showCash();
 	}
 
 	void renderFriendItem(UserBase user) {

@@ -39,6 +39,8 @@ public class FriendsWidgetCtrl : ScrollWidgetCtrl {
 			new Hashtable(),
 			// success
 			delegate(Hashtable response) {
+				// The widget may be closed before the reply, as render_response checks.
+				if (!this) return;
 				// Invites go into their own list; an empty invite list leaves it untouched.
 				if ((response["status"] as string) == "s") {
 					Array items = response["invites"] as Array;

@@ -41,18 +41,23 @@ public class LeaderboardWidgetCtrl : ScrollWidgetCtrl
 		// Sends "d" as the day offset to the leaderboard request.
 		_options["d"] = day;
 		_this.getLeaderboardItems(_options, delegate(Hashtable response) {
-				_this.render_response(response);
+				// A reply for a day no longer shown is dropped.
+				if (day == _this.day_count) _this.render_response(response);
 			});
 	}
 
 	void getLeaderboardItems(Hashtable @params, Action<Hashtable> callback) {
 		IO.api("leaders/get_daily_leaders", @params, delegate(Hashtable response) {
-			// Buttons and the date label are refreshed even on failure; a failed response never
-			// calls back, so the loader stays visible.
+			// Buttons and the date label are refreshed even on failure; a failed response shows the
+			// empty list's label in place of the loader.
 			refreshDay();
 
 			if ("s".Equals(response["status"])) {
 				callback(response);
+			}
+			else {
+				Loader.SetActive(false);
+				AlertLabel.gameObject.SetActive(true);
 			}
 		}, new Hash());
 	}

@@ -38,8 +38,7 @@ public class NotificationItemCtrl : ScrollWidgetCtrl
 		var thumb_sprite = "notifications";
 
 
-		// The switch covers only the listed types; any other type destroys this item, then the
-		// code below still runs on it.
+		// The switch covers only the listed types; any other type destroys this item and stops.
 		switch ( ntype ){
 
 			// Every case except "ri" uses from_user.name(), so these types need a sender known to
@@ -104,7 +103,7 @@ public class NotificationItemCtrl : ScrollWidgetCtrl
 
 			default:
 				GameObject.DestroyImmediate( this.gameObject );
-				break;
+				return;
 		}
 
 		this.Thumb.spriteName = thumb_sprite;

@@ -266,7 +266,7 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 		}
 		else if (RuntimeServices.EqualityOperator(response["status"], "f"))
 		{
-			string error = response["err"] as string;
+			string error = Util.getStr(response, "err", string.Empty);
 			Hash hash = new Hash();
 			hash.Add("isf", "This user is already your friend");
 			hash.Add("ias", "An invite has already been sent to this user");

@@ -72,6 +72,12 @@ public class SocialTests
 		game.WaitFor("EditName  [button]");
 		game.Do("click EditName");
 		game.WaitFor("NameWindow(Clone)");
+		game.Wait(1);
+		Assert.Equal(0.9f, (float) game.Object("NameWindow(Clone)").transform.localScale.x, 3);
+		game.Do("click Mask(Clone)#2");
+		Assert.Contains("TitleLabel  \"Profile\"", game.WaitGone("NameWindow(Clone)"));
+		game.Do("click EditName");
+		game.WaitFor("NameWindow(Clone)");
 		game.Do("type NameWindow(Clone)/Name ");
 		game.Do("click BtnSave");
 		game.WaitFor("\"The name cannot be left blank\"");
@@ -133,6 +139,9 @@ public class SocialTests
 		owner.WaitFor("Message  \"Message has been deleted!\"");
 		owner.Do("click BtnBlockUser");
 		owner.WaitFor("\"You have blocked wall-poster from posting on your wall\"");
+		owner.Do("type FeedPostWidget(Clone)/TxtMessage hello me");
+		owner.Do("click BtnPostComment");
+		Assert.DoesNotContain("hello keeper", owner.WaitFor("Message  \"hello me\""));
 		owner.Do("click BtnManageBlocks");
 		owner.WaitFor("BlockedUserItem(Clone)");
 		owner.Until(() => Assert.Contains("Name  \"wall-poster\"", owner.Screen));
