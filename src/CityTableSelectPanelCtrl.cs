@@ -186,9 +186,8 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 		Array items = (Array)tables["items"];
 		items.Sort(delegate (object a, object b)
 			{
-				// Descending by minimum buy-in, so the last element has the smallest; the
-				// difference is cast to int and can overflow for very large gaps.
-				return (int)(long.Parse(((b as Hashtable)["C"] as Hashtable)["mnbi"] as string) - long.Parse(((a as Hashtable)["C"] as Hashtable)["mnbi"] as string));
+				// Descending by minimum buy-in, so the last element has the smallest.
+				return long.Parse(((b as Hashtable)["C"] as Hashtable)["mnbi"] as string).CompareTo(long.Parse(((a as Hashtable)["C"] as Hashtable)["mnbi"] as string));
 			});
 		
 		// scroll view the city map table so that the lowest cash_bet_size required is selected

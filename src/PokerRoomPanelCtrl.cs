@@ -157,7 +157,7 @@ public class PokerRoomPanelCtrl : MonoEventDispatcher
 					}
 				});
 			} else {
-				StartCoroutine(hideStatus());
+				// The error replaces "Joining room..." and stays shown.
 				string err = (string)response["err"];
 				switch (err){
 					case "dbue":

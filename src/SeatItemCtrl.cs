@@ -39,6 +39,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 	private RoomBase _room;
 	private Vector3 _chips_pos_org;
 	private GiftBoxCtrl _gift;
+	private IEnumerator _hide_popup;
 	private Boo.Lang.Hash moveDisplayNames;
 	/// <summary>
 	/// Maps server move codes to the labels shown in Status; codes not listed hide the label.
@@ -90,6 +91,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 				if (RuntimeServices.EqualityOperator(user, null))
 				{
 					Debug.Log("asd");
+					return;
 				}
 				_user = user;
 				setName(_data);
@@ -420,14 +422,13 @@ public class SeatItemCtrl : MonoEventDispatcher
 		else if (PopUp.activeSelf)
 		{
 			PopUp.SetActive(value: false);
-			// A new enumerator is passed here, so the running coroutine is not stopped and may
-			// still hide a pop-up reopened later.
-			StopCoroutine(seatItemCtrl.hidePopUp());
+			// The running timer is stopped, so it cannot hide a pop-up reopened later.
+			StopCoroutine(_hide_popup);
 		}
 		else
 		{
 			PopUp.SetActive(value: true);
-			StartCoroutine(seatItemCtrl.hidePopUp());
+			StartCoroutine(_hide_popup = seatItemCtrl.hidePopUp());
 		}
 	}
 	private IEnumerator hidePopUp()

@@ -40,7 +40,8 @@ public class SocketBridgeCtrl : MonoBehaviour
 	public virtual void Close()
 	{
 		global::UnityEngine.Application.ExternalCall("SocketClose", new object[0]);
-		StopCoroutine("checkResponseQueue");
+		// The queue check is the only coroutine here, and it restarts itself by enumerator.
+		StopAllCoroutines();
 	}
 
 	public virtual void OnEvent(string packet)

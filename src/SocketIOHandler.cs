@@ -49,7 +49,8 @@ public class SocketIOHandler : IIOHandler
 			}
 			((global::UnityScript.Lang.Array)responses).Clear();
 		}
-		_checkResponseQueue();
+		// The check ends once OnDestroy has let the handler go.
+		if (_callback != null) _checkResponseQueue();
 	}
 
 	public virtual void _checkResponseQueue()

@@ -132,17 +132,15 @@ public class RoomBase : EventDispatcher {
     }
     public virtual string getPlayerStatus(string seat_id) {
         System.Collections.Hashtable game_data = this.getGameData();
-        // getGameData can return null, and this line then indexes it without a check, so it
-        // expects the room to hold game data.
-        System.Collections.Hashtable players = (System.Collections.Hashtable)Boo.Lang.Runtime.RuntimeServices.Coerce(game_data["p"], typeof(System.Collections.Hashtable));
+        // A room without game data has no players, as one without a "p" map.
+        System.Collections.Hashtable players = game_data == null ? null : (System.Collections.Hashtable)Boo.Lang.Runtime.RuntimeServices.Coerce(game_data["p"], typeof(System.Collections.Hashtable));
         return (!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(players, null) && !Boo.Lang.Runtime.RuntimeServices.EqualityOperator(players[seat_id], null)) ? Util.getStr((System.Collections.Hashtable)Boo.Lang.Runtime.RuntimeServices.Coerce(players[seat_id], typeof(System.Collections.Hashtable)), "s", string.Empty) : string.Empty;
     }
     public virtual bool isPlayer(string seat_id) {
         System.Collections.Hashtable game_data = this.getGameData();
-        System.Collections.Hashtable players = (System.Collections.Hashtable)Boo.Lang.Runtime.RuntimeServices.Coerce(game_data["p"], typeof(System.Collections.Hashtable));
-        // Unlike getPlayerStatus, this method does not check for a missing "p" map before calling
-        // ContainsKey.
-        return players.ContainsKey(seat_id);
+        System.Collections.Hashtable players = game_data == null ? null : (System.Collections.Hashtable)Boo.Lang.Runtime.RuntimeServices.Coerce(game_data["p"], typeof(System.Collections.Hashtable));
+        // As in getPlayerStatus, a room without game data or a "p" map has no players.
+        return players != null && players.ContainsKey(seat_id);
     }
     public virtual void updatePlayerData(string seat_id, System.Collections.Hashtable data) {
         ((_data["game"] as System.Collections.Hashtable)["p"] as System.Collections.Hashtable)[seat_id] = data;
