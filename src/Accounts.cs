@@ -64,10 +64,9 @@ public static class Accounts {
 		yield return new WaitForSeconds(2); // important, to avoid recursive call of checkUpdateUserInfo
 		
 		User user = Main.instance.user; 
-		// When the account has no stored info, accInfo is null and update stays false, so nothing
-		// is sent.
+		// When the account has no stored info, accInfo is null and the new info is sent.
 		Hashtable accInfo = user.accounts( newInfo["uk"] as string, null ) as Hashtable;
-		bool update = false;
+		bool update = true;
 		
 		if (accInfo != null) {
 			update = false;

@@ -338,9 +338,6 @@ public class User : UserBase
                     callback.Call(new object[] { response });
                 };
                 IO.api("offers/claim", __tmp__ as Hashtable, new CallableDelegate(func), new Hash());
-                // The callback fires immediately with null and again with the server response, so
-                // callers receive it twice on this path.
-                callback.Call(new object[1]);
             }
         }
     }

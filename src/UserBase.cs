@@ -32,8 +32,9 @@ public class UserBase : EventDispatcher
         return this.stats(property, 0);
     }
     public virtual long stats(string property, long def) {
-        // Missing stats read as def; values are converted to long whatever type the server sent.
-        return (this._stats[property]==null) ? def : Convert.ToInt64(this._stats[property]);
+        // Missing stats, or none at all, read as def; values are converted to long whatever type
+        // the server sent.
+        return (this._stats==null || this._stats[property]==null) ? def : Convert.ToInt64(this._stats[property]);
     }
 
     /**
@@ -48,8 +49,8 @@ public class UserBase : EventDispatcher
     public virtual bool hasAchievement(string item_id) { 
         bool test = false;
 
-        // Linear scan compared by string; throws if _achievements was set to null by initData.
-        foreach(string v in _achievements) {
+        // Linear scan compared by string; none when initData set _achievements to null.
+        if (_achievements != null) foreach(string v in _achievements) {
             if(v == item_id) {
                 test = true;
                 break;

@@ -146,9 +146,8 @@ public class UserStore : EventDispatcher
     virtual public UserBase getOrFetchUser(string user_id, ICallable callback) {
         // create player object if not exists
         if ( this._user_index[user_id]==null ) {
-            // The callback runs only when the request succeeds; on a failed status it is never
-            // called. Afterwards the user is looked up again because the "_lsui" handler fills the
-            // index.
+            // The callback runs once the request is answered. Afterwards the user is looked up
+            // again because the "_lsui" handler fills the index; it is null if none came.
             this.requestUserData(new UnityScript.Lang.Array(new object[] { user_id }), new CallableDelegate(delegate() {
                 if ( this._user_index[user_id]!=null )
                     callback.Call(new object[] { this._user_index[user_id] });
@@ -177,9 +176,8 @@ public class UserStore : EventDispatcher
             {"signed", true}
         };
         Action<Hashtable> func = delegate(Hashtable response) {
-            if ( (string)response["status"]=="s" ) {
-                callback.Call(new object[0]);
-            }
+            // A failed status calls back too, and getOrFetchUser then answers null.
+            callback.Call(new object[0]);
         };
         IO.api("user/get_shared", params_0, new CallableDelegate(func), __tmp__ as Hashtable);
     }

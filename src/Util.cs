@@ -30,10 +30,9 @@ public static class Util
         if (!(query is string))
           query = RuntimeServices.Coerce(query, typeof (string));
         string s = (string) query;
-        // The whole query is unescaped before it is split, so an encoded '&' or '=' inside a value
-        // will split that value.
-        string str = WWW.UnEscapeURL(s);
-        UnityScript.Lang.Array pairs = (UnityScript.Lang.Array) (System.Array) str.Split('&');
+        // Each key and value is unescaped after the split, so an encoded '&' or '=' stays in its
+        // value.
+        UnityScript.Lang.Array pairs = (UnityScript.Lang.Array) (System.Array) s.Split('&');
         IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) pairs);
         while (enumerator.MoveNext())
         {
@@ -43,8 +42,8 @@ public static class Util
           string pair = (string) current;
           UnityScript.Lang.Array keyValue = (UnityScript.Lang.Array) (System.Array) pair.Split('=');
           UnityRuntimeServices.Update(enumerator, (object) pair);
-          // A pair with no '=' has no second element. A repeated key keeps its last value.
-          Util.url_params[keyValue[0]] = keyValue[1];
+          // A pair with no '=' is a flag with an empty value. A repeated key keeps its last value.
+          Util.url_params[WWW.UnEscapeURL((string) keyValue[0])] = keyValue.length > 1 ? WWW.UnEscapeURL((string) keyValue[1]) : string.Empty;
         }
       }
     }
@@ -142,15 +141,16 @@ public static class Util
         }
         else
         {
-          // Once a scalar is hit, it is kept as text. Later segments are still looked up in the
-          // last Hashtable, so a scalar under a further key can replace it.
+          // Once a scalar is hit, it is kept as text; a further segment cannot be found under it.
           str = hashtable[current].ToString();
+          hashtable = (Hashtable) null;
           UnityRuntimeServices.Update(enumerator, current);
         }
       }
       else
       {
         hashtable = (Hashtable) null;
+        str = (string) null;
         break;
       }
     }
@@ -374,9 +374,7 @@ public static class Util
         UnityScript.Lang.Array itemArray = (UnityScript.Lang.Array) item;
         array.push((object) Util.deepCopy_arr(itemArray));
       }
-      // This is a separate if, not an else if. A UnityScript array is pushed above and then
-      // checked again here, and any type not listed is dropped from the copy.
-      if (typeName.Substring(UnityScript.Lang.Extensions.get_length(typeName) - 2, 2) == "[]")
+      else if (typeName.Substring(UnityScript.Lang.Extensions.get_length(typeName) - 2, 2) == "[]")
         array.push((object) Util.deepCopy_arr(new UnityScript.Lang.Array(new object[1]
         {
           arr[index]
@@ -387,6 +385,9 @@ public static class Util
         array.push(arr[index]);
       else if (typeName == "Null")
         array.push((object) null);
+      // Any other type is kept as it is, as deepUpdate_hash does.
+      else
+        array.push(arr[index]);
     }
     return array;
   }
@@ -580,13 +581,13 @@ public static class Util
     long remainder;
     if (cash >= 1000000000L)
     {
-      remainder = cash % 1000000000L;
+      remainder = cash % 1000000000L / 1000000L;
       cash /= 1000000000L;
       suffix = "B";
     }
     else if (cash >= 1000000L)
     {
-      remainder = cash % 1000000L;
+      remainder = cash % 1000000L / 1000L;
       cash /= 1000000L;
       suffix = "M";
     }
@@ -598,9 +599,9 @@ public static class Util
     }
     else
       return cash.ToString();
-    // Only the first digit of the three-digit padded remainder is shown. For example, 1,250,000
-    // gives "1.2M", 1,005,000 gives "1.0M" and 2,000,000 gives "2M". The remainder is cast to int
-    // before it is tested for zero.
+    // The remainder is counted in thousandths of the unit, and only the first digit of its
+    // three-digit padded form is shown. For example, 1,250,000 gives "1.2M", 1,005,000 gives
+    // "1.0M", and 2,000,000 and 2,000,500 give "2M".
     return (int) remainder != 0 ? RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(cash.ToString(), "."), (object) remainder.ToString("D3")[0]), suffix) : RuntimeServices.op_Addition(cash.ToString(), suffix);
   }
 
@@ -831,10 +832,10 @@ public static class Util
     long num = long.Parse(code);
     while (num > 0L)
     {
-      // Groups are not zero padded, so 1002003 becomes "1 2 3". A code of zero or less gives an
-      // empty string, and text that is not numeric makes long.Parse throw.
+      // Groups below the first are zero padded, so 1002003 becomes "1 002 003". A code of zero or
+      // less gives an empty string, and text that is not numeric makes long.Parse throw.
       int group = (int) (num % 1000L);
-      arr.Push((object) group);
+      arr.Push((object) (num >= 1000L ? group.ToString("D3") : group.ToString()));
       num /= 1000L;
     }
     arr.Reverse();
@@ -856,8 +857,8 @@ public static class Util
         current = RuntimeServices.Coerce(current, typeof (string));
       string word = (string) current;
       // The match is case sensitive. Each match keeps the first and last letters and stars the
-      // middle, so "word" becomes "w**d". A one-letter word masks to itself, so its search never
-      // ends, and an empty entry makes IndexOf return 0 forever.
+      // middle, so "word" becomes "w**d"; a two-letter word is kept as it is, a one-letter word
+      // is doubled, and an empty entry throws at word[0].
       int index = msg.IndexOf(word);
       UnityRuntimeServices.Update(enumerator, (object) word);
       while (index != -1)
@@ -871,9 +872,8 @@ public static class Util
         masked = RuntimeServices.op_Addition(masked, (object) word[length - 1]);
         UnityRuntimeServices.Update(enumerator, (object) word);
         msg = RuntimeServices.op_Addition(RuntimeServices.op_Addition(msg.Substring(0, index), masked), msg.Substring(index + length));
-        // The search restarts from the start of the message. This ends only because the masked
-        // form no longer contains the word.
-        index = msg.IndexOf(word);
+        // The search goes on after the masked form, which may still contain the word.
+        index = msg.IndexOf(word, index + masked.Length);
         UnityRuntimeServices.Update(enumerator, (object) word);
       }
     }

@@ -65,7 +65,7 @@ function newUser(login) {
   user.stats.c = START_CHIPS;
   user.primary = login;
   user.info.tj = user.info.rtt = now() - JOINED_AGO;
-  user.info.pcd = String(100100100 + (lastUid - 1000) * 1001001); // groups of three digits, as the client shows them
+  user.info.pcd = String(100000000 + lastUid); // the referral code
   user.settings.stpn = '1';
   link(user, login);
   return user;

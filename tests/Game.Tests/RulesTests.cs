@@ -27,6 +27,14 @@ public class RulesTests
 	}
 
 	[Fact]
+	public void CashIsShortenedToTheFirstDigitOfItsRemainder()
+	{
+		Assert.Equal("1.0M", Util.formatCashPostFix(1050000));
+		Assert.Equal("2M", Util.formatCashPostFix(2000500));
+		Assert.Equal("3.4B", Util.formatCashPostFix(3400000000));
+	}
+
+	[Fact]
 	public void EventDispatcherRemovesAListenerByAnEqualCallable()
 	{
 		EventDispatcher dispatcher = new EventDispatcher();
