@@ -56,7 +56,7 @@ public class UpdateManager : EventDispatcher
             packedMediaIndex[file] = 1;
         }
 
-        this._packedManifest = (Hashtable) new Hash {
+        this._packedManifest = new Hash {
             {"media_index", packedMediaIndex}, 
             {"master_index", packedMasterIndex}
         };
@@ -99,7 +99,7 @@ public class UpdateManager : EventDispatcher
         
         IO.request (bootstrap_url, new Hash(), delegate(string response) {
             if (!string.IsNullOrEmpty(response)) {
-                var bootstrap_data = JSONUtils.ParseJSON ((string) response);
+                var bootstrap_data = JSONUtils.ParseJSON (response);
 
                 // Check if we need to update the app instead
                 int min_version_code = Util.getInt (bootstrap_data, "conf." + __Config.platform + ".min_version_code", 0);
@@ -108,12 +108,12 @@ public class UpdateManager : EventDispatcher
                 // stops here and the callback is never called. The player can only open the store
                 // page and then restart.
                 if (__Config.version_code < min_version_code) {
-                        Util.showMessage ( (Hashtable)new Hash {
+                        Util.showMessage (new Hash {
                             {"title", "Version " + current_version},
                             {"msg", "Update Available! Please update to the latest version of the game from the store."},
                             {"buttons", "Goto Appstore"},
                             {"hide_close", true},
-                            {"callback", new CallableAction (delegate(int btn_index) {
+                            {"callback", new CallableAction<int> (delegate(int btn_index) {
                                 Application.OpenURL (__Config.ANDROID_PAGE_URL);
                                 Util.showMessage (new Hash {
                                     {"msg", "Please restart after the game update"},
@@ -157,7 +157,7 @@ public class UpdateManager : EventDispatcher
             // So now we have the master files so we need to check
             // 1. If the file is packaged already?
             if (object.Equals (packed_files[master_file["name"]], master_file["url"])) continue;
-            // 2. If the file is cahced already?
+            // 2. If the file is cached already?
             if (cached_files != null && cached_files[master_file["url"]] != null) {
                 continue;
             }
@@ -170,11 +170,11 @@ public class UpdateManager : EventDispatcher
         this.downloadAndCacheFiles(update_urls, new CallableAction (delegate() {
             // On complete save the new master index to file
             var new_master_index = new Hashtable ();
-            Hashtable master_file__;
-            System.Collections.IEnumerator master_file__iterator = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(bootstrap_files);
-            while (master_file__iterator.MoveNext()) {
-                master_file__ = (Hashtable) master_file__iterator.Current;
-                new_master_index [master_file__["name"]] = master_file__["url"];
+            Hashtable indexed_file;
+            System.Collections.IEnumerator indexed_file_iterator = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(bootstrap_files);
+            while (indexed_file_iterator.MoveNext()) {
+                indexed_file = (Hashtable) indexed_file_iterator.Current;
+                new_master_index [indexed_file["name"]] = indexed_file["url"];
             }
 
             // The master_index maps every table name in the bootstrap data to its url, including
@@ -203,7 +203,7 @@ public class UpdateManager : EventDispatcher
             if (index_media != null && index_media[media_file] != null) {
                 continue;
             }
-            // 2. If the file is cahced already?
+            // 2. If the file is cached already?
             if (cached_media != null && cached_media[media_file] != null) {
                 continue;
             }
@@ -244,7 +244,7 @@ public class UpdateManager : EventDispatcher
         
         // Downloads run one at a time. The next file starts only from inside this completion
         // callback, so the splash counter and the progress bar always describe a single file.
-        downloadFile (url, new CallableAction (delegate(UnityEngine.WWW www) {
+        downloadFile (url, new CallableAction<WWW> (delegate(WWW www) {
             var filepath = Application.persistentDataPath + "/cache/" + file;
             this.ensureCachePathExists (file);
             System.IO.File.WriteAllBytes (filepath, www.bytes);
@@ -288,7 +288,7 @@ public class UpdateManager : EventDispatcher
                 {"msg", "Error Downloading File... please retry!"},
                 {"buttons", " Retry "}, 
                 {"hide_close", true}, 
-                {"callback", new CallableAction (delegate(int btn_index) {
+                {"callback", new CallableAction<int> (delegate(int btn_index) {
                         // A retry starts a new coroutine with the same callback. The callback
                         // fires only after a download succeeds, so the update chain waits here
                         // until the player retries successfully.
@@ -369,14 +369,14 @@ public class UpdateManager : EventDispatcher
     {
         string path = Application.persistentDataPath + filename;
 
-        System.IO.FileInfo t = new System.IO.FileInfo (path);
+        System.IO.FileInfo file = new System.IO.FileInfo (path);
         // The existing file is deleted first, so the manifest is fully replaced rather than partly
         // overwritten.
-        if (t.Exists) {
-            t.Delete ();
+        if (file.Exists) {
+            file.Delete ();
         }
         
-        var sw = t.CreateText ();
+        var sw = file.CreateText ();
         sw.WriteLine (data);
         sw.Close ();
     }
@@ -397,8 +397,7 @@ public class UpdateManager : EventDispatcher
             // without an extension. For example, "tables/x.v2.json" becomes "tables/x".
             file_path = file_path.Split ("." [0])[0];
             string packed_url = "packed_media/" + file_path;
-            UnityEngine.Object obj = Resources.Load (packed_url, type);
-            return obj;
+            return Resources.Load (packed_url, type);
         } else {
             return null;
         }
@@ -483,34 +482,5 @@ public class UpdateManager : EventDispatcher
             cacheDetails["master_index"] = this._cacheManifest["master_index"];
         }
         return cacheDetails;
-    }
-
-    // Wraps a delegate so it can be passed where a callable is expected
-    private sealed class CallableAction : Boo.Lang.ICallable
-    {
-        private readonly System.Action<object[]> _action;
-
-        public CallableAction (System.Action action)
-        {
-            // Each constructor adapts a typed delegate to Call(object[]). The WWW form and the int
-            // form read args[0], so callers must pass at least one argument.
-            _action = delegate(object[] args) { action (); };
-        }
-
-        public CallableAction (System.Action<UnityEngine.WWW> action)
-        {
-            _action = delegate(object[] args) { action ((UnityEngine.WWW) args[0]); };
-        }
-
-        public CallableAction (System.Action<int> action)
-        {
-            _action = delegate(object[] args) { action (Convert.ToInt32 (args[0])); };
-        }
-
-        public object Call (object[] args)
-        {
-            _action (args);
-            return null;
-        }
     }
 }
