@@ -29,10 +29,10 @@ public class AutoScale : MonoBehaviour
 	
 	 private void  autoScale ()
 	 {
-		 Single _w = UnityBuiltins.parseFloat(Screen.width);
-		 Single _h = UnityBuiltins.parseFloat(Screen.height);
+		 float _w = UnityBuiltins.parseFloat(Screen.width);
+		 float _h = UnityBuiltins.parseFloat(Screen.height);
 		
-		 Single _scale = 0.003f;
+		 float _scale = 0.003f;
 		 
 		 // Wider screens keep the base 0.003; narrower ones shrink by aspect ratio, e.g. 4:3 gives
 		 // 0.003 * 1.333 / 1.5 = 0.00267.
@@ -43,20 +43,7 @@ public class AutoScale : MonoBehaviour
 		 // applied here.
 		 if (_scale != _last_scale)
 		 {
-		     float _zScale  = _scale;
-		     Vector3 _zTemp = this.UIContent.transform.localScale;
-		     _zTemp.z = _zScale;
-		     this.UIContent.transform.localScale = _zTemp;
-			
-		     float _yScale  = _scale;
-		     Vector3 _yTemp = this.UIContent.transform.localScale;
-		     _yTemp.y = _yScale;
-		     this.UIContent.transform.localScale = _yTemp;
-			
-		     _zScale = _scale;
-		     _zTemp = this.UIContent.transform.localScale;
-		     _zTemp.x = _zScale;
-		     this.UIContent.transform.localScale = _zTemp;
+		     this.UIContent.transform.localScale = new Vector3(_scale, _scale, _scale);
 			
 			 _last_scale = _scale;
 		 }

@@ -109,10 +109,10 @@ public class SoundController : MonoBehaviour
 	}
 	public virtual void playBackgroundMusic() {
 		// Adding track names to this list lets startup pick one of them at random.
-		UnityScript.Lang.Array b = new string[]{"BG_MUSIC"};
+		UnityScript.Lang.Array tracks = new string[]{"BG_MUSIC"};
 		if(!bg_source && play_music) {
-			int url_index = Random.RandomRange(0, b.Count);
-			instance.Play(b[url_index] as string, Audio_Listener, new Hash {});
+			int track_index = Random.RandomRange(0, tracks.Count);
+			instance.Play(tracks[track_index] as string, Audio_Listener, new Hash {});
 		}
 	}
 }

@@ -27,6 +27,6 @@ public class SplashScreenCtrl : ClosableWindowCtrl
 	 {
 		 // The filler is 400 units wide at 100, e.g. 25 gives 100; values outside 0-100 are not
 		 // clamped.
-		 ProgressFiller.width = ((int) (400 * (UnityBuiltins.parseFloat(val.ToString()) / 100f)));
+		 ProgressFiller.width = (int) (400 * (val / 100f));
 	 }
 }
