@@ -40,7 +40,7 @@ public class DebugConsole : DebugConsoleC
     void loadSettings()
     {
         var saved_settings = LocalStore.getValue("_dbst");
-        if (!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(saved_settings, null)) settings = saved_settings;
+        if (saved_settings != null) settings = saved_settings;
         var items = new UnityScript.Lang.Array();
         foreach (System.Collections.DictionaryEntry entry in settings)
         {
@@ -73,8 +73,7 @@ public class DebugConsole : DebugConsoleC
     public override void LogMessage(string msg)
     {
         string msgs = ((UILabel)ConsoleOut.GetComponent(typeof(UILabel))).text;
-        var msgs_raw = Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition(msg, "\n"), msgs);
-        msgs = (string)msgs_raw;
+        msgs = msg + "\n" + msgs;
         // Newest messages come first; past 1024 characters only the first 512 are kept, dropping
         // older lines.
         if (msgs.Length > 1024)

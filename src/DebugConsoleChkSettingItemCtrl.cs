@@ -10,14 +10,12 @@ public class DebugConsoleChkSettingItemCtrl : UnityEngine.MonoBehaviour
 
     public virtual void setData(object data)
     {
-        var _data = data as System.Collections.Hashtable;
-        this._data = _data["item"] as System.Collections.Hashtable;
-        var label_uLabel = ((UILabel)Label.GetComponent(typeof(UILabel)));
-        var data_k_raw = this._data["k"];
-        if (!(data_k_raw is string)) data_k_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(data_k_raw, typeof(string));
-        label_uLabel.text = (string)data_k_raw;
-        ((UIToggle)((UnityEngine.Component)(this)).gameObject.GetComponent(typeof(UIToggle))).value =
-            Boo.Lang.Runtime.RuntimeServices.UnboxBoolean(this._data["v"]);
+        _data = (data as System.Collections.Hashtable)["item"] as System.Collections.Hashtable;
+        var key_raw = _data["k"];
+        if (!(key_raw is string)) key_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(key_raw, typeof(string));
+        ((UILabel)Label.GetComponent(typeof(UILabel))).text = (string)key_raw;
+        ((UIToggle)gameObject.GetComponent(typeof(UIToggle))).value =
+            Boo.Lang.Runtime.RuntimeServices.UnboxBoolean(_data["v"]);
         // Applies the loaded value straight away so the fps and console objects match saved
         // settings.
         onClickCheckBox();
@@ -26,9 +24,9 @@ public class DebugConsoleChkSettingItemCtrl : UnityEngine.MonoBehaviour
     public virtual void onClickCheckBox()
     {
         // Requires a DebugConsole ancestor; every click saves the full settings table.
-        var ctrl = (DebugConsole)((UnityEngine.Component)(this)).GetComponentInParent(typeof(DebugConsole));
+        var ctrl = (DebugConsole)GetComponentInParent(typeof(DebugConsole));
         var key_raw = _data["k"];
         if (!(key_raw is string)) key_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(key_raw, typeof(string));
-        ctrl.updateSettings((string)key_raw, ((UIToggle)((UnityEngine.Component)(this)).GetComponent(typeof(UIToggle))).value);
+        ctrl.updateSettings((string)key_raw, ((UIToggle)GetComponent(typeof(UIToggle))).value);
     }
 }
