@@ -13,10 +13,6 @@ public class CommBridge : MonoBehaviour
 
 	public GameObject GoogleRoot;
 
-	public CommBridge()
-	{
-	}
-
 	public virtual void Awake()
 	{
 		instance = this;

@@ -4,11 +4,6 @@ using System.Collections;
 [System.Serializable]
 public class CommBridgeReceiver : MonoBehaviour
 {
-
-    public CommBridgeReceiver()
-    {
-    }
-
     public virtual void bridge_onFBUserData(  object options  ) 
     {
 		// Forwards the user data only when the current login handler is exactly an FBLoginHandler;

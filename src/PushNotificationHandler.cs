@@ -8,18 +8,14 @@ public class PushNotificationHandler
 {
 	private PushNotificationHandlerAndroid handlerAndroid;
 
-	public PushNotificationHandler()
-	{
-	}
-
 	public virtual void register()
 	{
 		if (__Config.platform == "android")
 		{
 			handlerAndroid = new PushNotificationHandlerAndroid();
-			global::UnityScript.Lang.Array array = new global::UnityScript.Lang.Array();
-			array.Add((object)__Config.GCM_SENDER_ID);
-			handlerAndroid.register(array.ToBuiltin(typeof(string)) as string[]);
+			UnityScript.Lang.Array sender_ids = new UnityScript.Lang.Array();
+			sender_ids.Add(__Config.GCM_SENDER_ID);
+			handlerAndroid.register(sender_ids.ToBuiltin(typeof(string)) as string[]);
 		}
 	}
 }

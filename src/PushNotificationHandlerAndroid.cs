@@ -8,10 +8,6 @@ using UnityScript.Lang;
 [Serializable]
 public class PushNotificationHandlerAndroid : PushNotificationHandlerAndroidC
 {
-	public PushNotificationHandlerAndroid()
-	{
-	}
-
 	public override void onEventDelete(int total)
 	{
 	}
@@ -22,13 +18,13 @@ public class PushNotificationHandlerAndroid : PushNotificationHandlerAndroidC
 
 	public override void onEventRegister(string registrationId)
 	{
-		Hashtable options = new global::Boo.Lang.Hash {
+		Hashtable options = new Hash {
 			{
 				"signed",
 				true
 			}
 		};
-		Hashtable hashtable = new global::Boo.Lang.Hash {
+		Hashtable post_data = new Hash {
 			{
 				"p",
 				__Config.platform
@@ -38,39 +34,39 @@ public class PushNotificationHandlerAndroid : PushNotificationHandlerAndroidC
 				registrationId
 			}
 		};
-		IO.api("push/register", hashtable, delegate(Hashtable response)
+		IO.api("push/register", post_data, delegate(Hashtable response)
 		{
 		}, options);
 	}
 
 	public override void onEventMessage(Hashtable table)
 	{
-		string text = "icon-notify";
-		bool flag = false;
-		if (!RuntimeServices.EqualityOperator(table[(object)"d"], (object)null))
+		string icon = "icon-notify";
+		bool is_notification = false;
+		if (!RuntimeServices.EqualityOperator(table["d"], null))
 		{
-			object obj = table[(object)"d"];
-			if (!(obj is string))
+			object data_json = table["d"];
+			if (!(data_json is string))
 			{
-				obj = RuntimeServices.Coerce(obj, typeof(string));
+				data_json = RuntimeServices.Coerce(data_json, typeof(string));
 			}
-			Hashtable hash = JSONUtils.ParseJSON((string)obj);
-			if (hash != null && !RuntimeServices.EqualityOperator(hash[(object)"icon"], (object)null) && RuntimeServices.EqualityOperator(hash[(object)"icon"], (object)"gf"))
+			Hashtable data = JSONUtils.ParseJSON((string)data_json);
+			if (data != null && !RuntimeServices.EqualityOperator(data["icon"], null) && RuntimeServices.EqualityOperator(data["icon"], "gf"))
 			{
-				text = "icon-gf";
+				icon = "icon-gf";
 			}
-			if (hash != null && RuntimeServices.EqualityOperator(hash[(object)"isn"], (object)1))
+			if (data != null && RuntimeServices.EqualityOperator(data["isn"], 1))
 			{
-				flag = true;
+				is_notification = true;
 			}
 		}
-		object obj2 = table[(object)"content_text"];
-		if (!(obj2 is string))
+		object content_text = table["content_text"];
+		if (!(content_text is string))
 		{
-			obj2 = RuntimeServices.Coerce(obj2, typeof(string));
+			content_text = RuntimeServices.Coerce(content_text, typeof(string));
 		}
-		Util.showNotification((string)obj2, "notifications");
-		if (flag && Main.instance && Main.instance.user != null)
+		Util.showNotification((string)content_text, "notifications");
+		if (is_notification && Main.instance && Main.instance.user != null)
 		{
 			Main.instance.user.incrAtomicCount("n");
 		}
