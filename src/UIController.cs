@@ -121,8 +121,8 @@ public class UIController : MonoBehaviour
 			obj = Util.createInstance(PlayModeComponents, SceneOverlay); // only load it once
 		
 		// init runs on every call, including when the existing instance is reused.
-		PlayModeComponentsCtrl PMC = obj.GetComponent(typeof(PlayModeComponentsCtrl)) as PlayModeComponentsCtrl;
-		PMC.init();
+		PlayModeComponentsCtrl control = obj.GetComponent(typeof(PlayModeComponentsCtrl)) as PlayModeComponentsCtrl;
+		control.init();
 	}
 	
 	/// <summary>
@@ -175,11 +175,7 @@ public class UIController : MonoBehaviour
 		{
 			Util.showNotification("Please wait...", "gf");
 			
-			string api = "user/get_profile_data";
-			Hashtable param = new Hash();
-			param.Add("uid", user_id);
-			
-			IO.api(api, param, delegate(Hashtable response) {
+			IO.api("user/get_profile_data", new Hash {{"uid", user_id}}, delegate(Hashtable response) {
 				// A response without "_lpd" shows nothing, and the "Please wait..." notification
 				// is not replaced by a window.
 				if(response["_lpd"] != null)
@@ -334,12 +330,12 @@ public class UIController : MonoBehaviour
 		int level_required = UnityBuiltins.parseInt(((Hashtable) table["C"])["lrq"] as string);
 
 		// The level check runs first, so a low-level player is never told about chips.
-		if( ((UserBase) Main.instance.user).stats("l") < level_required )
+		if( Main.instance.user.stats("l") < level_required )
 		{
 			// Level required not satisfied
 			Util.showNotification("[ff5050]Level " + level_required + "[-] required to play in this casino", "gf");
 		}
-		else if( ((UserBase) Main.instance.user).stats("c") >= buy_in_amount )
+		else if( Main.instance.user.stats("c") >= buy_in_amount )
 		{
 			// Show buyin window
 			WindowManager.instance.showWindow(
@@ -468,7 +464,7 @@ public class UIController : MonoBehaviour
 	/// </summary>
 	public virtual void showDTCPokerPromoWindow()
 	{
-		// Load from locastore, if time is 24 hours from now, show.
+		// Load from LocalStore, if time is 24 hours from now, show.
 		Hashtable lastPromo = LocalStore.getValue("ShowDTCPokerPromo");
 		bool shouldShow = true;
 

@@ -32,7 +32,7 @@ public class Main : MonoBehaviour
 	public string session_id;
 	public bool _init_done = false;
 	private long _last_pause_time;
-	private bool _hash_connecivity = true;
+	private bool _has_connectivity = true;
 	private ClosableWindowCtrl _connectivity_screen;
 	
 	public virtual void Awake()
