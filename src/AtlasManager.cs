@@ -56,7 +56,7 @@ public class AtlasManager : EventDispatcher
     {
         if (!texture)
         {
-            return (Hashtable)(new Boo.Lang.Hash());
+            return new Boo.Lang.Hash();
         }
         string textureKey = texture.GetHashCode().ToString();
         string atlasKey = null;
@@ -106,7 +106,7 @@ public class AtlasManager : EventDispatcher
         {
             this.addTextureToAtlas(atlasKey, texture);
         }
-        Hashtable result = (Hashtable)(new Boo.Lang.Hash());
+        Hashtable result = new Boo.Lang.Hash();
         result.Add("atlas_key", atlasKey);
         result.Add("material", this._createFetchMaterial(atlasKey, atlas));
         result.Add("uv", this._texture_uvs[textureKey]);
@@ -184,7 +184,7 @@ public class AtlasManager : EventDispatcher
         this._texture_to_atlas_key[textureKey] = atlas_key;
         // Packing is deferred 0.1s under a per-atlas key instead of running at once, so the atlas
         // is repacked after the map already holds the new texture.
-        Util.lazyExec("pack_texture_" + atlas_key, 0.1f, new CallableFunction(args =>
+        Util.lazyExec("pack_texture_" + atlas_key, 0.1f, new CallableFunc(args =>
         {
             this.packTextures(atlas_key);
             return null;
@@ -316,7 +316,7 @@ public class AtlasManager : EventDispatcher
                 this._texture_left_atlases[textureKey] = new Hashtable();
             }
             (this._texture_left_atlases[textureKey] as Hashtable)[atlas_key] = 1;
-            Util.lazyExec("pack_texture_" + atlas_key, 0.1f, new CallableFunction(args =>
+            Util.lazyExec("pack_texture_" + atlas_key, 0.1f, new CallableFunc(args =>
             {
                 this.packTextures(atlas_key);
                 return null;
@@ -330,7 +330,7 @@ public class AtlasManager : EventDispatcher
             // Compression happens only after a successful pack, and the event tells listeners to
             // fetch UVs and material again for this atlas key.
             atlas.Compress(true);
-            this.fireEvent("ON_ATLAS_UPDATE", (Hashtable)(new Boo.Lang.Hash
+            this.fireEvent("ON_ATLAS_UPDATE", new Boo.Lang.Hash
             {
                 {
                     "atlas_name",
@@ -340,7 +340,7 @@ public class AtlasManager : EventDispatcher
                     "atlas_key",
                     atlas_key
                 }
-            }));
+            });
         }
     }
 
@@ -367,7 +367,7 @@ public class AtlasManager : EventDispatcher
     /// </summary>
     private void handleTextureOverflow(string atlas_key, Texture2D texture)
     {
-        UnityScript.Lang.Array keyParts = (UnityScript.Lang.Array)(System.Array)atlas_key.Split(':');
+        UnityScript.Lang.Array keyParts = atlas_key.Split(':');
         object namePart = keyParts[0];
         if (!(namePart is string))
         {
@@ -389,7 +389,7 @@ public class AtlasManager : EventDispatcher
     /// Creates one material instance per atlas key from AtlasMaterial and reuses it afterwards.
     /// Repacking resizes the same atlas texture, so the cached material stays valid.
     /// </summary>
-    private Material _createFetchMaterial(string matKey, Texture2D texure)
+    private Material _createFetchMaterial(string matKey, Texture2D texture)
     {
         Material material;
         if (RuntimeServices.ToBool(this._materialCache[matKey]))
@@ -400,7 +400,7 @@ public class AtlasManager : EventDispatcher
         {
             Material created = UnityEngine.Object.Instantiate<Material>(this.AtlasMaterial);
             created.name = matKey;
-            created.mainTexture = texure;
+            created.mainTexture = texture;
             this._materialCache[matKey] = created;
             material = this._materialCache[matKey] as Material;
         }
@@ -413,8 +413,7 @@ public class AtlasManager : EventDispatcher
     /// </summary>
     public virtual void preloadMiscAtlases(ICallable callback)
     {
-        AtlasManager atlasManager = Main.instance.atlasManager;
-        atlasManager.preloadAtlasGroupOrItem((Hashtable)(new Boo.Lang.Hash
+        Main.instance.atlasManager.preloadAtlasGroupOrItem(new Boo.Lang.Hash
         {
             {
                 "group_names",
@@ -424,10 +423,9 @@ public class AtlasManager : EventDispatcher
                 "atlas_name",
                 "cards_n_chips"
             }
-        }), new CallableFunction(args =>
+        }, new CallableFunc(args =>
         {
-            AtlasManager avatarManager = Main.instance.atlasManager;
-            avatarManager.preloadAtlasGroupOrItem((Hashtable)(new Boo.Lang.Hash
+            Main.instance.atlasManager.preloadAtlasGroupOrItem(new Boo.Lang.Hash
             {
                 {
                     "group_names",
@@ -437,7 +435,7 @@ public class AtlasManager : EventDispatcher
                     "atlas_name",
                     "avatar"
                 }
-            }), new CallableFunction(innerArgs => callback.Call(new object[0])));
+            }, new CallableFunc(innerArgs => callback.Call(new object[0])));
             return null;
         }));
     }
@@ -519,10 +517,10 @@ public class AtlasManager : EventDispatcher
             }
             else
             {
-                items = (UnityScript.Lang.Array)(System.Array)(new Hashtable[]
+                items = new Hashtable[]
                 {
                     item
-                });
+                };
             }
         }
         // An explicit "atlas_name" param puts every collected image into that atlas.
@@ -625,9 +623,9 @@ public class AtlasManager : EventDispatcher
             // The final item shows plain "Loading..." rather than "n/n".
             if (index + 1 == all_sprites.length) loadingMsg = "Loading...";
 
-            UIController.instance.BusyLoader.setLoading((Hashtable)(new Boo.Lang.Hash { { "msg", loadingMsg } }));
+            UIController.instance.BusyLoader.setLoading(new Boo.Lang.Hash { { "msg", loadingMsg } });
 
-            Assets.get_texture(url, new CallableFunction(args =>
+            Assets.get_texture(url, new CallableFunc(args =>
             {
                 this.preloadSpritesToAtlases(all_sprites, index + 1, callback);
                 return null;
@@ -643,7 +641,7 @@ public class AtlasManager : EventDispatcher
                 url = (string)urlObj;
                 Hashtable placed = sprite;
 
-                Assets.get_texture(url, new CallableFunction(args =>
+                Assets.get_texture(url, new CallableFunc(args =>
                 {
                     object atlasObj = placed["atlas"];
                     if (!(atlasObj is string))
@@ -656,33 +654,15 @@ public class AtlasManager : EventDispatcher
 
             // Hides the loader and calls back after a fixed 1s, without waiting for the atlas
             // placements or packing.
-            Util.lazyExec(null, 1f, new CallableFunction(args =>
+            Util.lazyExec(null, 1f, new CallableFunc(args =>
             {
-                UIController.instance.BusyLoader.setLoading((Hashtable)null);
+                UIController.instance.BusyLoader.setLoading(null);
                 if (callback != null)
                 {
                     callback.Call(new object[0]);
                 }
                 return null;
             }), null);
-        }
-    }
-
-    /// <summary>
-    /// Wraps a lambda so it can be passed wherever an ICallable is expected.
-    /// </summary>
-    private sealed class CallableFunction : ICallable
-    {
-        private readonly Func<object[], object> _body;
-
-        public CallableFunction(Func<object[], object> body)
-        {
-            this._body = body;
-        }
-
-        public object Call(object[] args)
-        {
-            return this._body(args);
         }
     }
 }
