@@ -20,15 +20,13 @@ public class MessageWindowButtonCtrl : UnityEngine.MonoBehaviour
 	}
 
 	public virtual void onClick() {
-		MessageWindowButtonCtrl x = this;
-		Hashtable options = (Hashtable)_data["options"];
-		x.clickMessage();
+		clickMessage();
 	}
 
 	void clickMessage() {
-		MessageWindowCtrl x = (MessageWindowCtrl)(this.GetComponentInParent(typeof(MessageWindowCtrl)));
+		MessageWindowCtrl window = (MessageWindowCtrl) GetComponentInParent(typeof(MessageWindowCtrl));
 		// "index" tells the dialog which button was clicked.
-		x.onClickButton(Convert.ToInt32(_data["index"]));
+		window.onClickButton(Convert.ToInt32(_data["index"]));
 	}
 	public virtual void setPressed() {
 	 	Button.SetState(UIButtonColor.State.Pressed, true);

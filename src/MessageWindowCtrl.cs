@@ -17,13 +17,9 @@ public class MessageWindowCtrl : ClosableWindowCtrl {
 	public GameObject ButtonsList;
 	public UIButton BtnClose;
 	private ICallable _callback;
-	public MessageWindowCtrl() //constructor
-	{
-	}
 
 	public override void setOptions(object options)
 	{
-		MessageWindowCtrl window = this;
 		base.setOptions(options);
 		// Options must be a Hashtable; any other type makes the cast yield null and the indexer
 		// throw.
@@ -39,39 +35,36 @@ public class MessageWindowCtrl : ClosableWindowCtrl {
 		if (!(buttonsValue is string))
 		buttonsValue = RuntimeServices.Coerce(buttonsValue, typeof(string));
 		string buttons = (string) buttonsValue;
-		MessageWindowCtrl target = this;
 		object callbackValue = (options as Hashtable)["callback"];
 		if (!(callbackValue is ICallable))
 		callbackValue = RuntimeServices.Coerce(callbackValue, typeof(ICallable));
-		target._callback = (ICallable) callbackValue;
+		_callback = (ICallable) callbackValue;
 		// The title label is optional; an empty or null title hides it instead of showing blank
 		// text.
-		if ((UnityEngine.Object) Title != (UnityEngine.Object) null)
-		if (title != (string) null && title != String.Empty)
+		if (Title != null)
+		if (title != null && title != String.Empty)
 		Title.text = title;
 		else
-		((UnityEngine.Component) Title).gameObject.SetActive(false);
+		Title.gameObject.SetActive(false);
 		Message.text = msg;
 		if (RuntimeServices.EqualityOperator((options as Hashtable)["hide_close"], true))
-		((UnityEngine.Component) BtnClose).gameObject.SetActive(false);
-		if (buttons != (string) null)
+		BtnClose.gameObject.SetActive(false);
+		if (buttons != null)
 		{
 			// Splitting "OK | Cancel" gives two buttons, indices 0 and 1; empty segments are
 			// dropped, so "OK | " gives one.
-			UnityScript.Lang.Array items = (UnityScript.Lang.Array) (System.Array) buttons.Split(new string[]{" | "}, StringSplitOptions.RemoveEmptyEntries);
-			GameObject list = ButtonsList;
-			string method = "renderItems";
+			UnityScript.Lang.Array items = buttons.Split(new string[]{" | "}, StringSplitOptions.RemoveEmptyEntries);
 			Hash args = new Hash();
-			args.Add("" + ((object) "items") + "", items);
-			args.Add("" + ((object) "componentType") + "", MessageWindowButton);
-			list.SendMessage(method, args);
+			args.Add("items", items);
+			args.Add("componentType", MessageWindowButton);
+			ButtonsList.SendMessage("renderItems", args);
 			// Runs after renderItems so the table lays out the buttons just created.
 			Reposition();
 		}
 		// Timeout is in seconds and must be a float; with a timeout of 5 the first button looks
 		// pressed at 4 s and the window closes at 5 s.
-		if ((bool) !RuntimeServices.EqualityOperator((options as Hashtable)["timeout"], null))
-		StartCoroutine(window._onTimeOut(RuntimeServices.UnboxSingle((options as Hashtable)["timeout"])));
+		if (!RuntimeServices.EqualityOperator((options as Hashtable)["timeout"], null))
+		StartCoroutine(_onTimeOut(RuntimeServices.UnboxSingle((options as Hashtable)["timeout"])));
 	}
 
 	public virtual void Reposition()
@@ -95,18 +88,18 @@ public class MessageWindowCtrl : ClosableWindowCtrl {
 		if (!(instance is GameObject))
 		instance = RuntimeServices.Coerce(instance, typeof(GameObject));
 		GameObject btnInstance = (GameObject) instance;
-		if ((UnityEngine.Object) btnInstance != (UnityEngine.Object) null)
+		if (btnInstance != null)
 		btnInstance.GetComponent<MessageWindowButtonCtrl>().setPressed();
 		yield return new UnityEngine.WaitForSeconds(1f);
 		// A timeout reports index 0, the same as clicking the first button.
-		if ((object) _callback != null)
+		if (_callback != null)
 		_callback.Call(new object[]{0});
 		close();
 	}
 
 	public virtual void onClickButton(int button_index)
 	{
-		if ((object) _callback != null)
+		if (_callback != null)
 		_callback.Call(new object[]{button_index});
 		close();
 	}
