@@ -28,7 +28,7 @@ public class BusyLoaderCtrl : MonoEventDispatcher
 	 /// </summary>
 	 public virtual void  setLoading (Hashtable @params)
 	 {
-		 if (!RuntimeServices.EqualityOperator(@params, null))
+		 if (@params != null)
 		 {
 			 if (!RuntimeServices.EqualityOperator(@params["msg"], null))
 			 {

@@ -42,7 +42,7 @@ public class ClosableWindowCtrl : MonoEventDispatcher
 		_tweenScale.@from = new Vector3(1, 1, 1);
 		_tweenScale.method = UITweener.Method.EaseOut;
 		
-		_tweenAlpha = TweenAlpha.Begin(this.gameObject, 0.2f, ((float) 0));
+		_tweenAlpha = TweenAlpha.Begin(this.gameObject, 0.2f, 0f);
 		_tweenAlpha.@from = 1;
 		_tweenAlpha.method = UITweener.Method.EaseOut;
 		_tweenAlpha.SetOnFinished(new EventDelegate.Callback(_close));
@@ -87,7 +87,7 @@ public class ClosableWindowCtrl : MonoEventDispatcher
          _tweenScale.@from = new Vector3(1.5f, 1.5f, 1.5f);
 		 _tweenScale.method = UITweener.Method.BounceIn;
 		
-		 _tweenAlpha = TweenAlpha.Begin(this.gameObject, 0.2f, ((float) 1));
+		 _tweenAlpha = TweenAlpha.Begin(this.gameObject, 0.2f, 1f);
 		 _tweenAlpha.@from = 0;
 		 _tweenAlpha.method = UITweener.Method.EaseInOut;
 		 _tweenScale.SetOnFinished(new EventDelegate.Callback(_onTweenFinish));

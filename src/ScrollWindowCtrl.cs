@@ -64,7 +64,7 @@ public class ScrollWindowCtrl : ClosableWindowCtrl
 		     {
 		         System.Collections.Hashtable _params = (System.Collections.Hashtable) item;
 		         object _options = _params["options"];
-		         GameObject _cInstance = ((GameObject) Util.createInstance((GameObject) _params["prefab"], ContentTable.gameObject));
+		         GameObject _cInstance = Util.createInstance((GameObject) _params["prefab"], ContentTable.gameObject);
 		         if (!RuntimeServices.EqualityOperator(_options, null))
 		         {
 		             _cInstance.SendMessage("setOptions", _options);

@@ -32,7 +32,7 @@ public class TabsWidgetCtrl : ScrollWidgetCtrl
 	
 	 public override void  setOptions (Hashtable options)
 	 {
-		 Array tabs = (((options as Hashtable)["tabs"]) as Array);
+		 Array tabs = options["tabs"] as Array;
 		
 		 ((UIWidget) this.GetComponent(typeof(UIWidget))).alpha = 0;
 		
@@ -55,7 +55,7 @@ public class TabsWidgetCtrl : ScrollWidgetCtrl
 		     {
 		         System.Collections.Hashtable tab = (System.Collections.Hashtable) _t;
 		         // Every tab in one render shares the same group number.
-		         tab["group"] = (((Int32) _tab_group_counter));
+		         tab["group"] = _tab_group_counter;
 		         if (RuntimeServices.EqualityOperator(tab["selected"], true))
 		         {
 		             index = idx;
@@ -84,7 +84,7 @@ public class TabsWidgetCtrl : ScrollWidgetCtrl
 		     foreach (object item in items)
 		     {
 			     System.Collections.Hashtable _params = (System.Collections.Hashtable) item;
-			     GameObject _cInstance = ((GameObject) Util.createInstance(((GameObject) _params["prefab"]), ContentTable.gameObject));
+			     GameObject _cInstance = Util.createInstance((GameObject) _params["prefab"], ContentTable.gameObject);
 			     ScrollWidgetCtrl _instanceController = ((ScrollWidgetCtrl) _cInstance.GetComponent(typeof(ScrollWidgetCtrl)));
 			     _instanceController.updateDepth(__depth);
 			     _instanceController.setOptions((System.Collections.Hashtable)  _params["options"]);
@@ -129,7 +129,7 @@ public class TabsWidgetCtrl : ScrollWidgetCtrl
 		 ((UIWidget) this.GetComponent(typeof(UIWidget))).alpha = 1;
 		
 		 yield return null;
-		 ((ScrollWidgetCtrl) this).repositionParent();
+		 repositionParent();
 	 }
 	
 	 public override void  updateDepth (int depth)
@@ -137,7 +137,7 @@ public class TabsWidgetCtrl : ScrollWidgetCtrl
 		 base.updateDepth(depth);
 		 ((UIPanel) ScrollView.GetComponent(typeof(UIPanel))).depth = (depth + 1);
 		 {
-		     for (int i = ContentTable.gameObject.transform.childCount - 1; (((double) i) >= 0); i += -1)
+		     for (int i = ContentTable.gameObject.transform.childCount - 1; i >= 0; i--)
 		     {
 		         ((ScrollWidgetCtrl) ContentTable.gameObject.transform.GetChild(i).gameObject.GetComponent(typeof(ScrollWidgetCtrl))).updateDepth((depth + 1));
 		     }
@@ -156,7 +156,7 @@ public class TabsWidgetCtrl : ScrollWidgetCtrl
 				{
 						TabsWidgetTabCtrl t = ((TabsWidgetTabCtrl) _t);
 						{
-						    t.setSelected((RuntimeServices.EqualityOperator(((Hashtable)t.getData())["id"], ((Hashtable)data)["id"])));
+						    t.setSelected(RuntimeServices.EqualityOperator(t.getData()["id"], data["id"]));
 						}
 				}
 		  }

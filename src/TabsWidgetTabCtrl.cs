@@ -19,7 +19,7 @@ public class TabsWidgetTabCtrl : ScrollWidgetCtrl
         // Custom state sprites are applied before setState so the first state already uses them.
         if (!(Boo.Lang.Runtime.RuntimeServices.EqualityOperator(item["state_sprites"], null)))
         {
-            var toggle_ctrl = (ToggleButtonCtrl)((UnityEngine.Component)(this)).GetComponent(typeof(ToggleButtonCtrl));
+            var toggle_ctrl = (ToggleButtonCtrl)GetComponent(typeof(ToggleButtonCtrl));
             var state_sprites = item["state_sprites"];
             if (!(state_sprites is string)) state_sprites = Boo.Lang.Runtime.RuntimeServices.Coerce(state_sprites, typeof(string));
             toggle_ctrl.state_sprites = (string)state_sprites;
@@ -28,17 +28,16 @@ public class TabsWidgetTabCtrl : ScrollWidgetCtrl
         // Only a literal true selects the tab; a missing or other value leaves it in state 0.
         if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(item["selected"], true))
         {
-            ((ToggleButtonCtrl)((UnityEngine.Component)(this)).GetComponent(typeof(ToggleButtonCtrl))).setState(1);
+            ((ToggleButtonCtrl)GetComponent(typeof(ToggleButtonCtrl))).setState(1);
         }
         else
         {
-            ((ToggleButtonCtrl)((UnityEngine.Component)(this)).GetComponent(typeof(ToggleButtonCtrl))).setState(0);
+            ((ToggleButtonCtrl)GetComponent(typeof(ToggleButtonCtrl))).setState(0);
         }
 
-        var label = Label;
-        var label1_raw = item["label"];
-        if (!(label1_raw is string)) label1_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(label1_raw, typeof(string));
-        label.text = (string)label1_raw;
+        var label_raw = item["label"];
+        if (!(label_raw is string)) label_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(label_raw, typeof(string));
+        Label.text = (string)label_raw;
         // Without an "icon" entry the sprite keeps whatever the prefab had.
         if (!(Boo.Lang.Runtime.RuntimeServices.EqualityOperator(item["icon"], null)))
         {
@@ -47,14 +46,13 @@ public class TabsWidgetTabCtrl : ScrollWidgetCtrl
             Icon.spriteName = (string)item_icon_raw;
         }
 
-        ((UIWidget)((UnityEngine.Component)(this)).GetComponent(typeof(UIWidget))).width = ((UILabel)((UnityEngine.Component)Label).GetComponent(typeof(UILabel))).width + 60;
+        ((UIWidget)GetComponent(typeof(UIWidget))).width = ((UILabel)Label.GetComponent(typeof(UILabel))).width + 60;
     }
 
     public virtual void onClickTab()
     {
         // Requires a TabsWidgetCtrl on this object or an ancestor; otherwise tab_ctrl is null.
-        var tab_ctrl =
-            (TabsWidgetCtrl)((UnityEngine.Component)(this)).GetComponentInParent(typeof(TabsWidgetCtrl));
+        var tab_ctrl = (TabsWidgetCtrl)GetComponentInParent(typeof(TabsWidgetCtrl));
         tab_ctrl.onClickTab(this);
     }
 
@@ -62,11 +60,11 @@ public class TabsWidgetTabCtrl : ScrollWidgetCtrl
     {
         if (selected)
         {
-            ((ToggleButtonCtrl)((UnityEngine.Component)(this)).GetComponent(typeof(ToggleButtonCtrl))).setState(1);
+            ((ToggleButtonCtrl)GetComponent(typeof(ToggleButtonCtrl))).setState(1);
         }
         else
         {
-            ((ToggleButtonCtrl)((UnityEngine.Component)(this)).GetComponent(typeof(ToggleButtonCtrl))).setState(0);
+            ((ToggleButtonCtrl)GetComponent(typeof(ToggleButtonCtrl))).setState(0);
         }
     }
 

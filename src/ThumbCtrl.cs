@@ -5,14 +5,9 @@
 [System.Serializable]
 public class ThumbCtrl : MonoEventDispatcher
 {
-    public string atlas_name;
+    public string atlas_name = string.Empty;
 
     private UnityEngine.Texture2D _textureObj;
-
-    public ThumbCtrl()
-    {
-        atlas_name = string.Empty;
-    }
 
     public virtual void setUrl(string url)
     {
@@ -28,8 +23,7 @@ public class ThumbCtrl : MonoEventDispatcher
 
                 if (atlas_name == string.Empty)
                 {
-                    var uiTexture_ = ((UITexture)((UnityEngine.Component)(this)).gameObject.GetComponent(typeof(UITexture)));
-                    uiTexture_.mainTexture = texture;
+                    ((UITexture)gameObject.GetComponent(typeof(UITexture))).mainTexture = texture;
                 }
                 else
                 {
@@ -50,25 +44,25 @@ public class ThumbCtrl : MonoEventDispatcher
         var texture = Main.instance.atlasManager.getTextureFromAtlas(atlas_name, _textureObj);
         // The atlas entry may not have a material yet; then nothing is shown until an update
         // arrives.
-        if ((bool)(UnityEngine.Object)((UnityEngine.Component)(this)).gameObject)
+        if (gameObject)
         {
             if (!(Boo.Lang.Runtime.RuntimeServices.EqualityOperator(texture["material"], null)))
             {
-                var g_uiTexture = ((UITexture)((UnityEngine.Component)(this)).gameObject.GetComponent(typeof(UITexture)));
+                var uiTexture = (UITexture)gameObject.GetComponent(typeof(UITexture));
                 var texture_material_raw = texture["material"];
                 if (!(texture_material_raw is UnityEngine.Material))
                     texture_material_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(texture_material_raw,
                         typeof(UnityEngine.Material));
-                g_uiTexture.material = (UnityEngine.Material)texture_material_raw;
+                uiTexture.material = (UnityEngine.Material)texture_material_raw;
                 // With no uv an empty rect is set, so nothing from the shared sheet shows through.
                 if (!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(texture["uv"], null))
                 {
-                    ((UITexture)((UnityEngine.Component)(this)).gameObject.GetComponent(typeof(UITexture))).uvRect =
+                    ((UITexture)gameObject.GetComponent(typeof(UITexture))).uvRect =
                         (UnityEngine.Rect)texture["uv"];
                 }
                 else
                 {
-                    ((UITexture)((UnityEngine.Component)(this)).gameObject.GetComponent(typeof(UITexture))).uvRect =
+                    ((UITexture)gameObject.GetComponent(typeof(UITexture))).uvRect =
                         new UnityEngine.Rect(0, 0, 0, 0);
                 }
             }
@@ -77,11 +71,11 @@ public class ThumbCtrl : MonoEventDispatcher
 
     private void onAtlasUpdate(System.Collections.Hashtable _event)
     {
-        var params_ = _event["params"] as System.Collections.Hashtable;
-        var atlas_name = params_["atlas_name"] as string;
-        var atlas_key = params_["atlas_key"] as string;
+        var event_params = _event["params"] as System.Collections.Hashtable;
+        var updated_atlas_name = event_params["atlas_name"] as string;
+        var atlas_key = event_params["atlas_key"] as string;
         // Only updates for this atlas that include this exact texture's key trigger a refresh.
-        if (this.atlas_name != string.Empty && this.atlas_name == atlas_name && (bool)(UnityEngine.Object)_textureObj)
+        if (atlas_name != string.Empty && atlas_name == updated_atlas_name && _textureObj)
         {
             if (Main.instance.atlasManager.getTextureAtlasKey(_textureObj) == atlas_key)
             {
@@ -116,7 +110,7 @@ public class ThumbCtrl : MonoEventDispatcher
     {
         // Main may already be destroyed during scene teardown, so the listener is removed only
         // while it exists.
-        if ((bool)(UnityEngine.Object)Main.instance)
+        if (Main.instance)
             Main.instance.atlasManager.removeEventListener("ON_ATLAS_UPDATE", new CallableAction<System.Collections.Hashtable>(this.onAtlasUpdate));
     }
 }

@@ -8,14 +8,8 @@ public class ToggleButtonCtrl : MonoEventDispatcher
     public UISprite Sprite;
 
     public int state;
-    public string state_labels;
-    public string state_sprites;
-
-    public ToggleButtonCtrl()
-    {
-        state_labels = "Off/On";
-        state_sprites = "button-disabled/button-green";
-    }
+    public string state_labels = "Off/On";
+    public string state_sprites = "button-disabled/button-green";
 
     public override void Awake()
     {
@@ -26,11 +20,7 @@ public class ToggleButtonCtrl : MonoEventDispatcher
     {
         var new_state = state + 1;
         // The state count comes from state_labels; with "Off/On", state 1 wraps to 0.
-        if (new_state >= state_labels.Split(
-                new[]
-                {
-                    "/"[0]
-                }).Length) new_state = 0;
+        if (new_state >= state_labels.Split("/"[0]).Length) new_state = 0;
         setState(new_state);
     }
 
@@ -38,15 +28,9 @@ public class ToggleButtonCtrl : MonoEventDispatcher
     {
         // new_state must be below the length of both lists, or the index throws.
         state = new_state;
-        if ((bool)(UnityEngine.Object)Label)
-            Label.text = state_labels.Split(new[]
-            {
-                "/"[0]
-            })[new_state];
-        if ((bool)(UnityEngine.Object)Sprite)
-            Sprite.spriteName = state_sprites.Split(new[]
-            {
-                "/"[0]
-            })[new_state];
+        if (Label)
+            Label.text = state_labels.Split("/"[0])[new_state];
+        if (Sprite)
+            Sprite.spriteName = state_sprites.Split("/"[0])[new_state];
     }
 }

@@ -186,7 +186,7 @@ public class WindowManager : MonoBehaviour
 		// This is the best place to register to onClose event.
 		// We use _showWindow() twice... only once that its being called by the window manager
 		// from next() in the onWindowClose() as callback
-		(win as MonoEventDispatcher).addEventListener("onClose", _onWindowCloseCallback);
+		win.addEventListener("onClose", _onWindowCloseCallback);
 		
 		// show runs before mask is set, so show cannot rely on win.mask.
 		win.show(options);
@@ -205,7 +205,7 @@ public class WindowManager : MonoBehaviour
 		// The listener is removed so a reused singleton window does not get a second handler on
 		// its next show.
 		ClosableWindowCtrl win = @event["target"] as ClosableWindowCtrl;
-		(win as MonoEventDispatcher).removeEventListener("onClose", _onWindowCloseCallback);
+		win.removeEventListener("onClose", _onWindowCloseCallback);
 
 		// if the mask is still there, remove it
 		if(win.mask != null)
