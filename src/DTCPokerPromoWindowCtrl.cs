@@ -7,27 +7,21 @@ using System.Collections;
 
 [System.Serializable]
 public class DTCPokerPromoWindowCtrl : ClosableWindowCtrl {
-	public DTCPokerPromoWindowCtrl() //constructor
-	{
-	}
-
 	public virtual void setOptions(Hashtable options)
 	{
-		base.setOptions((object) options);
+		base.setOptions(options);
 	}
 
 	public virtual void onClickBtnDownload()
 	{
-		DTCPokerPromoWindowCtrl self = this;
-		self.setTimeLastShown();
+		setTimeLastShown();
 		Application.OpenURL(__Config.DTCPOKER_URL);
 		close();
 	}
 
 	public virtual void onClickBtnLater()
 	{
-		DTCPokerPromoWindowCtrl self = this;
-		self.setTimeLastShown();
+		setTimeLastShown();
 		close();
 	}
 
@@ -37,9 +31,8 @@ public class DTCPokerPromoWindowCtrl : ClosableWindowCtrl {
 	/// </summary>
 	private void setTimeLastShown()
 	{
-		string key = "ShowDTCPokerPromo";
 		Hash data = new Hash();
-		data.Add("" + ((object) "tls") + "", Main.instance.user.now().ToString());
-		LocalStore.setValue(key, data);
+		data.Add("tls", Main.instance.user.now().ToString());
+		LocalStore.setValue("ShowDTCPokerPromo", data);
 	}
 }

@@ -16,8 +16,6 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 	public virtual void setData(object data) {
 		_data = data as Hashtable;
 		_conf = _data["item"] as Hashtable;
-		Hashtable options = _data["options"] as Hashtable;
-		string item_id = (string)_conf["item_id"];
 		string name = Util.locale(_conf, "n");
 		// Shows the offer's chip reward, falling back to "0".
 		string chips = Util.getStr(_conf, "OC.dbup.c", "0");
@@ -26,7 +24,6 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 	}
 
 	public virtual void onClickButton() {
-		FreeChipsButtonCtrl _this = this;
 		Util.showNotification("Please wait...", "gf");
 		// LIKE_GAME and RATE_GAME open an external page first; the claim then runs after a further
 		// one-second delay.
@@ -39,8 +36,8 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 
 		Util.showNotification("Please wait...", "gf");
 		Util.lazyExec("claim_offer", 1f, new CallableAction(delegate () {
-				_this._claim_offer();
-			}), _this);
+				_claim_offer();
+			}), this);
 		}), this);
 	}
 
@@ -55,9 +52,8 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 	/// </summary>
 	void _claim_offer() {
 		Main.instance.user.claimOffer(_conf, new CallableAction<Hashtable>(delegate (Hashtable response) {
-			FreeChipsButtonCtrl _this = this;
 			// Unity null check: the button may have been destroyed before the response arrives.
-			if ((UnityEngine.Object)_this == (UnityEngine.Object)null)
+			if (this == null)
 				return;
 			long chips = Util.getLong(response, "_ofcl.dbup.c", 0L);
 			if (chips > 0) {
@@ -67,7 +63,7 @@ public class FreeChipsButtonCtrl : ScrollWidgetCtrl
 				message.Add("no_queue", true);
 				Util.showCharacterMessage(message);
 			}
-			_this.setDisabled();
+			setDisabled();
 		}));
 	}
 }

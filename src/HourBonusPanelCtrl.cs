@@ -14,20 +14,15 @@ public class HourBonusPanelCtrl : MonoBehaviour
 
     public GameObject BtnClaim;
 
-    private Hashtable offerConf;
+    private Hashtable offerConf = new Hashtable();
 
     private long _time;
 
-    public HourBonusPanelCtrl()
-    {
-        offerConf = new Hashtable();
-    }
-
     public virtual void init()
     {
-        object obj = Items.getGroupItem("OFFERS", "HOURLY_BONUS");
-        if (!(obj is Hashtable)) obj = RuntimeServices.Coerce(obj, typeof(Hashtable));
-        offerConf = (Hashtable)obj;
+        object offer = Items.getGroupItem("OFFERS", "HOURLY_BONUS");
+        if (!(offer is Hashtable)) offer = RuntimeServices.Coerce(offer, typeof(Hashtable));
+        offerConf = (Hashtable)offer;
         StartCoroutine_Auto(updateTime());
     }
 
@@ -37,21 +32,21 @@ public class HourBonusPanelCtrl : MonoBehaviour
     /// </summary>
     private IEnumerator updateTime()
     {
-        var offer_id = offerConf[(object)"item_id"] as string;
-        var regain_interval = long.Parse((offerConf[(object)"C"] as Hashtable)[(object)"rgi"] as string);
-        object last_claim = Main.instance.user._offers[(object)offer_id];
+        var offer_id = offerConf["item_id"] as string;
+        var regain_interval = long.Parse((offerConf["C"] as Hashtable)["rgi"] as string);
+        object last_claim = Main.instance.user._offers[offer_id];
         if (!RuntimeServices.ToBool(last_claim))
-            last_claim = ((UserBase)Main.instance.user).info("tj");
+            last_claim = Main.instance.user.info("tj");
         var last_claim_time = RuntimeServices.UnboxInt64(last_claim);
         // A null result means last claim plus "rgi" is already reached, so the bonus can be
         // collected.
         var remaining_time = Util.formatRemainingTime(last_claim_time + regain_interval);
         if (remaining_time != null)
         {
-            ((UIButton)(object)BtnClaim.GetComponent(typeof(UIButton))).isEnabled = false;
+            ((UIButton)BtnClaim.GetComponent(typeof(UIButton))).isEnabled = false;
             LbTitle.text = "Hourly\nBonus";
             LbTime.text = remaining_time;
-            yield return (object)new WaitForSeconds((float)1);
+            yield return new WaitForSeconds(1f);
             // Starts a fresh coroutine each tick rather than looping inside this one.
             _updateTime();
         }
@@ -66,14 +61,14 @@ public class HourBonusPanelCtrl : MonoBehaviour
 
     private void enableBtnClaim()
     {
-        ((UIButton)(object)BtnClaim.GetComponent(typeof(UIButton))).isEnabled = true;
+        ((UIButton)BtnClaim.GetComponent(typeof(UIButton))).isEnabled = true;
         LbTitle.text = "Collect\nBonus";
-        object item_count = (((offerConf[(object)"OC"] as Hashtable)[(object)"dbup"] as Hashtable)[(object)"c"]);
+        object item_count = ((offerConf["OC"] as Hashtable)["dbup"] as Hashtable)["c"];
         if (!(item_count is string)) item_count = RuntimeServices.Coerce(item_count, typeof(string));
         string item_count_str = (string)item_count;
         // Reward shown is the configured count times the user's "l" stat, with 1 as its fallback;
         // count "50" at stat 3 shows "$150".
-        LbTime.text = RuntimeServices.op_Addition("$", (long.Parse(item_count_str) * ((UserBase)Main.instance.user).stats("l", 1L)).ToString());
+        LbTime.text = "$" + (long.Parse(item_count_str) * Main.instance.user.stats("l", 1L));
     }
 
     public virtual void onClickBtnClaim()
@@ -82,7 +77,7 @@ public class HourBonusPanelCtrl : MonoBehaviour
         {
             // Only a success status restarts the countdown; any other response leaves the button
             // enabled.
-            if (response != null && RuntimeServices.EqualityOperator(response[(object)"status"], (object)"s"))
+            if (response != null && RuntimeServices.EqualityOperator(response["status"], "s"))
                 StartCoroutine_Auto(updateTime());
         }));
     }
