@@ -27,7 +27,7 @@ public class GameSelectPanelItemCtrl : MonoEventDispatcher {
 	/// Hands the click to the enclosing game picker, which must be a parent of this row.
 	/// </summary>
 	virtual public void onClick() {
-		GameSelectPanelCtrl Parent = GetComponentInParent(typeof(GameSelectPanelCtrl)) as GameSelectPanelCtrl;
-		Parent.onClickItem(this);
+		GameSelectPanelCtrl panel = GetComponentInParent(typeof(GameSelectPanelCtrl)) as GameSelectPanelCtrl;
+		panel.onClickItem(this);
 	}
 }

@@ -17,17 +17,17 @@ public class GiftItemCtrl : MonoEventDispatcher {
 		_item = (data as Hashtable)["item"] as Hashtable;
 		string tbid = ((data as Hashtable)["options"] as Hashtable)["tbid"].ToString();
 		Hashtable item_conf = Items.getItem(tbid);
-		int g = Util.getInt(item_conf, "C.gm", 1);
+		int multiplier = Util.getInt(item_conf, "C.gm", 1);
         // "C.v" is stored negative and flipped here; a missing value gives -1 and so a count of 1.
         int count = Util.getInt(_item, "C.v", -1)*-1;
         // For example a "C.v" of -5 with a "C.gm" of 3 shows a price of 15.
-        int cost = count * g;
+        int cost = count * multiplier;
 
 		Value.text = "$"+Util.formatCashPostFix(cost);
 		Thumb.setUrl(Util.getThumb(_item));
 
-		GiftWindowCtrl Parent = GetComponentInParent(typeof(GiftWindowCtrl)) as GiftWindowCtrl;
-		Parent.addToGifts(gameObject);
+		GiftWindowCtrl window = GetComponentInParent(typeof(GiftWindowCtrl)) as GiftWindowCtrl;
+		window.addToGifts(gameObject);
 	}
 
 	/// <summary>

@@ -18,41 +18,36 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 	public GameObject ScrollView;
 	public UIButton BtnSend;
 	public UIButton BtnTable;
-	Array gifts;
+	Array gifts = new Array();
 	string selected_gift;
 	string user_id;
 	string table_id;
 	#endregion global variables
-
-	public GiftWindowCtrl() {
-		gifts = new Array();
-	}
 
 	/// <summary>
 	/// Keys read: "u" is the single recipient and "tbid" the table id passed on to each gift item.
 	/// This sets the static instance before the items are rendered.
 	/// </summary>
 	public virtual void setOptions(Hashtable options) {
-		GiftWindowCtrl x = this;
 		base.setOptions(options);
 		instance = this;
-		x.user_id = (string)options["u"];
-		x.table_id = (string)options["tbid"];
-		x.createGiftItems();
+		user_id = (string)options["u"];
+		table_id = (string)options["tbid"];
+		createGiftItems();
 	}
 
 	void createGiftItems() {
 		Hashtable group = Items.getGroup("TABLE_GIFTS") as Hashtable;
-		Array gifts = (Array)group["items"];
+		Array gift_items = (Array)group["items"];
 		// Sorts by descending "C.v" value; for example, values 50, 200 and 10 come out as 200, 50,
 		// 10.
-		gifts.Sort(delegate (Hashtable a, Hashtable b) {
+		gift_items.Sort(delegate (Hashtable a, Hashtable b) {
 			string aV = (a["C"] as Hashtable)["v"] as string;
 			string bV = (b["C"] as Hashtable)["v"] as string;
 			return UnityBuiltins.parseInt(bV) - UnityBuiltins.parseInt(aV);
 		});
 		Hash renderOptions = new Hash();
-		renderOptions.Add("items", gifts);
+		renderOptions.Add("items", gift_items);
 		renderOptions.Add("componentType", GiftItem);
 		Hash itemOptions = new Hash();
 		itemOptions.Add("tbid", table_id);
@@ -81,7 +76,7 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 			}
 		}
 
-		long chips = (Main.instance.user).stats("c");
+		long chips = Main.instance.user.stats("c");
 		// The cost is stored negated and multiplied by the table's "C.gm", as the gift items show it:
 		// a "C.v" of -50 at a "C.gm" of 10 costs 500.
 		int cost = UnityBuiltins.parseInt((item["C"] as Hashtable)["v"] as string) * -1 * Util.getInt(Items.getItem(table_id), "C.gm", 1);
@@ -116,10 +111,9 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 	}
 
 	public virtual void sendGift(Array to_uids) {
-		GiftWindowCtrl x = this;
 		string uids = to_uids.Join(",");
 		string rmid = PokerRoomPanelCtrl.instance._room.room_id;
-		string gid = x.getGift();
+		string gid = getGift();
 		if (gid != null) {
 			Hashtable p = new Hash();
 			p.Add("uids", uids);
@@ -144,7 +138,7 @@ public class GiftWindowCtrl : ClosableWindowCtrl
 	void onSendGiftResponse(Hashtable response) {
 		// Unity's overloaded null check: the window may have been destroyed before the response
 		// arrives.
-		if ((UnityEngine.Object)this == (UnityEngine.Object)null)
+		if (this == null)
 			return;
 
 		if ("s".Equals(response["status"])) {

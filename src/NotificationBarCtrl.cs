@@ -16,7 +16,6 @@ public class NotificationBarCtrl : MonoBehaviour
 	{
 		// The bar's position from the scene is kept as its resting spot for every tween.
 		this.targetPosition = this.messageBar.gameObject.transform.localPosition;
-		return;
 	}
 
 	/// <summary>
@@ -25,7 +24,6 @@ public class NotificationBarCtrl : MonoBehaviour
 	/// </summary>
 	public virtual void show(Hashtable options)
 	{
-		var self = this;
 		this.messageBar.text = options["msg"] as string;
 		if (options["icon"] != null)
 		{
@@ -35,11 +33,10 @@ public class NotificationBarCtrl : MonoBehaviour
 		{
 			this.Icon.spriteName = "icon-notify";
 		}
-		self.tweenIn();
+		this.tweenIn();
 		Util.lazyExec("notification_hide", 3f, new CallableAction(delegate () {
-			self.hide();
+			this.hide();
 		}), this);
-		return;
 	}
 
 	/// <summary>
@@ -52,7 +49,6 @@ public class NotificationBarCtrl : MonoBehaviour
 			this.messageQueue = new UnityScript.Lang.Array();
 		}
 		this.messageQueue.Add(options);
-		return;
 	}
 
 	/// <summary>
@@ -60,13 +56,12 @@ public class NotificationBarCtrl : MonoBehaviour
 	/// </summary>
 	private void tweenIn()
 	{
-		var sizeTween = TweenPosition.Begin(this.messageBar.gameObject, 0.5f, this.targetPosition);
-		sizeTween.from = this.targetPosition + new Vector3(0, 100, 0);
-		sizeTween.method = UITweener.Method.EaseIn;
+		var positionTween = TweenPosition.Begin(this.messageBar.gameObject, 0.5f, this.targetPosition);
+		positionTween.from = this.targetPosition + new Vector3(0, 100, 0);
+		positionTween.method = UITweener.Method.EaseIn;
 		var alphaTween = TweenAlpha.Begin(this.messageBar.gameObject, 0.5f, 1f);
 		alphaTween.from = 0;
 		alphaTween.method = UITweener.Method.EaseIn;
-		return;
 	}
 
 	/// <summary>
@@ -78,14 +73,12 @@ public class NotificationBarCtrl : MonoBehaviour
 		{
 			component.PlayReverse();
 		}
-		return;
 	}
 
 	private void hide()
 	{
-		var self = this;
 		Hashtable message = null;
-		self.tweenOut();
+		this.tweenOut();
 		// Messages are shown first in, first out. The next one starts after 0.5 s, the length of
 		// the slide-out.
 		if (this.messageQueue != null && this.messageQueue.Count > 0)
@@ -102,6 +95,5 @@ public class NotificationBarCtrl : MonoBehaviour
 			// for later messages.
 			UnityEngine.Object.Destroy(this.gameObject, 1f);
 		}
-		return;
 	}
 }
