@@ -23,7 +23,7 @@ public class CitySceneItemCtrl : ScrollWidgetCtrl
 		if(speed>0) _speed = speed;
 		_conf = itemConf; _path = path;
 		// "sz" is a "WxH" string, e.g. "120x80" gives width 120 and height 80.
-		Array sz = (Array) (((Hashtable) itemConf["C"])["sz"] as string).Split("x"[0]);
+		Array sz = (((Hashtable) itemConf["C"])["sz"] as string).Split("x"[0]);
 		(this.gameObject.GetComponent(typeof(UITexture)) as UITexture).width = UnityBuiltins.parseInt(sz[0] as string);
 		(this.gameObject.GetComponent(typeof(UITexture)) as UITexture).height = UnityBuiltins.parseInt(sz[1] as string);
 		
@@ -41,7 +41,7 @@ public class CitySceneItemCtrl : ScrollWidgetCtrl
 		// none.
 		if(_index == 0) _callback = callback;
 		
-		Array parts = (Array) _path.Split(">"[0]);
+		Array parts = _path.Split(">"[0]);
 		// A path of N points gives N-1 segments; once _index reaches N-1 the item is at its end.
 		if(_index < parts.length - 1)
 		{
@@ -79,7 +79,7 @@ public class CitySceneItemCtrl : ScrollWidgetCtrl
 			Vector3 vec1 = Util.parseVector3(_path.Split(">"[0])[_index] as string, 2);
 			Vector3 vec2 = Util.parseVector3(_path.Split(">"[0])[_index+1] as string, 2);
 			// Duration is distance over speed, e.g. 200 units at speed 100 takes 2 seconds.
-			float duration = (Vector3.Distance(vec1, vec2) / (float)(_speed)) * 1f;
+			float duration = Vector3.Distance(vec1, vec2) / _speed;
 		
 			TweenPosition tweenPosition = TweenPosition.Begin(this.gameObject, duration, vec2);
 			tweenPosition.from = vec1;

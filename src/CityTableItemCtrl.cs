@@ -59,8 +59,6 @@ public class CityTableItemCtrl : ScrollWidgetCtrl
 		
 		Vector3 position = gameObject.transform.localPosition;
 		position.x = UnityBuiltins.parseInt(pos[0]);
-		gameObject.transform.localPosition = position;
-		position = gameObject.transform.localPosition;
 		position.y = UnityBuiltins.parseInt(pos[1]);
 		gameObject.transform.localPosition = position;
 		
@@ -96,7 +94,7 @@ public class CityTableItemCtrl : ScrollWidgetCtrl
 		{
 			// Decorative table: title, background and thumbnail button are turned off so it cannot
 			// be opened.
-			TitleBox.gameObject.SetActive(false);
+			TitleBox.SetActive(false);
 			ThumbBg.gameObject.SetActive(false);
 			(Thumb.GetComponent(typeof(UIButton)) as UIButton).isEnabled=false;
 		}

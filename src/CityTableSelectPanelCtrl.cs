@@ -74,10 +74,10 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 	{
 		Hashtable bgs =(Hashtable)(_itemConf["C"] as Hashtable)["bg"];
 		
-		Array temp = new Array();
+		Array backgrounds = new Array();
 		foreach(string bg in bgs.Keys)
 		{
-			temp.Push(new Hashtable()
+			backgrounds.Push(new Hashtable()
 				{
 					{"id", bg},
 					{"o", bgs[bg]},
@@ -86,13 +86,13 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 		}
 		// Backgrounds are ordered by their numeric "o" value, ascending, before being laid out in
 		// the table.
-		temp.Sort(delegate (object a, object b)
+		backgrounds.Sort(delegate (object a, object b)
 			{
 				return UnityBuiltins.parseInt((a as Hashtable)["o"] as string) - UnityBuiltins.parseInt((b as Hashtable)["o"] as string);
 			});
 		Background.renderItems(new Hashtable()
 			{
-				{"items" , temp},
+				{"items" , backgrounds},
 				{"componentType" , CityBackground}
 			});
 		(Background.GetComponent(typeof(UITable)) as UITable).Reposition();
@@ -193,8 +193,8 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 		// scroll view the city map table so that the lowest cash_bet_size required is selected
 		string item_id = (string)(items[items.length-1] as Hashtable)["item_id"];
 		// Throws if the cheapest table in the group is not part of this city's rendered tables.
-		GameObject tempObj = (CityTableItemCtrl.instances[item_id] as CityTableItemCtrl).gameObject;
-		Vector3 v = tempObj.transform.localPosition;
+		GameObject cheapestTable = (CityTableItemCtrl.instances[item_id] as CityTableItemCtrl).gameObject;
+		Vector3 v = cheapestTable.transform.localPosition;
 		// Negating the table's position moves the scroll view so that table sits at the centre.
 		v = v * -1;
 		float scrollWidth = (ScrollView.GetComponent(typeof(UIPanel)) as UIPanel).width;
@@ -247,10 +247,8 @@ public class CityTableSelectPanelCtrl : ClosableWindowCtrl
 												((int r) => {
 													if(r == 1)
 													{
-														string content = __Config.DEV_EMAIL;
-														content = "mailto:" + content;
-														content += "?subject=dtcasino%20%23" + Main.instance.user.user_id + "%20suggestion";
-														Application.OpenURL(content);
+														string url = "mailto:" + __Config.DEV_EMAIL + "?subject=dtcasino%20%23" + Main.instance.user.user_id + "%20suggestion";
+														Application.OpenURL(url);
 													}	
 												})
 											}

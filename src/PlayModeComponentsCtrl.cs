@@ -108,13 +108,13 @@ public class PlayModeComponentsCtrl : MonoBehaviour
         tweenArgs["onUpdate"] = "TweenXPFill";
         // Negative XP relative to the previous threshold clamps to an empty bar. The negated test
         // also sends NaN here.
-        if ((!(targetFill >= 0)))
+        if (!(targetFill >= 0))
         {
             targetFill = 0f;
         }
         // The bar only grows. If the target lies below the current fill, the player has passed a
         // level, so the bar first runs to full and then calls updateXP again from empty.
-        if ((!(currentFill > targetFill)))
+        if (!(currentFill > targetFill))
         {
             // Duration equals the distance to fill, so the bar moves at one full width per second
             // whatever the span.
@@ -183,7 +183,7 @@ public class PlayModeComponentsCtrl : MonoBehaviour
             // A table qualifies only when both the chip balance reaches its minimum buy-in and the
             // player's level reaches its required level. A rich, low-level player skips tables
             // above their level.
-            if ((((Main.instance.user.stats("c") >= minBuyIn) && (Main.instance.user.stats("l") >= requiredLevel))))
+            if (Main.instance.user.stats("c") >= minBuyIn && Main.instance.user.stats("l") >= requiredLevel)
             {
                 item_id = ((string) table["item_id"]);
                 UnityRuntimeServices.Update(enumerator, table);
@@ -191,7 +191,7 @@ public class PlayModeComponentsCtrl : MonoBehaviour
             }
         }
         // No table qualified, including when the group is empty.
-        if ((item_id == null))
+        if (item_id == null)
         {
             Util.alert("Too Bad!", "You do not have enough chips to join any of the casinos.");
             return;
@@ -236,7 +236,7 @@ public class PlayModeComponentsCtrl : MonoBehaviour
     public virtual void refreshView()
     {
         // The overlay hides while a poker room panel exists and shows otherwise.
-        if (((((PokerRoomPanelCtrl.instance != null)) && ((PokerRoomPanelCtrl.instance.gameObject != null)))))
+        if (PokerRoomPanelCtrl.instance != null && PokerRoomPanelCtrl.instance.gameObject != null)
         {
             gameObject.SetActive(false);
         }
@@ -343,13 +343,13 @@ public class PlayModeComponentsCtrl : MonoBehaviour
     public virtual void setNotificationCount(long count)
     {
         // Zero or negative counts hide the badge instead of showing a number.
-        if ((count <= 0))
+        if (count <= 0)
         {
             NotificationCount.gameObject.SetActive(false);
         }
         else
         {
-            if ((!NotificationCount.gameObject.activeSelf))
+            if (!NotificationCount.gameObject.activeSelf)
             {
                 NotificationCount.gameObject.SetActive(true);
             }

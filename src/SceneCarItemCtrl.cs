@@ -71,7 +71,7 @@ public class SceneCarItemCtrl : ScrollWidgetCtrl
 						break;
 					
 				}
-			  float _speed = 5;
+			  float _duration;
 			  float _alphaTime = 0.7f;
 			  Vector3 _from = Util.parseVector3((_pathArr[index] as String), 2);
 			  Vector3 _to = Util.parseVector3((_pathArr[(index + 1)] as String), 2);
@@ -80,26 +80,26 @@ public class SceneCarItemCtrl : ScrollWidgetCtrl
 			  
 			  // Duration is distance over speed factor, e.g. 500 units take 5 s normally and about
 			  // 1.67 s for the user's car.
-			  _speed = (Vector3.Distance(_from, _to) / speedFactor) * 1;
+			  _duration = Vector3.Distance(_from, _to) / speedFactor;
 			    
-			  TweenPosition _tweenPosition = TweenPosition.Begin(this.gameObject, _speed, _to);
+			  TweenPosition _tweenPosition = TweenPosition.Begin(this.gameObject, _duration, _to);
     		  _tweenPosition.@from = _from;
 			  _tweenPosition.method = UITweener.Method.Linear;
 			  // start is never reset by resetPath, so only the very first leg of this object fades
 			  // in.
 			  if (start == 0)
 			  {
-					TweenAlpha _alpha = TweenAlpha.Begin(this.gameObject, _alphaTime, ((float) 1));
+					TweenAlpha _alpha = TweenAlpha.Begin(this.gameObject, _alphaTime, 1f);
 					_alpha.method = UITweener.Method.EaseOut;
 					_alpha.from = 0;
 					start++;
 			  }
 			  else if (index == (_pathArr.length - 2) && _hide)
 			  {
-					TweenAlpha _alpha = TweenAlpha.Begin(this.gameObject, _alphaTime, ((float) 0));
+					TweenAlpha _alpha = TweenAlpha.Begin(this.gameObject, _alphaTime, 0f);
 					_alpha.method = UITweener.Method.EaseOut;
 					_alpha.from = 1;
-					_alpha.delay = _speed - _alphaTime;
+					_alpha.delay = _duration - _alphaTime;
 			  }
 			  
 			  EventDelegate _callBack = new EventDelegate();
@@ -112,7 +112,7 @@ public class SceneCarItemCtrl : ScrollWidgetCtrl
 		 
 		 else if (_hide) destroyCar();
 		 
-		 else _callback.Call((new object[0]));
+		 else _callback.Call(new object[0]);
 	 }
 	 
 	 public virtual void  setHide (bool state)
@@ -136,7 +136,7 @@ public class SceneCarItemCtrl : ScrollWidgetCtrl
 	 
 	 public virtual void  hideUserCar ()
 	 {
-		 TweenAlpha _alpha = TweenAlpha.Begin(this.gameObject, 0.7f, ((float) 0));
+		 TweenAlpha _alpha = TweenAlpha.Begin(this.gameObject, 0.7f, 0f);
 		 _alpha.method = UITweener.Method.EaseOut;
 		 _alpha.from = 1;
 		 

@@ -19,10 +19,10 @@ public class TableItemCtrl : ScrollWidgetCtrl
 	public virtual void setData(object data)
 	{
 		this._data = data as Hashtable;
-		var setting = this._data["item"] as Hashtable;
-		((Name.GetComponent(typeof(UILabel))) as UILabel).text = Util.locale(setting, "n");
-		this.Thumb.setUrl(Util.getThumb(setting));
-		var min_buyin = long.Parse((setting["C"] as Hashtable)["mnbi"] as string);
+		var table = this._data["item"] as Hashtable;
+		((Name.GetComponent(typeof(UILabel))) as UILabel).text = Util.locale(table, "n");
+		this.Thumb.setUrl(Util.getThumb(table));
+		var min_buyin = long.Parse((table["C"] as Hashtable)["mnbi"] as string);
 		((Cash.GetComponent(typeof(UILabel))) as UILabel).text = "$" + Util.formatCash(min_buyin);
 		// A balance equal to the minimum buy-in counts as affordable; only a balance below it dims
 		// the row and disables the thumbnail button.
@@ -37,7 +37,6 @@ public class TableItemCtrl : ScrollWidgetCtrl
 		{
 			Name.color =  new Color32(251, 255, 0, 255);
 		}
-		return;
 	}
 
 	public virtual void onClickTable()
@@ -45,20 +44,16 @@ public class TableItemCtrl : ScrollWidgetCtrl
 		var item_id = (this._data["item"] as Hashtable)["item_id"];
 		// The id reaches the buy-in window only if it is stored as a string; any other type passes
 		// null.
-		string data = item_id as string;
-		UIController.instance.showBuyInWindow(data);
-		return;
+		UIController.instance.showBuyInWindow(item_id as string);
 	}
 
 	public virtual void onTablePress()
 	{
 		this.TableGlow.SetActive(true);
-		return;
 	}
 
 	public virtual void onTableRelease()
 	{
 		this.TableGlow.SetActive(false);
-		return;
 	}
 }

@@ -16,25 +16,24 @@ public class TableSeatItemCtrl : MonoBehaviour
 	private Vector3 _pos_org;
 	public virtual void setData(Hashtable tableConf, int index, Vector3 pos)
 	{
-		TableSeatItemCtrl tableSeatItemCtrl = this;
 		_index = index;
 		_tableConf = tableConf;
-		tableSeatItemCtrl.setThumb();
-		tableSeatItemCtrl.setPosition(pos);
+		setThumb();
+		setPosition(pos);
 	}
 	private void setThumb()
 	{
-		int @int = Util.getInt(_tableConf, "C.mpc", 0);
-		string text2 = "s" + _index.ToString();
+		int max_players = Util.getInt(_tableConf, "C.mpc", 0);
+		string image_key = "s" + _index.ToString();
 		// With C.mpc 9, seat 6 uses image "s3" flipped horizontally; seats 0 to 4 use their own
 		// index.
-		if (_index > @int / 2)
+		if (_index > max_players / 2)
 		{
-			text2 = "s" + (@int - _index).ToString();
+			image_key = "s" + (max_players - _index).ToString();
 			((UITexture)Thumb.GetComponent(typeof(UITexture))).flip = UIBasicSprite.Flip.Horizontally;
 		}
 		Thumb.atlas_name = "table_" + _tableConf["item_id"];
-		Thumb.setUrl(Util.getTableImage(_tableConf, text2));
+		Thumb.setUrl(Util.getTableImage(_tableConf, image_key));
 	}
 	private void setPosition(Vector3 pos)
 	{
@@ -47,10 +46,10 @@ public class TableSeatItemCtrl : MonoBehaviour
 	public virtual void moveSeatForward(float dist)
 	{
 		Vector3 localPosition = gameObject.transform.localPosition;
-		float num = Mathf.Atan2(localPosition.y, localPosition.x);
-		Vector3 position = new Vector3(dist * Mathf.Cos(num), dist * Mathf.Sin(num), 0f);
+		float angle = Mathf.Atan2(localPosition.y, localPosition.x);
+		Vector3 position = new Vector3(dist * Mathf.Cos(angle), dist * Mathf.Sin(angle), 0f);
 		// Seats 0, 1, 4, 5 and 8 move only vertically.
-		if (RuntimeServices.op_Member(_index, new int[5] { 0, 1, 4, 5, 8 }))
+		if (RuntimeServices.op_Member(_index, new int[] { 0, 1, 4, 5, 8 }))
 		{
 			position.x = 0f;
 		}

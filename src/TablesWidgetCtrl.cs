@@ -10,14 +10,12 @@ public class TablesWidgetCtrl : ScrollWidgetCtrl
 	public virtual void Awake()
 	{
 		this.AlertLabel.gameObject.SetActive(false);
-		return;
 	}
 
 	public override void setOptions(System.Collections.Hashtable options)
 	{
 		base.setOptions(options);
 		this.renderItems();
-		return;
 	}
 
 	/// <summary>
@@ -43,7 +41,6 @@ public class TablesWidgetCtrl : ScrollWidgetCtrl
 			this.AlertLabel.gameObject.SetActive(true);
 		}
 		this.Reposition();
-		return;
 	}
 
 	/// <summary>
@@ -54,7 +51,6 @@ public class TablesWidgetCtrl : ScrollWidgetCtrl
 	{
 		((List.GetComponent(typeof(UITable))) as UITable).Reposition();
 		this.StartCoroutine(this._Reposition());
-		return;
 	}
 
 	public virtual System.Collections.IEnumerator  _Reposition()
