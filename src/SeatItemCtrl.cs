@@ -46,27 +46,24 @@ public class SeatItemCtrl : MonoEventDispatcher
 	/// </summary>
 	public SeatItemCtrl()
 	{
-		SeatItemCtrl seatItemCtrl = this;
-		Boo.Lang.Hash hash = new Boo.Lang.Hash();
-		hash.Add("ch", "Check");
-		hash.Add("cl", "Call");
-		hash.Add("rs", "Raise");
-		hash.Add("ali", "All-In");
-		hash.Add("fld", "Fold");
-		seatItemCtrl.moveDisplayNames = hash;
+		moveDisplayNames = new Boo.Lang.Hash();
+		moveDisplayNames.Add("ch", "Check");
+		moveDisplayNames.Add("cl", "Call");
+		moveDisplayNames.Add("rs", "Raise");
+		moveDisplayNames.Add("ali", "All-In");
+		moveDisplayNames.Add("fld", "Fold");
 	}
 	public virtual void Awake()
 	{
-		SeatItemCtrl seatItemCtrl = this;
 		// Captures the chip stack's resting position before any tween moves it; restoreChips
 		// returns to it.
 		_chips_pos_org = Chips.transform.localPosition;
 		SideInfo.text = string.Empty;
-		Message.gameObject.SetActive(value: false);
-		PopUp.SetActive(value: false);
-		Chips.SetActive(value: false);
-		Status.gameObject.SetActive(value: false);
-		seatItemCtrl.clearAllData();
+		Message.gameObject.SetActive(false);
+		PopUp.SetActive(false);
+		Chips.SetActive(false);
+		Status.gameObject.SetActive(false);
+		clearAllData();
 	}
 	/// <summary>
 	/// A null seat info means the seat is empty: the view is cleared, its table seat image is moved
@@ -74,20 +71,17 @@ public class SeatItemCtrl : MonoEventDispatcher
 	/// </summary>
 	public virtual void setData(string seat_id, RoomBase room)
 	{
-		bool flag = true;
-		SeatItemCtrl seatItemCtrl = this;
 		_room = room;
 		_data = _room.getSeatInfo(seat_id);
 		if (_data != null)
 		{
-			gameObject.SetActive(value: true);
+			gameObject.SetActive(true);
 			updateUserCash(_data);
-			string text = _data[(object)"u"].ToString();
+			string user_id = _data["u"].ToString();
 			// The user may be fetched asynchronously, so name, photo and level fill in later;
 			// _data must still belong to this seat then.
-			Main.instance.userStore.getOrFetchUser(text, new CallableAction<UserBase>(delegate(UserBase user)
+			Main.instance.userStore.getOrFetchUser(user_id, new CallableAction<UserBase>(delegate(UserBase user)
 			{
-				SeatItemCtrl seatItemCtrl2 = this;
 				if (RuntimeServices.EqualityOperator(user, null))
 				{
 					Debug.Log("asd");
@@ -96,20 +90,20 @@ public class SeatItemCtrl : MonoEventDispatcher
 				_user = user;
 				setName(_data);
 				setPhoto(_data);
-				seatItemCtrl2.setLevel();
+				setLevel();
 			}));
-			bool flag2 = _room.isPlayer(seat_id);
-			bool flag3 = ((!(_room.getPlayerStatus(seat_id) == "fld")) ? false : true);
+			bool is_player = _room.isPlayer(seat_id);
+			bool has_folded = _room.getPlayerStatus(seat_id) == "fld";
 			// Spectators and folded players are drawn dimmed and shrunk.
-			if (!flag2 || flag3 == flag)
+			if (!is_player || has_folded)
 			{
-				setWaitState(state: true);
+				setWaitState(true);
 			}
 			else
 			{
-				setWaitState(state: false);
+				setWaitState(false);
 			}
-			OuterGlow.SetActive(value: false);
+			OuterGlow.SetActive(false);
 			// Revealed cards are drawn larger, 0.9 against 0.6.
 			if (_cards_revealed)
 			{
@@ -125,9 +119,9 @@ public class SeatItemCtrl : MonoEventDispatcher
 		}
 		else
 		{
-			seatItemCtrl.clearAllData();
+			clearAllData();
 			PokerRoomPanelCtrl.instance.animateTableSeat(seat_id, 0f);
-			gameObject.SetActive(value: false);
+			gameObject.SetActive(false);
 		}
 	}
 	public virtual void showProgress()
@@ -145,22 +139,22 @@ public class SeatItemCtrl : MonoEventDispatcher
 		{
 			from = 1f;
 		}
-		object obj = PokerRoomPanelCtrl.instance._room.info("tbid", string.Empty);
-		if (!(obj is string))
+		object tableIdValue = PokerRoomPanelCtrl.instance._room.info("tbid", string.Empty);
+		if (!(tableIdValue is string))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(string));
+			tableIdValue = RuntimeServices.Coerce(tableIdValue, typeof(string));
 		}
-		string tableId = (string)obj;
+		string tableId = (string)tableIdValue;
 		Items.getItem(tableId);
 		// Remaining time = PWD config value × (1 − from); with PWD 20 and from 0.25 the bar fills
 		// over 15 seconds.
 		int time = (int)(UnityBuiltins.parseInt(Util.getGameConf("PWD").ToString()) * (1f - from));
-		Hashtable hashtable = new Boo.Lang.Hash();
-		hashtable["from"] = from;
-		hashtable["to"] = 1;
-		hashtable["time"] = time;
-		hashtable["onUpdate"] = "TweenProgressFill";
-		iTween.ValueTo(gameObject, hashtable);
+		Hashtable tweenArgs = new Boo.Lang.Hash();
+		tweenArgs["from"] = from;
+		tweenArgs["to"] = 1;
+		tweenArgs["time"] = time;
+		tweenArgs["onUpdate"] = "TweenProgressFill";
+		iTween.ValueTo(gameObject, tweenArgs);
 	}
 	public virtual void TweenProgressFill(float val)
 	{
@@ -179,7 +173,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 	}
 	public virtual void updateUserCash(Hashtable data)
 	{
-		UserCash.text = Util.formatCash(RuntimeServices.UnboxInt64(data[(object)"c"]));
+		UserCash.text = Util.formatCash(RuntimeServices.UnboxInt64(data["c"]));
 	}
 	/// <summary>
 	/// Zero or negative bets leave the chip stack as it is.
@@ -192,7 +186,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 		}
 		if (!Chips.activeSelf)
 		{
-			Chips.SetActive(value: true);
+			Chips.SetActive(true);
 		}
 		string chipDenomination = Util.getChipDenomination(cash);
 		object groupItem = Items.getGroupItem("CASINO_CHIPS", chipDenomination);
@@ -206,7 +200,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 	}
 	public virtual void hideChips()
 	{
-		Chips.SetActive(value: false);
+		Chips.SetActive(false);
 	}
 	public virtual void updateChipCash(long cash)
 	{
@@ -214,25 +208,19 @@ public class SeatItemCtrl : MonoEventDispatcher
 	}
 	public virtual void setName(Hashtable data)
 	{
-		object obj = _user.name();
-		if (!(obj is string))
+		object name = _user.name();
+		if (!(name is string))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(string));
+			name = RuntimeServices.Coerce(name, typeof(string));
 		}
 		// Names longer than six characters are cut to their first six, so "Alexander" shows as
 		// "Alexan".
-		if (((string)obj).Length > 6)
+		if (((string)name).Length > 6)
 		{
 			Name.text = _user.name().ToString().Substring(0, 6);
 			return;
 		}
-		UILabel label = Name;
-		object text = _user.name();
-		if (!(text is string))
-		{
-			text = RuntimeServices.Coerce(text, typeof(string));
-		}
-		label.text = (string)text;
+		Name.text = (string)name;
 	}
 	public virtual void setPhoto(Hashtable data)
 	{
@@ -245,14 +233,14 @@ public class SeatItemCtrl : MonoEventDispatcher
 	}
 	public virtual void updateStatus(string name_key)
 	{
-		if (name_key != string.Empty && !RuntimeServices.EqualityOperator(((System.Collections.Hashtable)moveDisplayNames)[(object)name_key], null))
+		if (name_key != string.Empty && !RuntimeServices.EqualityOperator(moveDisplayNames[name_key], null))
 		{
-			Status.gameObject.SetActive(value: true);
-			Status.text = ((System.Collections.Hashtable)moveDisplayNames)[(object)name_key].ToString();
+			Status.gameObject.SetActive(true);
+			Status.text = moveDisplayNames[name_key].ToString();
 		}
 		else
 		{
-			Status.gameObject.SetActive(value: false);
+			Status.gameObject.SetActive(false);
 		}
 	}
 	/// <summary>
@@ -261,9 +249,8 @@ public class SeatItemCtrl : MonoEventDispatcher
 	/// </summary>
 	public virtual void reverseChipsPosition()
 	{
-		float num = _chips_pos_org.y * -1f;
 		Vector3 localPosition = Chips.transform.localPosition;
-		localPosition.y = num;
+		localPosition.y = _chips_pos_org.y * -1f;
 		Chips.transform.localPosition = localPosition;
 	}
 	public virtual void reversePopUpPosition()
@@ -274,9 +261,8 @@ public class SeatItemCtrl : MonoEventDispatcher
 		Vector3 localPosition = PopUp.transform.localPosition;
 		localPosition.x = x;
 		PopUp.transform.localPosition = localPosition;
-		int num2 = -1;
 		Vector3 localScale = PopUpBg.transform.localScale;
-		localScale.y = num2;
+		localScale.y = -1;
 		PopUpBg.transform.localScale = localScale;
 	}
 	/// <summary>
@@ -290,42 +276,41 @@ public class SeatItemCtrl : MonoEventDispatcher
 		{
 			return;
 		}
-		setRevealed(state: true);
+		setRevealed(true);
 		UserCards.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
-		UnityScript.Lang.Array array = new UnityScript.Lang.Array();
+		UnityScript.Lang.Array card_items = new UnityScript.Lang.Array();
 		IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(cards);
 		while (enumerator.MoveNext())
 		{
-			int num = RuntimeServices.UnboxInt32(enumerator.Current);
-			string text2 = "C" + num;
-			UnityRuntimeServices.Update(enumerator, num);
-			object groupItem = Items.getGroupItem("CARDS", text2);
+			int card_id = RuntimeServices.UnboxInt32(enumerator.Current);
+			UnityRuntimeServices.Update(enumerator, card_id);
+			object groupItem = Items.getGroupItem("CARDS", "C" + card_id);
 			if (!(groupItem is Hashtable))
 			{
 				groupItem = RuntimeServices.Coerce(groupItem, typeof(Hashtable));
 			}
 			Hashtable item = (Hashtable)groupItem;
-			array.push(item);
+			card_items.push(item);
 		}
 		if (UserCard1 != null)
 		{
 			CardCtrl cardCtrl = (CardCtrl)UserCard1.GetComponent(typeof(CardCtrl));
-			object obj2 = array[0];
-			if (!(obj2 is Hashtable))
+			object card1 = card_items[0];
+			if (!(card1 is Hashtable))
 			{
-				obj2 = RuntimeServices.Coerce(obj2, typeof(Hashtable));
+				card1 = RuntimeServices.Coerce(card1, typeof(Hashtable));
 			}
-			cardCtrl.showCard((Hashtable)obj2, doAnimate);
+			cardCtrl.showCard((Hashtable)card1, doAnimate);
 		}
 		if (UserCard2 != null)
 		{
 			CardCtrl cardCtrl2 = (CardCtrl)UserCard2.GetComponent(typeof(CardCtrl));
-			object obj3 = array[1];
-			if (!(obj3 is Hashtable))
+			object card2 = card_items[1];
+			if (!(card2 is Hashtable))
 			{
-				obj3 = RuntimeServices.Coerce(obj3, typeof(Hashtable));
+				card2 = RuntimeServices.Coerce(card2, typeof(Hashtable));
 			}
-			cardCtrl2.showCard((Hashtable)obj3, doAnimate);
+			cardCtrl2.showCard((Hashtable)card2, doAnimate);
 		}
 	}
 	public virtual void straightCards()
@@ -371,17 +356,17 @@ public class SeatItemCtrl : MonoEventDispatcher
 	{
 		float duration = 0.3f;
 		float delay = 0.5f;
-		Vector3 vector = Chips.transform.localPosition;
+		Vector3 from = Chips.transform.localPosition;
 		// The temporary child converts the target chip's world position into this seat's local
 		// space, then both objects are destroyed.
-		GameObject gameObject = new GameObject();
-		GameObject gameObject2 = Util.createInstance(gameObject, this.gameObject);
-		gameObject2.transform.position = chip.transform.position;
-		Vector3 localPosition = gameObject2.transform.localPosition;
-		UnityEngine.Object.Destroy(gameObject2);
-		UnityEngine.Object.Destroy(gameObject);
+		GameObject marker = new GameObject();
+		GameObject markerInstance = Util.createInstance(marker, this.gameObject);
+		markerInstance.transform.position = chip.transform.position;
+		Vector3 localPosition = markerInstance.transform.localPosition;
+		UnityEngine.Object.Destroy(markerInstance);
+		UnityEngine.Object.Destroy(marker);
 		TweenPosition tweenPosition = TweenPosition.Begin(Chips, duration, localPosition);
-		tweenPosition.from = vector;
+		tweenPosition.from = from;
 		// The stack waits half a second before sliding, then restoreChips hides it and puts it
 		// back.
 		tweenPosition.delay = delay;
@@ -392,7 +377,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 	}
 	private void restoreChips()
 	{
-		Chips.SetActive(value: false);
+		Chips.SetActive(false);
 		Chips.transform.localPosition = _chips_pos_org;
 		// Seats above the table centre keep the mirrored chip position.
 		if (gameObject.transform.localPosition.y > 0)
@@ -402,70 +387,68 @@ public class SeatItemCtrl : MonoEventDispatcher
 	}
 	public virtual void onClickUserAvatar()
 	{
-		SeatItemCtrl seatItemCtrl = this;
-		object obj = _data[(object)"u"];
-		if (!(obj is string))
+		object userIdValue = _data["u"];
+		if (!(userIdValue is string))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(string));
+			userIdValue = RuntimeServices.Coerce(userIdValue, typeof(string));
 		}
-		string text = (string)obj;
+		string user_id = (string)userIdValue;
 		// Seats of npc: users open no menu; the id is expected to be at least four characters
 		// long.
-		if (text.Substring(0, 4) == "npc:")
+		if (user_id.Substring(0, 4) == "npc:")
 		{
 			return;
 		}
-		if (text == Main.instance.user.user_id)
+		if (user_id == Main.instance.user.user_id)
 		{
 			onClickBtnProfile();
 		}
 		else if (PopUp.activeSelf)
 		{
-			PopUp.SetActive(value: false);
+			PopUp.SetActive(false);
 			// The running timer is stopped, so it cannot hide a pop-up reopened later.
 			StopCoroutine(_hide_popup);
 		}
 		else
 		{
-			PopUp.SetActive(value: true);
-			StartCoroutine(_hide_popup = seatItemCtrl.hidePopUp());
+			PopUp.SetActive(true);
+			StartCoroutine(_hide_popup = hidePopUp());
 		}
 	}
 	private IEnumerator hidePopUp()
 	{
 		// The menu closes by itself after five seconds.
 		yield return new WaitForSeconds(5f);
-		PopUp.SetActive(value: false);
+		PopUp.SetActive(false);
 	}
 	public virtual void onClickBtnGift()
 	{
-		PopUp.SetActive(value: false);
+		PopUp.SetActive(false);
 		Boo.Lang.Hash options = new Boo.Lang.Hash();
 		options.Add("no_queue", true);
-		options.Add("u", _data[(object)"u"]);
+		options.Add("u", _data["u"]);
 		options.Add("tbid", PokerRoomPanelCtrl.instance._room.info("tbid", string.Empty));
 		WindowManager.instance.showWindow(UIController.instance.GiftWindow, options);
 	}
 	public virtual void onClickBtnProfile()
 	{
-		PopUp.SetActive(value: false);
-		UIController uiController = UIController.instance;
-		object obj = _data[(object)"u"];
-		if (!(obj is string))
+		PopUp.SetActive(false);
+		object userIdValue = _data["u"];
+		if (!(userIdValue is string))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(string));
+			userIdValue = RuntimeServices.Coerce(userIdValue, typeof(string));
 		}
-		uiController.showProfileWindow((string)obj);
+		UIController.instance.showProfileWindow((string)userIdValue);
 	}
 	public virtual void onClickBtnMessage()
 	{
-		PopUp.SetActive(value: false);
+		PopUp.SetActive(false);
 		PokerRoomPanelCtrl.instance.onClickBtnChat();
 		PokerRoomPanelCtrl.instance.playerChatPanel.onClickChatPack();
 	}
 	public virtual IEnumerator giveWinChips(Hashtable winning, GameObject chip)
 	{
-		OuterGlow.SetActive(value: true);
+		OuterGlow.SetActive(true);
 		float anim_time = 1f;
 		// The chip flies to this seat's cash label in its parent's local space; cash updates once
 		// the one second flight is over.
@@ -476,11 +459,11 @@ public class SeatItemCtrl : MonoEventDispatcher
 		eventDel.methodName = "destroyWinChips";
 		EventDelegate.Set(tweenPosition.onFinished, eventDel);
 		yield return new WaitForSeconds(anim_time);
-		updateUserCash(winning[(object)"sd"] as Hashtable);
+		updateUserCash(winning["sd"] as Hashtable);
 	}
 	public virtual void resetWinnerState()
 	{
-		OuterGlow.SetActive(value: false);
+		OuterGlow.SetActive(false);
 	}
 	public virtual void setSideInfo(string msg)
 	{
@@ -492,7 +475,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 	/// </summary>
 	public virtual void setMessage(string msg)
 	{
-		Message.gameObject.SetActive(value: true);
+		Message.gameObject.SetActive(true);
 		TweenAlpha tweenAlpha = TweenAlpha.Begin(Message.gameObject, 0.2f, 1f);
 		tweenAlpha.delay = 0f;
 		tweenAlpha.SetStartToCurrentValue();
@@ -514,7 +497,7 @@ public class SeatItemCtrl : MonoEventDispatcher
 	}
 	private void removeMessage()
 	{
-		Message.gameObject.SetActive(value: false);
+		Message.gameObject.SetActive(false);
 	}
 	public virtual UserBase getUser()
 	{
@@ -543,26 +526,26 @@ public class SeatItemCtrl : MonoEventDispatcher
 	{
 		Vector3 from = new Vector3(0f, 0f, 0f);
 		Vector3 position = new Vector3(0f, 0f, 0f);
-		float num = 0f;
-		float num2 = 0f;
+		float alpha = 0f;
+		float alphaFrom = 0f;
 		Vector3 localPosition = gameObject.transform.localPosition;
 		// Moves the container 80 units outward along the line from the table centre through this
 		// seat, fading in or out.
-		float num3 = Mathf.Atan2(localPosition.y, localPosition.x);
-		float num4 = 80f;
-		Vector3 vector = new Vector3(num4 * Mathf.Cos(num3), num4 * Mathf.Sin(num3), 0f);
+		float angle = Mathf.Atan2(localPosition.y, localPosition.x);
+		float distance = 80f;
+		Vector3 offset = new Vector3(distance * Mathf.Cos(angle), distance * Mathf.Sin(angle), 0f);
 		if (state)
 		{
-			position = vector;
-			num = 1f;
+			position = offset;
+			alpha = 1f;
 		}
 		else
 		{
-			from = vector;
-			num2 = 1f;
+			from = offset;
+			alphaFrom = 1f;
 		}
-		_tweenAlpha = TweenAlpha.Begin(gameObject, 0.5f, num);
-		_tweenAlpha.from = num2;
+		_tweenAlpha = TweenAlpha.Begin(gameObject, 0.5f, alpha);
+		_tweenAlpha.from = alphaFrom;
 		_tweenPosition = TweenPosition.Begin(Container, 0.3f, from);
 		_tweenPosition.from = position;
 	}
@@ -570,15 +553,14 @@ public class SeatItemCtrl : MonoEventDispatcher
 	{
 		if (_gift == null)
 		{
-			GameObject gameObject = Util.createInstance(GiftBox, this.gameObject);
-			_gift = (GiftBoxCtrl)gameObject.GetComponent(typeof(GiftBoxCtrl));
+			GameObject giftBox = Util.createInstance(GiftBox, this.gameObject);
+			_gift = (GiftBoxCtrl)giftBox.GetComponent(typeof(GiftBoxCtrl));
 		}
 		_gift.setData(giftConf);
 		// The gift appears on the giving seat, then slides to a fixed offset of (-56, 0, 0) over
 		// 0.8 s.
 		_gift.gameObject.transform.position = from_seat.transform.position;
 		float duration = 0.8f;
-		Vector3 vector = new Vector3(-56f, 0f, 0f);
-		TweenPosition.Begin(_gift.gameObject, duration, vector);
+		TweenPosition.Begin(_gift.gameObject, duration, new Vector3(-56f, 0f, 0f));
 	}
 }
