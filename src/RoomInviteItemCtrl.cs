@@ -16,34 +16,30 @@ public class RoomInviteItemCtrl : ScrollWidgetCtrl
 	private UserBase _user;
 	public virtual void setData(object data)
 	{
-		RoomInviteItemCtrl roomInviteItemCtrl = this;
-		RoomInviteItemCtrl roomInviteItemCtrl2 = this;
-		object obj = data;
+		object dataValue = data;
 		if (!(data is Hashtable))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(Hashtable));
+			dataValue = RuntimeServices.Coerce(dataValue, typeof(Hashtable));
 		}
-		roomInviteItemCtrl2._data = (Hashtable)obj;
-		object obj2 = _data[(object)"item"];
-		if (!(obj2 is string))
+		_data = (Hashtable)dataValue;
+		object userIdValue = _data["item"];
+		if (!(userIdValue is string))
 		{
-			obj2 = RuntimeServices.Coerce(obj2, typeof(string));
+			userIdValue = RuntimeServices.Coerce(userIdValue, typeof(string));
 		}
-		string text = (string)obj2;
 		// The user must already be in the store; renderItem reads its name without a null check.
-		_user = Main.instance.userStore.getUser(text);
-		roomInviteItemCtrl.renderItem();
+		_user = Main.instance.userStore.getUser((string)userIdValue);
+		renderItem();
 	}
 	private void renderItem()
 	{
 		Thumb.setAvatar(_user);
-		UILabel label = Name;
-		object obj = _user.name();
-		if (!(obj is string))
+		object name = _user.name();
+		if (!(name is string))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(string));
+			name = RuntimeServices.Coerce(name, typeof(string));
 		}
-		label.text = (string)obj;
+		Name.text = (string)name;
 	}
 	public virtual void onClickBtnInvite()
 	{
@@ -61,7 +57,7 @@ public class RoomInviteItemCtrl : ScrollWidgetCtrl
 		IO.api("rooms/invite_to_room", vars, delegate(Hashtable response)
 		{
 			string message;
-			if (RuntimeServices.EqualityOperator(response[(object)"status"], "s"))
+			if (RuntimeServices.EqualityOperator(response["status"], "s"))
 			{
 				message = "You have invited [FFFF00]" + _user.name() + "[-] to join the room!";
 			}

@@ -15,29 +15,26 @@ public class RoomInviteWidgetCtrl : ScrollWidgetCtrl
 	public GameObject Loader;
 	public virtual void Awake()
 	{
-		AlertLabel.gameObject.SetActive(value: false);
+		AlertLabel.gameObject.SetActive(false);
 	}
 	public override void setOptions(Hashtable options)
 	{
-		RoomInviteWidgetCtrl roomInviteWidgetCtrl = this;
 		base.setOptions(options);
-		roomInviteWidgetCtrl.getFriends();
+		getFriends();
 	}
 	private void getFriends()
 	{
 		// Non-"s" responses are ignored, leaving the loader visible and the list empty.
 		IO.api("friend/get_friends", new Boo.Lang.Hash(), delegate(Hashtable response)
 		{
-			RoomInviteWidgetCtrl roomInviteWidgetCtrl = this;
-			if (RuntimeServices.EqualityOperator(response[(object)"status"], "s"))
+			if (RuntimeServices.EqualityOperator(response["status"], "s"))
 			{
-				object obj = response[(object)"friends"];
-				if (!(obj is UnityScript.Lang.Array))
+				object friends = response["friends"];
+				if (!(friends is UnityScript.Lang.Array))
 				{
-					obj = RuntimeServices.Coerce(obj, typeof(UnityScript.Lang.Array));
+					friends = RuntimeServices.Coerce(friends, typeof(UnityScript.Lang.Array));
 				}
-				UnityScript.Lang.Array items = (UnityScript.Lang.Array)obj;
-				roomInviteWidgetCtrl.renderItems(items);
+				renderItems((UnityScript.Lang.Array)friends);
 			}
 		}, new Boo.Lang.Hash());
 	}
@@ -45,7 +42,7 @@ public class RoomInviteWidgetCtrl : ScrollWidgetCtrl
 	{
 		// The reply can arrive after this widget was destroyed; Unity's overloaded bool is false
 		// then, so nothing is touched.
-		if (!this || !base.gameObject)
+		if (!this || !gameObject)
 		{
 			return;
 		}
@@ -55,13 +52,13 @@ public class RoomInviteWidgetCtrl : ScrollWidgetCtrl
 			options.Add("items", items);
 			options.Add("componentType", RoomInviteItem);
 			List.SendMessage("renderItems", options);
-			AlertLabel.gameObject.SetActive(value: false);
+			AlertLabel.gameObject.SetActive(false);
 		}
 		else
 		{
-			AlertLabel.gameObject.SetActive(value: true);
+			AlertLabel.gameObject.SetActive(true);
 		}
-		Loader.SetActive(value: false);
+		Loader.SetActive(false);
 		Reposition();
 	}
 	public virtual void Reposition()
@@ -69,7 +66,7 @@ public class RoomInviteWidgetCtrl : ScrollWidgetCtrl
 		((UITable)List.GetComponent(typeof(UITable))).Reposition();
 		// Repositions once now and again after a short wait, so rows created this frame are laid
 		// out once their sizes settle.
-		base.StartCoroutine(_Reposition());
+		StartCoroutine(_Reposition());
 	}
 	public virtual IEnumerator _Reposition()
 	{
