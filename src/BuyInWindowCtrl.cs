@@ -7,11 +7,7 @@ public class BuyInWindowCtrl : ClosableWindowCtrl
 	public GameObject BuyInSlider;
 	public UILabel Chips;
 	
-	private string table_id;
-	
-	public BuyInWindowCtrl(){
-		table_id = string.Empty;
-	}
+	private string table_id = string.Empty;
 	
 	public virtual void setOptions (Hashtable options) {
 		base.setOptions(options);
@@ -55,7 +51,6 @@ public class BuyInWindowCtrl : ClosableWindowCtrl
 		long min_buyin = long.Parse((tbConf["C"] as Hashtable)["mnbi"] as string);
 		string betlimits = (tbConf["C"] as Hashtable)["mbl"] as string;
 		long max_big_blind = long.Parse(betlimits.Split('/')[0]);
-		long user_coins = Main.instance.user.stats("c");
 		// The amount is min_buyin plus one big blind per step, matching how the steps were
 		// counted.
 		return min_buyin + ((max_big_blind * numStepRounded));
@@ -73,30 +68,13 @@ public class BuyInWindowCtrl : ClosableWindowCtrl
 	/// </summary>
 	public virtual void onClickBtnBuyIn(){
 		if(PokerRoomPanelCtrl.instance)
-			PokerRoomPanelCtrl.instance.buyInFromWindow(getCurrentBuyInSliderValue(), new CloseCallback(this));
+			PokerRoomPanelCtrl.instance.buyInFromWindow(getCurrentBuyInSliderValue(), new CallableAction(close));
 		else{
 			UIController.instance.loadPokerRoomPanel(new Boo.Lang.Hash {
 				{ "tbid", table_id },
 				{ "buyin", getCurrentBuyInSliderValue() }
 			});
 			close();
-		}
-	}
-	
-	/// <summary>
-	/// Wraps close() as a callable so the room panel can close the window once its buy-in finishes.
-	/// </summary>
-	private class CloseCallback : Boo.Lang.ICallable
-	{
-		private readonly BuyInWindowCtrl _window;
-		
-		public CloseCallback(BuyInWindowCtrl window){
-			_window = window;
-		}
-		
-		public object Call(object[] args){
-			_window.close();
-			return null;
 		}
 	}
 }

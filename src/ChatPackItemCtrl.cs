@@ -4,11 +4,7 @@ using UnityEngine;
 [System.Serializable]
 public class ChatPackItemCtrl : MonoEventDispatcher
 {
-	private Hashtable _item;
-	
-	public ChatPackItemCtrl() {
-		_item = new Hashtable();
-	}
+	private Hashtable _item = new Hashtable();
 	
 	/// <summary>
 	/// Expects data to hold an "item" whose "C" table has the phrase text under "v".

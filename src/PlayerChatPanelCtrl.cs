@@ -12,11 +12,7 @@ public class PlayerChatPanelCtrl : MonoBehaviour
 	public UIInput TxtMessage;
 	public GameObject Loader;
 	
-	private UnityScript.Lang.Array _chats;
-	
-	public PlayerChatPanelCtrl() {
-		_chats = new UnityScript.Lang.Array();
-	}
+	private UnityScript.Lang.Array _chats = new UnityScript.Lang.Array();
 	
 	/// <summary>
 	/// Depths are claimed on wake so the panel and its scroll view draw above windows already open.
@@ -132,8 +128,8 @@ public class PlayerChatPanelCtrl : MonoBehaviour
 	}
 	
 	public virtual void updateDepth(){
-		UIPanel panel_depth = this.GetComponent<UIPanel>();
-		panel_depth.depth = WindowManager.instance.claimDepth();
+		UIPanel panel = this.GetComponent<UIPanel>();
+		panel.depth = WindowManager.instance.claimDepth();
 		ScrollView.depth = WindowManager.instance.claimDepth();
 	}
 	

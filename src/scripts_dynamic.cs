@@ -1,14 +1,12 @@
 [System.Serializable]
 public class Market {
-    public Market() {
-    }
     public static UnityScript.Lang.Array getCasinoGames() {
         UnityScript.Lang.Array results = new UnityScript.Lang.Array();
         System.Collections.Hashtable group = (System.Collections.Hashtable)Boo.Lang.Runtime.RuntimeServices.Coerce(Items.getGroup("CASINO_GAMES"), typeof(System.Collections.Hashtable));
         System.Collections.Hashtable item_data;
         System.Collections.IEnumerator iterator = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(group["items"]);
         while (iterator.MoveNext()) {
-            object item = (object)iterator.Current;
+            object item = iterator.Current;
             item_data = (System.Collections.Hashtable)Boo.Lang.Runtime.RuntimeServices.Coerce(item, typeof(System.Collections.Hashtable));
             results.push(item_data);
             UnityScript.Lang.UnityRuntimeServices.Update(iterator, item_data);
@@ -56,7 +54,7 @@ public class Market {
         System.Collections.Hashtable item_data;
         System.Collections.IEnumerator iterator = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(group["items"]);
         while (iterator.MoveNext()) {
-            object item = (object)iterator.Current;
+            object item = iterator.Current;
             item_data = (System.Collections.Hashtable)Boo.Lang.Runtime.RuntimeServices.Coerce(item, typeof(System.Collections.Hashtable));
             results.push(item_data);
             UnityScript.Lang.UnityRuntimeServices.Update(iterator, item_data);
@@ -114,8 +112,6 @@ public class RoomBase : EventDispatcher {
         return room_id + ":" + this.info("rmtk");
     }
     public virtual long stats(string property, long def) {
-        // A long can never equal null, so this check never changes def.
-        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(def, null)) def = 0L;
         // Unboxes the stored value as a 64-bit integer; a missing stat returns def, 0 by default.
         return (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(_stats[property], null)) ? def : Boo.Lang.Runtime.RuntimeServices.UnboxInt64(_stats[property]);
     }
@@ -225,7 +221,7 @@ public class Rooms : EventDispatcher {
     /// Must run once before any server response, or rooms delivered in "_rooms" are never recorded.
     /// </summary>
     public virtual void init() {
-        ((EventDispatcher)Main.instance.io).addEventListener("ON_IO_RESPONSE", (new CallableAction<System.Collections.Hashtable>((e) => onIOResponse(e))));
+        Main.instance.io.addEventListener("ON_IO_RESPONSE", new CallableAction<System.Collections.Hashtable>((e) => onIOResponse(e)));
     }
     public virtual RoomBase getRoomInstance(string room_id) {
         return (RoomBase)Boo.Lang.Runtime.RuntimeServices.Coerce(_rooms[room_id], typeof(RoomBase));
