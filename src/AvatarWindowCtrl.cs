@@ -15,9 +15,6 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 	public GameObject Gravatar;
 	public GameObject GravatarOption;
 	public UIWidget Container;
-	public AvatarWindowCtrl() //constructor
-	{
-	}
 
 	public override void Awake()
 	{
@@ -39,7 +36,7 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 	}
 
 	public virtual void createAvatarItems() {
-		object groupValue = Items.getGroup("" + ((object) "USER_AVATAR") + "");
+		object groupValue = Items.getGroup("USER_AVATAR");
 		if (!(groupValue is Hashtable))
 		groupValue = RuntimeServices.Coerce(groupValue, typeof(Hashtable));
 		Hashtable group = (Hashtable) groupValue;
@@ -61,13 +58,13 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 			current = RuntimeServices.Coerce(current, typeof(Hashtable));
 			Hashtable avatarConf = (Hashtable) current;
 			// Items are created in sorted order, which sets their order in the grid.
-			GameObject item = Util.createInstance(AvatarItem, ((UnityEngine.Component) AvatarGrid).gameObject);
+			GameObject item = Util.createInstance(AvatarItem, AvatarGrid.gameObject);
 			item.GetComponent<AvatarItemCtrl>().setData(avatarConf);
 			UnityRuntimeServices.Update(enumerator, avatarConf);
 		}
 		UIInput input = Gravatar.GetComponent<UIInput>();
 		// Pre-fills the e-mail field with the user's current "av" value.
-		object avatarValue = ((UserBase) Main.instance.user).info("" + ((object) "av") + "");
+		object avatarValue = Main.instance.user.info("av");
 		if (!(avatarValue is string))
 		avatarValue = RuntimeServices.Coerce(avatarValue, typeof(string));
 		input.value = (string) avatarValue;
@@ -75,12 +72,12 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 
 	public virtual void closeAvatarWindow()
 	{
-		((UnityEngine.Component) this).gameObject.GetComponent<ClosableWindowCtrl>().close();
+		gameObject.GetComponent<ClosableWindowCtrl>().close();
 	}
 
 	public override void updateDepth(int depth)
 	{
-		((UnityEngine.Component) this).gameObject.GetComponent<UIPanel>().depth = depth;
+		gameObject.GetComponent<UIPanel>().depth = depth;
 		// The scroll view sits one level above the window so its clipped content draws on top.
 		ScrollView.GetComponent<UIPanel>().depth = depth + 1;
 	}
@@ -91,29 +88,29 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 		// empty.
 		DisableSystemUI.DisableNavUI();
 		string email = Gravatar.GetComponent<UIInput>().value;
-		if ((string) email != String.Empty)
-		Main.instance.user.resetAvatar(email, new ActionCallable(delegate() {
+		if (email != String.Empty)
+		Main.instance.user.resetAvatar(email, new CallableAction(delegate() {
 			close();
 		}));
 		else
 		{
 			Hash message = new Hash();
-			message.Add("" + ((object) "msg") + "", "" + ((object) "Enter the E-mail") + "");
-			message.Add("" + ((object) "hide_close") + "", false);
-			Util.showMessage((Hashtable) message);
+			message.Add("msg", "Enter the E-mail");
+			message.Add("hide_close", false);
+			Util.showMessage(message);
 		}
 	}
 
 	public virtual void onClickBtnFacebook()
 	{
 		// Without a linked "fb" account this starts the login flow instead of changing the avatar.
-		string accountKey = Main.instance.user.getAccountKey("" + ((object) "fb") + "");
-		if ((string) accountKey != (string) null)
-		Main.instance.user.resetAvatar(accountKey, new ActionCallable(delegate() {
+		string accountKey = Main.instance.user.getAccountKey("fb");
+		if (accountKey != null)
+		Main.instance.user.resetAvatar(accountKey, new CallableAction(delegate() {
 			close();
 		}));
 		else
-		Login.onClickLogin("" + ((object) "fb") + "");
+		Login.onClickLogin("fb");
 	}
 
 	public virtual void resetScroll() {
@@ -131,20 +128,7 @@ public class AvatarWindowCtrl : ClosableWindowCtrl {
 		public int Compare(object a, object b)
 		{
 			// Higher "C.o" first; items without it count as 0, e.g. 5, 0, -2.
-			return Util.getInt((Hashtable) b, "" + ((object) "C.o") + "", (int) 0) - Util.getInt((Hashtable) a, "" + ((object) "C.o") + "", (int) 0);
-		}
-	}
-
-	private sealed class ActionCallable : ICallable {
-		private readonly Action _action;
-		public ActionCallable(Action action)
-		{
-			_action = action;
-		}
-		public object Call(object[] args)
-		{
-			_action();
-			return null;
+			return Util.getInt((Hashtable) b, "C.o", 0) - Util.getInt((Hashtable) a, "C.o", 0);
 		}
 	}
 }

@@ -6,40 +6,6 @@ using UnityEngine;
 [System.Serializable]
 public class ProfileWidgetCtrl : ScrollWidgetCtrl
 {
-	/// <summary>
-	/// Listeners are removed in OnDestroy with new wrappers. Equality and hash code go through the
-	/// wrapped delegate, so a wrapper around the same method of the same instance matches the one
-	/// added earlier.
-	/// </summary>
-	private sealed class UserUpdateCallable : ICallable
-	{
-		private readonly System.Action<Hashtable> _handler;
-
-		public UserUpdateCallable(System.Action<Hashtable> handler)
-		{
-			_handler = handler;
-		}
-
-		public object Call(object[] args)
-		{
-			// Handlers get the first event argument as a Hashtable, or null when there is none or
-			// it is another type.
-			_handler(args != null && args.Length > 0 ? args[0] as Hashtable : null);
-			return null;
-		}
-
-		public override bool Equals(object other)
-		{
-			UserUpdateCallable callable = other as UserUpdateCallable;
-			return callable != null && _handler.Equals(callable._handler);
-		}
-
-		public override int GetHashCode()
-		{
-			return _handler.GetHashCode();
-		}
-	}
-
 	public UIButton PhotoFrame;
 	public ThumbCtrl Thumb;
 	public GameObject PhotoEdit;
@@ -57,10 +23,6 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 	public GameObject BestHandPanel;
 	public GameObject XPPanel;
 	private UserBase _user;
-
-	public ProfileWidgetCtrl()
-	{
-	}
 
 	public override void setOptions(Hashtable options)
 	{
@@ -82,16 +44,16 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 		// Live stat and info updates are wired up only for the signed-in player's own profile.
 		if (_user == Main.instance.user)
 		{
-			((EventDispatcher)Main.instance.user).addEventListener("ON_STATS_UPDATE", new UserUpdateCallable(onUserUpdate));
-			((EventDispatcher)Main.instance.user).addEventListener("ON_INFO_UPDATE", new UserUpdateCallable(onUserUpdate));
+			Main.instance.user.addEventListener("ON_STATS_UPDATE", new CallableAction<Hashtable>(onUserUpdate));
+			Main.instance.user.addEventListener("ON_INFO_UPDATE", new CallableAction<Hashtable>(onUserUpdate));
 		}
 		renderComponents();
 	}
 
 	public virtual void OnDestroy()
 	{
-		((EventDispatcher)Main.instance.user).removeEventListener("ON_STATS_UPDATE", new UserUpdateCallable(onUserUpdate));
-		((EventDispatcher)Main.instance.user).removeEventListener("ON_INFO_UPDATE", new UserUpdateCallable(onUserUpdate));
+		Main.instance.user.removeEventListener("ON_STATS_UPDATE", new CallableAction<Hashtable>(onUserUpdate));
+		Main.instance.user.removeEventListener("ON_INFO_UPDATE", new CallableAction<Hashtable>(onUserUpdate));
 	}
 
 	private void onUserUpdate(Hashtable @event)
@@ -157,9 +119,9 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 		// checked.
 		if (bestHand != string.Empty)
 		{
-			BestHandPanel.gameObject.SetActive(true);
+			BestHandPanel.SetActive(true);
 			string handId = bestHand.Split(':')[0];
-			UnityScript.Lang.Array cards = (UnityScript.Lang.Array)(System.Array)bestHand.Split(':')[1].Split(',');
+			UnityScript.Lang.Array cards = bestHand.Split(':')[1].Split(',');
 			Hashtable hand = Items.getItem(handId);
 			BestHandLabel.text = "[b8b8b8]Best Hand \n[-]" + ((hand["LEN"] as Hashtable)["n"] as string);
 			for (int i = 0; i < cards.length; i++)
@@ -179,9 +141,8 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 
 	public virtual void onClickBtnAddFriend()
 	{
-		Hashtable hashtable = new Hash();
-		hashtable.Add("oid", _options["uid"]);
-		Hashtable parameters = hashtable;
+		Hashtable parameters = new Hash();
+		parameters.Add("oid", _options["uid"]);
 		IO.api("friend/send_invite", parameters, onInviteResponse, new Hash());
 	}
 
@@ -189,11 +150,9 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 	{
 		if (_user.user_id == Main.instance.user.user_id)
 		{
-			WindowManager windowManager = WindowManager.instance;
-			GameObject avatarWindow = UIController.instance.AvatarWindow;
-			Hash hash = new Hash();
-			hash.Add("no_queue", true);
-			windowManager.showWindow(avatarWindow, hash);
+			Hash options = new Hash();
+			options.Add("no_queue", true);
+			WindowManager.instance.showWindow(UIController.instance.AvatarWindow, options);
 		}
 	}
 
@@ -201,11 +160,9 @@ public class ProfileWidgetCtrl : ScrollWidgetCtrl
 	{
 		if (_user.user_id == Main.instance.user.user_id)
 		{
-			WindowManager windowManager = WindowManager.instance;
-			GameObject nameWindow = UIController.instance.NameWindow;
-			Hash hash = new Hash();
-			hash.Add("no_queue", true);
-			windowManager.showWindow(nameWindow, hash);
+			Hash options = new Hash();
+			options.Add("no_queue", true);
+			WindowManager.instance.showWindow(UIController.instance.NameWindow, options);
 		}
 	}
 
