@@ -10,10 +10,6 @@ public class AchievementItemCtrl : MonoEventDispatcher
 	public UILabel Achievements;
 	public UILabel Next;
 
-	public AchievementItemCtrl()
-	{
-	}
-
 	/// <summary>
 	/// Expects data["item"] to be the hash built by AchievementWidgetCtrl.getAchievementItem (user,
 	/// current, next, all). "all" must hold at least one level, because the title and thumbnail are
@@ -47,8 +43,7 @@ public class AchievementItemCtrl : MonoEventDispatcher
 			// once every level is owned, so nothing is shown then.
 			if (next != null && !string.IsNullOrEmpty(statKey) && RuntimeServices.EqualityOperator(user, Main.instance.user))
 			{
-				string nextText = "Next >> " + (next["LEN"] as Hashtable)["n"] + ": " + user.stats(statKey) + " / " + (next["C"] as Hashtable)["cfm"];
-				Next.text = nextText;
+				Next.text = "Next >> " + (next["LEN"] as Hashtable)["n"] + ": " + user.stats(statKey) + " / " + (next["C"] as Hashtable)["cfm"];
 			}
 			if (all != null)
 			{

@@ -25,11 +25,10 @@ public class BlockedUserItemCtrl : ScrollWidgetCtrl
     private void renderItem(UserBase user)
     {
         Thumb.setAvatar(user);
-        var label_uLabel = ((UILabel)((UnityEngine.Component)(this.Name)).GetComponent(typeof(UILabel)));
         var name_raw = user.name();
         if (!(name_raw is string)) name_raw = Boo.Lang.Runtime.RuntimeServices.Coerce(name_raw, typeof(string));
         // Names are shortened by Util.ellipsis with a limit of 29.
-        label_uLabel.text = Util.ellipsis((string)name_raw, 29);
+        ((UILabel)Name.GetComponent(typeof(UILabel))).text = Util.ellipsis((string)name_raw, 29);
     }
 
     public virtual void onClickUserAvatar()
@@ -47,7 +46,7 @@ public class BlockedUserItemCtrl : ScrollWidgetCtrl
 
     public virtual void onClickBtnUnblock()
     {
-        var ctrl = (BlockedUsersWidgetCtrl)((UnityEngine.Component)(this)).GetComponentInParent(typeof(BlockedUsersWidgetCtrl));
+        var ctrl = (BlockedUsersWidgetCtrl)GetComponentInParent(typeof(BlockedUsersWidgetCtrl));
         ctrl.onClickBtnUnblock(this);
     }
 }

@@ -36,7 +36,7 @@ public class BlockedUsersWidgetCtrl : ScrollWidgetCtrl
     private void renderResponse(UnityScript.Lang.Array items)
     {
         // The reply may arrive after the widget is destroyed, so it stops here in that case.
-        if (!(bool)(UnityEngine.Object)this || !(bool)(UnityEngine.Object)((UnityEngine.Component)(this)).gameObject) return;
+        if (!this || !gameObject) return;
 
         if (items.length > 0)
         {
@@ -59,14 +59,14 @@ public class BlockedUsersWidgetCtrl : ScrollWidgetCtrl
 
     public virtual void Reposition()
     {
-        ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
+        ((UITable)List.GetComponent(typeof(UITable))).Reposition();
         StartCoroutine(_Reposition());
     }
 
     public virtual System.Collections.IEnumerator _Reposition()
     {
         yield return new UnityEngine.WaitForSeconds(0.01f);
-        ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
+        ((UITable)List.GetComponent(typeof(UITable))).Reposition();
     }
 
     public virtual void onClickBtnUnblock(BlockedUserItemCtrl blockedUserItem)

@@ -56,13 +56,13 @@ public class FAQWidgetCtrl : ScrollWidgetCtrl
     /// </summary>
     public virtual void Reposition()
     {
-        ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
+        ((UITable)List.GetComponent(typeof(UITable))).Reposition();
         StartCoroutine(_Reposition());
     }
 
     public virtual System.Collections.IEnumerator _Reposition()
     {
         yield return new UnityEngine.WaitForSeconds(0.01f);
-        ((UITable)((UnityEngine.Component)List).GetComponent(typeof(UITable))).Reposition();
+        ((UITable)List.GetComponent(typeof(UITable))).Reposition();
     }
 }

@@ -33,16 +33,15 @@ public class LeaderboardWidgetCtrl : ScrollWidgetCtrl
 	}
 
 	void renderItems(int day) {
-		LeaderboardWidgetCtrl _this = this;
 		AlertLabel.gameObject.SetActive(false);
 		Loader.SetActive(true);
 		Util.destroyAllChildren(List.gameObject);
 		refreshDay();
 		// Sends "d" as the day offset to the leaderboard request.
 		_options["d"] = day;
-		_this.getLeaderboardItems(_options, delegate(Hashtable response) {
+		getLeaderboardItems(_options, delegate(Hashtable response) {
 				// A reply for a day no longer shown is dropped.
-				if (day == _this.day_count) _this.render_response(response);
+				if (day == day_count) render_response(response);
 			});
 	}
 
@@ -97,15 +96,13 @@ public class LeaderboardWidgetCtrl : ScrollWidgetCtrl
 	}
 
 	public virtual void onClickBtnNextDay() {
-		LeaderboardWidgetCtrl _this = this;
 		day_count++;
-		_this.renderItems(day_count);
+		renderItems(day_count);
 	}
 
 	public virtual void onClickBtnPreviousDay() {
-		LeaderboardWidgetCtrl _this = this;
 		day_count--;
-		_this.renderItems(day_count);
+		renderItems(day_count);
 	}
 
 	void refreshDay() {

@@ -14,8 +14,7 @@ public class LeaderboardlItemCtrl : ScrollWidgetCtrl
 	#endregion global variables
 
 	public virtual void setData(object data) {
-		LeaderboardlItemCtrl _this = this;
-		_this._data = data as Hashtable;
+		_data = data as Hashtable;
 		// data holds "item" (the leader row), "index" (its zero-based position) and "options"
 		// (whose "s" names the score field).
 		Hashtable item = (Hashtable)(data as Hashtable)["item"];

@@ -24,7 +24,7 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 	/// </summary>
 	public virtual void Awake()
 	{
-		if (!(Main.instance != null))
+		if (Main.instance == null)
 		{
 			return;
 		}
@@ -43,7 +43,7 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 	/// Any stored value other than "1" becomes "1", so an unexpected value flips to on rather than
 	/// off.
 	/// </summary>
-	private void toogleValue(string key)
+	private void toggleValue(string key)
 	{
 		var val = this.getCurrentVal(key);
 		if (val == "1")
@@ -55,40 +55,35 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 			val = "1";
 		}
 		this.setCurrentVal(key, val);
-		return;
 	}
 
 	public virtual void onClickBtnVibrate()
 	{
-		this.toogleValue("vbr");
+		this.toggleValue("vbr");
 		// Vibrates after every tap, including the one that turns vibration off.
 		Util.vibrateDevice();
 		this.setBtn(BtnVibrate, "vbr");
-		return;
 	}
 
 	public virtual void onClickBtnSound()
 	{
-		this.toogleValue("snd");
+		this.toggleValue("snd");
 		this.setBtn(BtnSound, "snd");
 		// Runs after the toggle so the sound controller reads the value just stored.
 		SoundController.instance.loadSoundConf();
-		return;
 	}
 
 	public virtual void onClickBtnMusic()
 	{
-		this.toogleValue("mus");
+		this.toggleValue("mus");
 		this.setBtn(BtnMusic, "mus");
 		SoundController.instance.loadSoundConf();
-		return;
 	}
 
 	public virtual void onClickBtnPushNotify()
 	{
-		this.toogleValue("stpn");
+		this.toggleValue("stpn");
 		this.setBtn(BtnPushNotify, "stpn");
-		return;
 	}
 
 	/// <summary>
@@ -109,7 +104,6 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 		{
 			LocalStore.setLocalSetting(key, val);
 		}
-		return;
 	}
 
 	/// <summary>
@@ -141,6 +135,5 @@ public class SettingsWidgetCtrl : ScrollWidgetCtrl
 				(icon.GetComponent(typeof(UISprite)) as UISprite).spriteName = this.sprite_map[key] + "Off";
 			}
 		}
-		return;
 	}
 }
