@@ -19,7 +19,7 @@ public class DeviceLoginHandler : ILoginHandler
 		auth_name = "Device Session";
 	}
 
-	public virtual void authorize(global::Boo.Lang.ICallable callback)
+	public virtual void authorize(Boo.Lang.ICallable callback)
 	{
 		callback.Call(new object[0]);
 	}
@@ -37,11 +37,11 @@ public class DeviceLoginHandler : ILoginHandler
 		return _auth_type;
 	}
 
-	public virtual void get_user_info(global::Boo.Lang.ICallable callback)
+	public virtual void get_user_info(Boo.Lang.ICallable callback)
 	{
-		callback.Call(new object[1]
+		callback.Call(new object[]
 		{
-			(object)new global::Boo.Lang.Hash {
+			new Boo.Lang.Hash {
 				{
 					"id",
 					getUserID()
@@ -70,7 +70,7 @@ public class DeviceLoginHandler : ILoginHandler
 
 	public virtual Hashtable getDataForStorage()
 	{
-		return new Hashtable((IDictionary)new global::Boo.Lang.Hash {
+		return new Hashtable(new Boo.Lang.Hash {
 			{
 				"at",
 				_auth_type
@@ -84,11 +84,11 @@ public class DeviceLoginHandler : ILoginHandler
 
 	public virtual void restoreDataFromStorage(Hashtable data)
 	{
-		object obj = data[(object)"u"];
-		if (!(obj is string))
+		object user_id = data["u"];
+		if (!(user_id is string))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(string));
+			user_id = RuntimeServices.Coerce(user_id, typeof(string));
 		}
-		login_user_id = (string)obj;
+		login_user_id = (string)user_id;
 	}
 }

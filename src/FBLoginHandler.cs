@@ -45,20 +45,18 @@ public class FBLoginHandler : ILoginHandler
 
 	public virtual string onFBUserData(Hashtable options)
 	{
-		FBLoginHandler fBLoginHandler = this;
-		object obj = options[(object)"response"];
-		if (!(obj is string))
+		object response = options["response"];
+		if (!(response is string))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(string));
+			response = RuntimeServices.Coerce(response, typeof(string));
 		}
-		fBLoginHandler._userData = JSONUtils.ParseJSON((string)obj);
-		FBLoginHandler fBLoginHandler2 = this;
-		object obj2 = options[(object)"accessToken"];
-		if (!(obj2 is string))
+		_userData = JSONUtils.ParseJSON((string)response);
+		object accessToken = options["accessToken"];
+		if (!(accessToken is string))
 		{
-			obj2 = RuntimeServices.Coerce(obj2, typeof(string));
+			accessToken = RuntimeServices.Coerce(accessToken, typeof(string));
 		}
-		fBLoginHandler2._accessToken = (string)obj2;
+		_accessToken = (string)accessToken;
 		if (_callback != null)
 		{
 			_callback.Call(new object[0]);
@@ -68,16 +66,16 @@ public class FBLoginHandler : ILoginHandler
 
 	public virtual void get_user_info(ICallable callback)
 	{
-		callback.Call(new object[1]
+		callback.Call(new object[]
 		{
-			(object)new global::Boo.Lang.Hash {
+			new Boo.Lang.Hash {
 				{
 					"id",
 					getUserID()
 				},
 				{
 					"name",
-					_userData[(object)"name"]
+					_userData["name"]
 				}
 			}
 		});
@@ -90,25 +88,25 @@ public class FBLoginHandler : ILoginHandler
 
 	public virtual string getUserID()
 	{
-		object obj;
-		if (_userData != null && !RuntimeServices.EqualityOperator(_userData[(object)"id"], (object)null))
+		object userId;
+		if (_userData != null && !RuntimeServices.EqualityOperator(_userData["id"], null))
 		{
-			obj = _userData[(object)"id"];
-			if (!(obj is string))
+			userId = _userData["id"];
+			if (!(userId is string))
 			{
-				obj = RuntimeServices.Coerce(obj, typeof(string));
+				userId = RuntimeServices.Coerce(userId, typeof(string));
 			}
 		}
 		else
 		{
-			obj = null;
+			userId = null;
 		}
-		return (string)obj;
+		return (string)userId;
 	}
 
 	public virtual Hashtable getDataForStorage()
 	{
-		return new Hashtable((IDictionary)new global::Boo.Lang.Hash {
+		return new Hashtable(new Boo.Lang.Hash {
 			{
 				"at",
 				_auth_type
@@ -126,19 +124,17 @@ public class FBLoginHandler : ILoginHandler
 
 	public virtual void restoreDataFromStorage(Hashtable data)
 	{
-		FBLoginHandler fBLoginHandler = this;
-		object obj = data[(object)"u"];
-		if (!(obj is Hashtable))
+		object userData = data["u"];
+		if (!(userData is Hashtable))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(Hashtable));
+			userData = RuntimeServices.Coerce(userData, typeof(Hashtable));
 		}
-		fBLoginHandler._userData = (Hashtable)obj;
-		FBLoginHandler fBLoginHandler2 = this;
-		object obj2 = data[(object)"t"];
-		if (!(obj2 is string))
+		_userData = (Hashtable)userData;
+		object accessToken = data["t"];
+		if (!(accessToken is string))
 		{
-			obj2 = RuntimeServices.Coerce(obj2, typeof(string));
+			accessToken = RuntimeServices.Coerce(accessToken, typeof(string));
 		}
-		fBLoginHandler2._accessToken = (string)obj2;
+		_accessToken = (string)accessToken;
 	}
 }

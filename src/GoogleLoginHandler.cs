@@ -41,16 +41,16 @@ public class GoogleLoginHandler : ILoginHandler
 
 	public virtual void get_user_info(ICallable callback)
 	{
-		callback.Call(new object[1]
+		callback.Call(new object[]
 		{
-			(object)new global::Boo.Lang.Hash {
+			new Boo.Lang.Hash {
 				{
 					"id",
 					getUserID()
 				},
 				{
 					"name",
-					_userData[(object)"name"]
+					_userData["name"]
 				}
 			}
 		});
@@ -58,14 +58,14 @@ public class GoogleLoginHandler : ILoginHandler
 
 	public virtual string onGGUserData()
 	{
-		_userData = (Hashtable)new global::Boo.Lang.Hash {
+		_userData = new Boo.Lang.Hash {
 			{
 				"id",
-				((IUserProfile)Social.localUser).id
+				Social.localUser.id
 			},
 			{
 				"name",
-				((IUserProfile)Social.localUser).userName
+				Social.localUser.userName
 			}
 		};
 		if (_callback != null)
@@ -87,25 +87,25 @@ public class GoogleLoginHandler : ILoginHandler
 
 	public virtual string getUserID()
 	{
-		object obj;
-		if (_userData != null && !RuntimeServices.EqualityOperator(_userData[(object)"id"], (object)null))
+		object userId;
+		if (_userData != null && !RuntimeServices.EqualityOperator(_userData["id"], null))
 		{
-			obj = _userData[(object)"id"];
-			if (!(obj is string))
+			userId = _userData["id"];
+			if (!(userId is string))
 			{
-				obj = RuntimeServices.Coerce(obj, typeof(string));
+				userId = RuntimeServices.Coerce(userId, typeof(string));
 			}
 		}
 		else
 		{
-			obj = null;
+			userId = null;
 		}
-		return (string)obj;
+		return (string)userId;
 	}
 
 	public virtual Hashtable getDataForStorage()
 	{
-		return new Hashtable((IDictionary)new global::Boo.Lang.Hash {
+		return new Hashtable(new Boo.Lang.Hash {
 			{
 				"at",
 				_auth_type
@@ -119,13 +119,12 @@ public class GoogleLoginHandler : ILoginHandler
 
 	public virtual void restoreDataFromStorage(Hashtable data)
 	{
-		GoogleLoginHandler googleLoginHandler = this;
-		object obj = data[(object)"u"];
-		if (!(obj is Hashtable))
+		object userData = data["u"];
+		if (!(userData is Hashtable))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(Hashtable));
+			userData = RuntimeServices.Coerce(userData, typeof(Hashtable));
 		}
-		googleLoginHandler._userData = (Hashtable)obj;
+		_userData = (Hashtable)userData;
 	}
 
 	internal void onAuthenticated(bool success)
