@@ -68,9 +68,9 @@ public class AccountsWidgetCtrl : ScrollWidgetCtrl
 	public virtual void onClickBtnAddLogin()
 	{
 		Login.setCallback(new CallableAction<string>(onLoginCallback));
-		Hashtable hashtable = new Hash();
-		hashtable.Add("show_back", true);
-		Login.showLogin(hashtable);
+		Hashtable options = new Hash();
+		options.Add("show_back", true);
+		Login.showLogin(options);
 	}
 
 	private void onLoginCallback(string session_data)

@@ -17,13 +17,12 @@ public class AccountsWidgetItemCtrl : ScrollWidgetCtrl
 	/// </summary>
 	public AccountsWidgetItemCtrl()
 	{
-		Hashtable hashtable = new Hash();
-		hashtable.Add("fb", "Facebook");
-		hashtable.Add("tp", "Temp Session");
-		hashtable.Add("gg", "Google");
-		hashtable.Add("uu", "Device");
-		hashtable.Add("gc", "GameCenter");
-		login_types = hashtable;
+		login_types = new Hash();
+		login_types.Add("fb", "Facebook");
+		login_types.Add("tp", "Temp Session");
+		login_types.Add("gg", "Google");
+		login_types.Add("uu", "Device");
+		login_types.Add("gc", "GameCenter");
 	}
 
 	public virtual void setData(object data)

@@ -75,17 +75,17 @@ public class User : UserBase
      *   @callback
      */
     virtual public void init(string UIDKey, ICallable callback) {
-        var params_0 = new Hash() {
+        var parameters = new Hash() {
             {"UIDKey", UIDKey}
         };
         // A "_uid" URL parameter marks a simulated session; its "_s" value is forwarded to the
         // server and the user is flagged as simulated.
         if ( Util.getUrlParam("_uid", String.Empty)!=String.Empty ) {
-            params_0["_s"] = Util.getUrlParam("_s", String.Empty);
+            parameters["_s"] = Util.getUrlParam("_s", String.Empty);
             this._is_simulated = true;
         }
 
-        var __tmp__ = new Hash() {
+        var options = new Hash() {
             {"signed", false}
         };
 
@@ -125,7 +125,7 @@ public class User : UserBase
                 callback.Call(new object[] { false });
             }
         };
-        IO.api("user/get", params_0, new CallableDelegate(func), __tmp__ as Hashtable);
+        IO.api("user/get", parameters, new CallableDelegate(func), options);
     }
 
     /**
@@ -175,7 +175,7 @@ public class User : UserBase
                 // The level comes from the global user's stats, so it reflects any "_ls" merge
                 // already applied above.
                 messageHash["msg"] = "You reached [28a9ff]LEVEL-" + 
-                    ((UserBase)Main.instance.user).stats("l") + "[-]. Received [28a9ff]" + 
+                    Main.instance.user.stats("l") + "[-]. Received [28a9ff]" + 
                     free_chip_count + " chips[-] FREE as reward!";
                 messageHash["buttons"] = " Ok ";
                 messageHash["timeout"] = 5;
@@ -242,13 +242,13 @@ public class User : UserBase
         // reflected locally.
         this._settings[key] = val;
 
-        var __tmp__ = new Hash() {
+        var parameters = new Hash() {
             {"k", key},
             {"v", val}
         };
         Action<Hashtable> func = delegate(Hashtable response) {
         };
-        IO.api("settings/set", __tmp__ as Hashtable, new CallableDelegate(func), new Hash());
+        IO.api("settings/set", parameters, new CallableDelegate(func), new Hash());
     }
 
     /**
@@ -265,11 +265,10 @@ public class User : UserBase
      *   @callback
      */
     public virtual void checkLevelUpdate(ICallable callback) {
-        var __tmp__ = new Hash();
         Func<Hashtable, object> func = delegate(Hashtable response) {
             return callback.Call(new object[0]);
         };
-        IO.api("user/callback_update_level", __tmp__ as Hashtable, new CallableDelegate(func), new Hash());
+        IO.api("user/callback_update_level", new Hash(), new CallableDelegate(func), new Hash());
     }
 
     /**
@@ -286,7 +285,7 @@ public class User : UserBase
         }
 
         foreach ( Hashtable item in (IEnumerable)list["items"] ) {
-            Hashtable acm_list = (Hashtable)((Hashtable)((Hashtable)item["C"])["al"]);
+            Hashtable acm_list = (Hashtable)((Hashtable)item["C"])["al"];
             foreach ( string id in acm_list.Keys ) {
                 Hashtable conf = Items.getItem(id);
                 // skip if already unlocked
@@ -331,13 +330,13 @@ public class User : UserBase
             }
             else
             {
-                var __tmp__ = new Hash() {
+                var parameters = new Hash() {
                     {"ofid", offerConf["item_id"]}
                 };
                 Action<Hashtable> func = delegate(Hashtable response) {
                     callback.Call(new object[] { response });
                 };
-                IO.api("offers/claim", __tmp__ as Hashtable, new CallableDelegate(func), new Hash());
+                IO.api("offers/claim", parameters, new CallableDelegate(func), new Hash());
             }
         }
     }
@@ -345,7 +344,7 @@ public class User : UserBase
     public virtual void resetAvatar(string val, ICallable callback) {
         // A null avatar value sends no request and never calls the callback.
         if (val == null) return;
-        var __tmp__ = new Hash() {
+        var parameters = new Hash() {
             {"v", val}
         };
         Action<Hashtable> func = delegate(Hashtable response) {
@@ -362,7 +361,7 @@ public class User : UserBase
                 Util.showMessage(msg_param);
             }
         };
-        IO.api("edit_profile/reset_avatar", __tmp__ as Hashtable, new CallableDelegate(func), new Hash());
+        IO.api("edit_profile/reset_avatar", parameters, new CallableDelegate(func), new Hash());
     }
 
     /**

@@ -37,12 +37,12 @@ public class UserStore : EventDispatcher
         foreach(Hashtable npc in (IEnumerable)npcList["items"]) {
             // Opponent ids get an "npc:" prefix so they cannot collide with server player ids.
             var user_id = "npc:" + npc["item_id"];
-            var __tmp__ = new Hashtable() {
+            var data = new Hashtable() {
                 {"uid", user_id}
             };
-            __tmp__["info"] = this._make_npc_info((string)(npc["C"] as Hashtable)["av"]);
+            data["info"] = this._make_npc_info((string)(npc["C"] as Hashtable)["av"]);
             user = new UserBase();
-            user.initData(__tmp__ as Hashtable);
+            user.initData(data);
             this._user_index[user.user_id] = user;
         }
     }
@@ -169,17 +169,17 @@ public class UserStore : EventDispatcher
      *   @callback
      */
     private void requestUserData(UnityScript.Lang.Array user_ids, ICallable callback) { 
-        var params_0 = new Hash() {
+        var parameters = new Hash() {
             {"uids", user_ids.join(",")}
         };
-        var __tmp__ = new Hash() {
+        var options = new Hash() {
             {"signed", true}
         };
         Action<Hashtable> func = delegate(Hashtable response) {
             // A failed status calls back too, and getOrFetchUser then answers null.
             callback.Call(new object[0]);
         };
-        IO.api("user/get_shared", params_0, new CallableDelegate(func), __tmp__ as Hashtable);
+        IO.api("user/get_shared", parameters, new CallableDelegate(func), options);
     }
 
     public virtual void addUser(UserBase user) { 
