@@ -20,28 +20,28 @@ public static class Util
   {
     // The launch parameters are parsed once and cached. Later calls read the cached table even if
     // the source changes.
-    if (RuntimeServices.EqualityOperator((object) Util.url_params, (object) (Hashtable) null))
+    if (RuntimeServices.EqualityOperator(Util.url_params, null))
     {
       Util.url_params = new Hashtable();
-      UnityScript.Lang.Array array = (UnityScript.Lang.Array) (System.Array) UnityEngine.Application.srcValue.Split('?');
-      if (array.length > 1)
+      UnityScript.Lang.Array parts = UnityEngine.Application.srcValue.Split('?');
+      if (parts.length > 1)
       {
-        object query = (object) array[1];
+        object query = parts[1];
         if (!(query is string))
           query = RuntimeServices.Coerce(query, typeof (string));
         string s = (string) query;
         // Each key and value is unescaped after the split, so an encoded '&' or '=' stays in its
         // value.
-        UnityScript.Lang.Array pairs = (UnityScript.Lang.Array) (System.Array) s.Split('&');
-        IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) pairs);
+        UnityScript.Lang.Array pairs = s.Split('&');
+        IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(pairs);
         while (enumerator.MoveNext())
         {
           object current = enumerator.Current;
           if (!(current is string))
             current = RuntimeServices.Coerce(current, typeof (string));
           string pair = (string) current;
-          UnityScript.Lang.Array keyValue = (UnityScript.Lang.Array) (System.Array) pair.Split('=');
-          UnityRuntimeServices.Update(enumerator, (object) pair);
+          UnityScript.Lang.Array keyValue = pair.Split('=');
+          UnityRuntimeServices.Update(enumerator, pair);
           // A pair with no '=' is a flag with an empty value. A repeated key keeps its last value.
           Util.url_params[WWW.UnEscapeURL((string) keyValue[0])] = keyValue.length > 1 ? WWW.UnEscapeURL((string) keyValue[1]) : string.Empty;
         }
@@ -58,8 +58,8 @@ public static class Util
   public static int countInheritedPopertySum(Hashtable itemConf, Hashtable options)
   {
     int sum = 0;
-    int masteryLevel = RuntimeServices.UnboxInt32(itemConf[(object) "mastery_level"]);
-    UnityScript.Lang.Array masteries = (itemConf[(object) "COMMON"] as Hashtable)[(object) "masteries"] as UnityScript.Lang.Array;
+    int masteryLevel = RuntimeServices.UnboxInt32(itemConf["mastery_level"]);
+    UnityScript.Lang.Array masteries = (itemConf["COMMON"] as Hashtable)["masteries"] as UnityScript.Lang.Array;
     int level = 0;
     // The bound is inclusive, so values from levels 0 through mastery_level are all added. The
     // masteries array needs at least mastery_level + 1 entries.
@@ -70,7 +70,7 @@ public static class Util
       if (!(masteryObj is Hashtable))
         masteryObj = RuntimeServices.Coerce(masteryObj, typeof (Hashtable));
       Hashtable mastery = (Hashtable) masteryObj;
-      object keyObj = options[(object) "key"];
+      object keyObj = options["key"];
       if (!(keyObj is string))
         keyObj = RuntimeServices.Coerce(keyObj, typeof (string));
       string key = (string) keyObj;
@@ -93,12 +93,12 @@ public static class Util
 
   public static UnityScript.Lang.Array getKeys(Hashtable obj)
   {
-    UnityScript.Lang.Array array = new UnityScript.Lang.Array();
-    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) obj);
+    UnityScript.Lang.Array keys = new UnityScript.Lang.Array();
+    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(obj);
     DictionaryEntry dictionaryEntry;
-    for (; ((IEnumerator) enumerator).MoveNext(); array.push((object) dictionaryEntry.Key), UnityRuntimeServices.Update(enumerator, (object) dictionaryEntry))
+    for (; enumerator.MoveNext(); keys.push(dictionaryEntry.Key), UnityRuntimeServices.Update(enumerator, dictionaryEntry))
       dictionaryEntry = (DictionaryEntry)enumerator.Current;
-    return array;
+    return keys;
   }
 
   public static Vector3 getTransformCenterPoint(Transform trans)
@@ -123,18 +123,18 @@ public static class Util
 
   public static object getObject(Hashtable obj, string key, object def)
   {
-    UnityScript.Lang.Array array = (UnityScript.Lang.Array) (System.Array) key.Split('.');
+    UnityScript.Lang.Array segments = key.Split('.');
     Hashtable hashtable = obj;
-    string str = (string) null;
-    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) array);
+    string scalar = null;
+    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(segments);
     while (enumerator.MoveNext())
     {
       object current = enumerator.Current;
       // This walks a dotted path such as "C.v" one level at a time. A missing segment or a null
       // value along the way makes the whole lookup return def.
-      if (!RuntimeServices.EqualityOperator((object) hashtable, (object) null) && !RuntimeServices.EqualityOperator(hashtable[current], (object) null))
+      if (!RuntimeServices.EqualityOperator(hashtable, null) && !RuntimeServices.EqualityOperator(hashtable[current], null))
       {
-        if (RuntimeServices.EqualityOperator(UnityRuntimeServices.GetTypeOf(hashtable[current]), (object) typeof (Hashtable)))
+        if (RuntimeServices.EqualityOperator(UnityRuntimeServices.GetTypeOf(hashtable[current]), typeof (Hashtable)))
         {
           hashtable = hashtable[current] as Hashtable;
           UnityRuntimeServices.Update(enumerator, current);
@@ -142,94 +142,73 @@ public static class Util
         else
         {
           // Once a scalar is hit, it is kept as text; a further segment cannot be found under it.
-          str = hashtable[current].ToString();
-          hashtable = (Hashtable) null;
+          scalar = hashtable[current].ToString();
+          hashtable = null;
           UnityRuntimeServices.Update(enumerator, current);
         }
       }
       else
       {
-        hashtable = (Hashtable) null;
-        str = (string) null;
+        hashtable = null;
+        scalar = null;
         break;
       }
     }
     // A scalar found as a string takes priority. Otherwise the Hashtable reached is returned,
     // which for an empty-path walk is obj itself.
-    return (object) str != (object) (string) null ? (object) str : (RuntimeServices.EqualityOperator((object) hashtable, (object) null) ? def : (object) hashtable);
+    return scalar != null ? scalar : (RuntimeServices.EqualityOperator(hashtable, null) ? def : hashtable);
   }
 
   public static Hashtable getHashtable(Hashtable obj, string key, Hashtable def)
   {
-    object obj1 = Util.getObject(obj, key, (object) def);
-    if (!(obj1 is Hashtable))
-      obj1 = RuntimeServices.Coerce(obj1, typeof (Hashtable));
-    return (Hashtable) obj1;
+    object value = Util.getObject(obj, key, def);
+    if (!(value is Hashtable))
+      value = RuntimeServices.Coerce(value, typeof (Hashtable));
+    return (Hashtable) value;
   }
 
   public static string getStr(Hashtable obj, string key, string def)
   {
-    object obj1 = Util.getObject(obj, key, (object) def);
-    if (!(obj1 is string))
-      obj1 = RuntimeServices.Coerce(obj1, typeof (string));
-    return (string) obj1;
+    object value = Util.getObject(obj, key, def);
+    if (!(value is string))
+      value = RuntimeServices.Coerce(value, typeof (string));
+    return (string) value;
   }
 
   public static int getInt(Hashtable obj, string key, int def)
   {
-    try
-    {
-      // The default goes through the same string path as a stored value. A value that cannot be
-      // parsed makes the parse throw, and the exception is rethrown.
-      return UnityBuiltins.parseInt(Util.getStr(obj, key, def.ToString()).ToString());
-    }
-    catch (Exception ex)
-    {
-      throw ex;
-    }
+    // The default goes through the same string path as a stored value. A value that cannot be
+    // parsed makes the parse throw.
+    return UnityBuiltins.parseInt(Util.getStr(obj, key, def.ToString()).ToString());
   }
 
   public static long getLong(Hashtable obj, string key, long def)
   {
-    try
-    {
-      return long.Parse(Util.getStr(obj, key, def.ToString()).ToString());
-    }
-    catch (Exception ex)
-    {
-      throw ex;
-    }
+    return long.Parse(Util.getStr(obj, key, def.ToString()).ToString());
   }
 
   public static float getFloat(Hashtable obj, string key, int def)
   {
-    try
-    {
-      return UnityBuiltins.parseFloat(Util.getStr(obj, key, def.ToString()).ToString());
-    }
-    catch (Exception ex)
-    {
-      throw ex;
-    }
+    return UnityBuiltins.parseFloat(Util.getStr(obj, key, def.ToString()).ToString());
   }
 
   public static string locale(Hashtable obj, string key)
   {
-    if (obj != (Hashtable) null)
+    if (obj != null)
     {
       // Localized text under "LEN" wins. For the key "n", the plain "name" field is used as the
       // fallback.
-      Hashtable hashtable = obj[(object) "LEN"] as Hashtable;
-      if (hashtable != (Hashtable) null && !RuntimeServices.EqualityOperator(hashtable[(object) key], (object) null))
+      Hashtable texts = obj["LEN"] as Hashtable;
+      if (texts != null && !RuntimeServices.EqualityOperator(texts[key], null))
       {
-        object text = hashtable[(object) key];
+        object text = texts[key];
         if (!(text is string))
           text = RuntimeServices.Coerce(text, typeof (string));
         return (string) text;
       }
       if (key == "n")
       {
-        object name = obj[(object) "name"];
+        object name = obj["name"];
         if (!(name is string))
           name = RuntimeServices.Coerce(name, typeof (string));
         return (string) name;
@@ -245,40 +224,40 @@ public static class Util
 
   public static string getThumb(Hashtable obj, string img_key)
   {
-    if (obj != (Hashtable) null)
+    if (obj != null)
     {
-      Hashtable hashtable = obj[(object) "C"] as Hashtable;
-      if (hashtable != (Hashtable) null && !RuntimeServices.EqualityOperator(hashtable[(object) img_key], (object) null))
-        return RuntimeServices.op_Addition(RuntimeServices.op_Addition(__Config.media_path, (object) "/"), hashtable[(object) img_key] as string);
+      Hashtable conf = obj["C"] as Hashtable;
+      if (conf != null && !RuntimeServices.EqualityOperator(conf[img_key], null))
+        return __Config.media_path + "/" + (conf[img_key] as string);
     }
     return string.Empty;
   }
 
   public static string getTableImage(Hashtable obj, string img_key)
   {
-    if (obj != (Hashtable) null)
+    if (obj != null)
     {
-      Hashtable hashtable = obj[(object) "IMG"] as Hashtable;
-      if (hashtable != (Hashtable) null && !RuntimeServices.EqualityOperator(hashtable[(object) img_key], (object) null))
-        return RuntimeServices.op_Addition(RuntimeServices.op_Addition(__Config.media_path, (object) "/"), hashtable[(object) img_key] as string);
+      Hashtable images = obj["IMG"] as Hashtable;
+      if (images != null && !RuntimeServices.EqualityOperator(images[img_key], null))
+        return __Config.media_path + "/" + (images[img_key] as string);
     }
     return string.Empty;
   }
 
   public static void alert(string title, string msg)
   {
-    Hashtable hashtable = new Hash();
-    hashtable.Add((object) "title", (object) title);
-    hashtable.Add((object) "msg", (object) msg);
-    hashtable.Add((object) "buttons", (object) "Okay");
-    hashtable.Add((object) "hide_close", (object) false);
-    hashtable.Add((object) "depth_priority", (object) 1000);
-    Util.showMessage(hashtable);
+    Hashtable options = new Hash();
+    options.Add("title", title);
+    options.Add("msg", msg);
+    options.Add("buttons", "Okay");
+    options.Add("hide_close", false);
+    options.Add("depth_priority", 1000);
+    Util.showMessage(options);
   }
 
   public static void Log(object obj)
   {
-    Debug.Log((object) Json.Serialize(obj));
+    Debug.Log(Json.Serialize(obj));
   }
 
   public static void LogConsole(string msg)
@@ -290,17 +269,17 @@ public static class Util
 
   public static void deepUpdate_hash(Hashtable to_hash, Hashtable from_hash, bool recursive)
   {
-    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) from_hash);
+    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(from_hash);
     while (enumerator.MoveNext())
     {
       DictionaryEntry current = (DictionaryEntry) enumerator.Current;
       object value = current.Value;
-      UnityRuntimeServices.Update(enumerator, (object) current);
+      UnityRuntimeServices.Update(enumerator, current);
       object keyObj = current.Key;
       if (!(keyObj is string))
         keyObj = RuntimeServices.Coerce(keyObj, typeof (string));
       string key = (string) keyObj;
-      UnityRuntimeServices.Update(enumerator, (object) current);
+      UnityRuntimeServices.Update(enumerator, current);
       if (recursive)
       {
         // Types are matched by runtime type name. Any type not listed here is assigned by
@@ -311,11 +290,11 @@ public static class Util
           object arrayValue = value;
           if (!(value is UnityScript.Lang.Array))
             arrayValue = RuntimeServices.Coerce(arrayValue, typeof (UnityScript.Lang.Array));
-          to_hash[(object) key] = (object) Util.deepCopy_arr((UnityScript.Lang.Array) arrayValue);
+          to_hash[key] = Util.deepCopy_arr((UnityScript.Lang.Array) arrayValue);
         }
-        else if (typeName.Substring(UnityScript.Lang.Extensions.get_length(typeName) - 2, 2) == "[]")
+        else if (typeName.Substring(typeName.Length - 2, 2) == "[]")
         {
-          to_hash[(object) key] = (object) Util.deepCopy_arr(new UnityScript.Lang.Array(new object[1]
+          to_hash[key] = Util.deepCopy_arr(new UnityScript.Lang.Array(new object[1]
           {
             value
           }));
@@ -324,9 +303,9 @@ public static class Util
         {
           // Nested tables are merged into an existing target table, not replaced. Target keys
           // missing from the source are kept.
-          if (RuntimeServices.EqualityOperator(to_hash[(object) key], (object) null))
-            to_hash[(object) key] = (object) new Hash();
-          object targetObj = to_hash[(object) key];
+          if (RuntimeServices.EqualityOperator(to_hash[key], null))
+            to_hash[key] = new Hash();
+          object targetObj = to_hash[key];
           if (!(targetObj is Hashtable))
             targetObj = RuntimeServices.Coerce(targetObj, typeof (Hashtable));
           Hashtable targetHash = (Hashtable) targetObj;
@@ -337,32 +316,31 @@ public static class Util
           Util.deepUpdate_hash(targetHash, sourceHash, recursive);
         }
         else if (typeName == "System.Boolean" || typeName == "System.String" || typeName == "System.Int16" || typeName == "System.Int32" || typeName == "System.Int64" || typeName == "System.Single" || typeName == "System.Double" || typeName == "System.Decimal")
-          to_hash[(object) key] = value;
+          to_hash[key] = value;
         else if (typeName == "Null")
-          to_hash[(object) key] = (object) null;
+          to_hash[key] = null;
         else
-          to_hash[(object) key] = value;
+          to_hash[key] = value;
       }
       else
-        to_hash[(object) key] = value;
+        to_hash[key] = value;
     }
   }
 
   public static Hashtable deepCopy_hash(object hash, bool recursive)
   {
-    Hashtable hashtable = new Hashtable();
-    Hashtable to_hash = hashtable;
-    object obj = hash;
+    Hashtable to_hash = new Hashtable();
+    object source = hash;
     if (!(hash is Hashtable))
-      obj = RuntimeServices.Coerce(obj, typeof (Hashtable));
-    Hashtable from_hash = (Hashtable) obj;
+      source = RuntimeServices.Coerce(source, typeof (Hashtable));
+    Hashtable from_hash = (Hashtable) source;
     Util.deepUpdate_hash(to_hash, from_hash, recursive);
-    return hashtable;
+    return to_hash;
   }
 
   public static UnityScript.Lang.Array deepCopy_arr(UnityScript.Lang.Array arr)
   {
-    UnityScript.Lang.Array array = new UnityScript.Lang.Array();
+    UnityScript.Lang.Array copy = new UnityScript.Lang.Array();
     for (int index = 0; index < arr.length; ++index)
     {
       string typeName = UnityRuntimeServices.GetTypeOf(arr[index]).ToString();
@@ -372,24 +350,24 @@ public static class Util
         if (!(item is UnityScript.Lang.Array))
           item = RuntimeServices.Coerce(item, typeof (UnityScript.Lang.Array));
         UnityScript.Lang.Array itemArray = (UnityScript.Lang.Array) item;
-        array.push((object) Util.deepCopy_arr(itemArray));
+        copy.push(Util.deepCopy_arr(itemArray));
       }
-      else if (typeName.Substring(UnityScript.Lang.Extensions.get_length(typeName) - 2, 2) == "[]")
-        array.push((object) Util.deepCopy_arr(new UnityScript.Lang.Array(new object[1]
+      else if (typeName.Substring(typeName.Length - 2, 2) == "[]")
+        copy.push(Util.deepCopy_arr(new UnityScript.Lang.Array(new object[1]
         {
           arr[index]
         })));
       else if (typeName == "System.Collections.Hashtable" || typeName == "Boo.Lang.Hash")
-        array.push((object) Util.deepCopy_hash(arr[index], true));
+        copy.push(Util.deepCopy_hash(arr[index], true));
       else if (typeName == "System.Boolean" || typeName == "System.String" || (typeName == "System.Int16" || typeName == "System.Int32") || (typeName == "System.Int64" || typeName == "System.Single" || (typeName == "System.Double" || typeName == "System.Decimal")))
-        array.push(arr[index]);
+        copy.push(arr[index]);
       else if (typeName == "Null")
-        array.push((object) null);
+        copy.push(null);
       // Any other type is kept as it is, as deepUpdate_hash does.
       else
-        array.push(arr[index]);
+        copy.push(arr[index]);
     }
-    return array;
+    return copy;
   }
 
   public static string getAvatar(string avatar_hash)
@@ -404,10 +382,10 @@ public static class Util
     if (avatar_hash.IndexOf("fb:") == 0)
     {
       string facebookUrl = "http://graph.facebook.com/";
-      return RuntimeServices.op_Addition(RuntimeServices.op_Addition(facebookUrl, avatar_hash.Replace("fb:", string.Empty)), "/picture?width=128&height=128");
+      return facebookUrl + avatar_hash.Replace("fb:", string.Empty) + "/picture?width=128&height=128";
     }
     string gravatarUrl = "http://secure.gravatar.com/avatar/";
-    return RuntimeServices.op_Addition(gravatarUrl, avatar_hash);
+    return gravatarUrl + avatar_hash;
   }
 
   public static string getChipDenomination(long cash)
@@ -418,22 +396,22 @@ public static class Util
     if (!(groupObj is Hashtable))
       groupObj = RuntimeServices.Coerce(groupObj, typeof (Hashtable));
     Hashtable chipGroup = (Hashtable) groupObj;
-    object itemsObj = chipGroup[(object) "items"];
+    object itemsObj = chipGroup["items"];
     if (!(itemsObj is UnityScript.Lang.Array))
       itemsObj = RuntimeServices.Coerce(itemsObj, typeof (UnityScript.Lang.Array));
     UnityScript.Lang.Array chipItems = (UnityScript.Lang.Array) itemsObj;
-    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) chipItems);
+    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(chipItems);
     while (enumerator.MoveNext())
     {
       object current = enumerator.Current;
       if (!(current is Hashtable))
         current = RuntimeServices.Coerce(current, typeof (Hashtable));
       Hashtable chip = (Hashtable) current;
-      denominations.push(chip[(object) "name"]);
-      UnityRuntimeServices.Update(enumerator, (object) chip);
+      denominations.push(chip["name"]);
+      UnityRuntimeServices.Update(enumerator, chip);
     }
-    denominations.Sort((IComparer) new Util.ChipValueComparer());
-    IEnumerator denominationEnumerator = UnityRuntimeServices.GetEnumerator((object) denominations);
+    denominations.Sort(new Util.ChipValueComparer());
+    IEnumerator denominationEnumerator = UnityRuntimeServices.GetEnumerator(denominations);
     while (denominationEnumerator.MoveNext())
     {
       object current = denominationEnumerator.Current;
@@ -446,7 +424,7 @@ public static class Util
       if (long.Parse(denomination) > 0L && cash / long.Parse(denomination) >= 1L)
         return denomination;
       lastDenomination = denomination;
-      UnityRuntimeServices.Update(denominationEnumerator, (object) denomination);
+      UnityRuntimeServices.Update(denominationEnumerator, denomination);
     }
     // No denomination fit, so this is the last one visited, which is the smallest, or "0" when the
     // group has no items.
@@ -460,7 +438,7 @@ public static class Util
   {
     UnityScript.Lang.Array names = new UnityScript.Lang.Array();
     foreach (object card in cards)
-      names.push(Items.getItem(card.ToString())[(object) "card_name"]);
+      names.push(Items.getItem(card.ToString())["card_name"]);
     return names;
   }
 
@@ -476,8 +454,8 @@ public static class Util
 
   public static ClosableWindowCtrl showMessage(Hashtable options)
   {
-    if (!options.ContainsKey((object) "no_queue"))
-      options[(object) "no_queue"] = (object) true;
+    if (!options.ContainsKey("no_queue"))
+      options["no_queue"] = true;
     return WindowManager.instance.showWindow(UIController.instance.MessageWindow, options);
   }
 
@@ -493,14 +471,14 @@ public static class Util
 
   public static string getPropertyName(string property, bool multi)
   {
-    object obj = Items.getGroupItem("DB_USER", property);
-    if (!(obj is Hashtable))
-      obj = RuntimeServices.Coerce(obj, typeof (Hashtable));
-    Hashtable hashtable = (Hashtable) obj;
+    object item = Items.getGroupItem("DB_USER", property);
+    if (!(item is Hashtable))
+      item = RuntimeServices.Coerce(item, typeof (Hashtable));
+    Hashtable property_item = (Hashtable) item;
     if (multi)
-      return Util.locale(hashtable, "nm");
+      return Util.locale(property_item, "nm");
     else
-      return Util.locale(hashtable, "n");
+      return Util.locale(property_item, "n");
   }
 
   public static void destroyAllChildren(GameObject gameObject)
@@ -508,16 +486,16 @@ public static class Util
     // This iterates backwards so that destroying a child at once does not shift the indices of the
     // children not yet visited.
     for (int index = gameObject.transform.childCount - 1; index >= 0; --index)
-      NGUITools.DestroyImmediate((UnityEngine.Object) gameObject.transform.GetChild(index).gameObject);
+      NGUITools.DestroyImmediate(gameObject.transform.GetChild(index).gameObject);
   }
 
   public static string timeAgo(long timestamp)
   {
     long seconds = Main.instance.user.now() - timestamp;
-    string str = Util.formatTimeDuration(seconds);
+    string duration = Util.formatTimeDuration(seconds);
     // formatTimeDuration returns an empty string for zero or negative durations, which shows here
-    // as "Just now". The duration is formatted a second time to build the result.
-    return !(str != string.Empty) ? "Just now" : RuntimeServices.op_Addition(Util.formatTimeDuration(seconds), " ago");
+    // as "Just now".
+    return duration == string.Empty ? "Just now" : duration + " ago";
   }
 
   public static string formatTimeDuration(long seconds)
@@ -532,13 +510,13 @@ public static class Util
     long minutes = (long) Mathf.Floor((float) (afterHours / 60L));
     long remainingSeconds = afterHours - minutes * 60L;
     if (days > 0L)
-      array.Add((object) RuntimeServices.op_Addition((object) days, "d"));
+      array.Add(days + "d");
     if (hours > 0L)
-      array.Add((object) RuntimeServices.op_Addition((object) hours, "h"));
+      array.Add(hours + "h");
     if (minutes > 0L)
-      array.Add((object) RuntimeServices.op_Addition((object) minutes, "m"));
+      array.Add(minutes + "m");
     if (remainingSeconds > 0L)
-      array.Add((object) RuntimeServices.op_Addition((object) remainingSeconds, "s"));
+      array.Add(remainingSeconds + "s");
     return array.Join(" ");
   }
 
@@ -552,27 +530,27 @@ public static class Util
 
   public static string formatCash(long cash)
   {
-    UnityScript.Lang.Array array = new UnityScript.Lang.Array();
+    UnityScript.Lang.Array groups = new UnityScript.Lang.Array();
     while (cash > 0L)
     {
-      long num = cash % 1000L;
+      long group = cash % 1000L;
       // Only the most significant group skips zero padding. For example, 1,002,030 gives
       // "1,002,030", not "001,002,030".
       if (cash < 1000L)
-        array.push((object) num.ToString());
+        groups.push(group.ToString());
       else
-        array.push((object) num.ToString("D3"));
+        groups.push(group.ToString("D3"));
       cash /= 1000L;
     }
-    string str;
-    if (array.length > 0)
+    string text;
+    if (groups.length > 0)
     {
-      array.Reverse();
-      str = array.join(",");
+      groups.Reverse();
+      text = groups.join(",");
     }
     else
-      str = cash.ToString();
-    return str;
+      text = cash.ToString();
+    return text;
   }
 
   public static string formatCashPostFix(long cash)
@@ -602,31 +580,31 @@ public static class Util
     // The remainder is counted in thousandths of the unit, and only the first digit of its
     // three-digit padded form is shown. For example, 1,250,000 gives "1.2M", 1,005,000 gives
     // "1.0M", and 2,000,000 and 2,000,500 give "2M".
-    return (int) remainder != 0 ? RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(cash.ToString(), "."), (object) remainder.ToString("D3")[0]), suffix) : RuntimeServices.op_Addition(cash.ToString(), suffix);
+    return (int) remainder != 0 ? cash + "." + remainder.ToString("D3")[0] + suffix : cash + suffix;
   }
 
   public static object getGameConf(string name)
   {
-    object obj = Items.getGroupItem("GAME_CONFIGS", name);
-    if (!(obj is Hashtable))
-      obj = RuntimeServices.Coerce(obj, typeof (Hashtable));
-    Hashtable hashtable = (Hashtable) obj;
-    if (hashtable == null)
-      return (object) null;
+    object item = Items.getGroupItem("GAME_CONFIGS", name);
+    if (!(item is Hashtable))
+      item = RuntimeServices.Coerce(item, typeof (Hashtable));
+    Hashtable conf = (Hashtable) item;
+    if (conf == null)
+      return null;
     else
-      return (hashtable[(object) "C"] as Hashtable)[(object) "v"];
+      return (conf["C"] as Hashtable)["v"];
   }
 
   public static Hashtable getImageConf(string name)
   {
-    object obj = Items.getGroupItem("IMAGE_ASSETS", name);
-    if (!(obj is Hashtable))
-      obj = RuntimeServices.Coerce(obj, typeof (Hashtable));
-    Hashtable hashtable = (Hashtable) obj;
-    if (hashtable == null)
-      return (Hashtable) null;
+    object item = Items.getGroupItem("IMAGE_ASSETS", name);
+    if (!(item is Hashtable))
+      item = RuntimeServices.Coerce(item, typeof (Hashtable));
+    Hashtable conf = (Hashtable) item;
+    if (conf == null)
+      return null;
     else
-      return hashtable;
+      return conf;
   }
 
   public static void vibrateDevice()
@@ -640,29 +618,29 @@ public static class Util
   {
     long now = Main.instance.user.now();
     long remaining = valid_till - now;
-    UnityScript.Lang.Array array = new UnityScript.Lang.Array();
-    string str;
+    UnityScript.Lang.Array parts = new UnityScript.Lang.Array();
+    string text;
     if (remaining > 0L)
     {
       // Hours are not split into days, so 90061 seconds gives "25:01:01". When time is up, the
       // result is null.
-      array.Push((object) ((long) Mathf.Floor((float) (remaining / 3600L))).ToString("D2"));
+      parts.Push(((long) Mathf.Floor((float) (remaining / 3600L))).ToString("D2"));
       long afterHours = remaining % 3600L;
-      array.Push((object) ((long) Mathf.Floor((float) (afterHours / 60L))).ToString("D2"));
-      array.Push((object) ((long) Mathf.Floor((float) (afterHours % 60L))).ToString("D2"));
-      str = array.join(":");
+      parts.Push(((long) Mathf.Floor((float) (afterHours / 60L))).ToString("D2"));
+      parts.Push(((long) Mathf.Floor((float) (afterHours % 60L))).ToString("D2"));
+      text = parts.join(":");
     }
     else
-      str = (string) null;
-    return str;
+      text = null;
+    return text;
   }
 
   public static void lazyExec(string key, float time, ICallable callback, MonoBehaviour target)
   {
     // With no target, the coroutine runs on Main.instance, so it lasts as long as that object
     // does, not as long as the caller.
-    if ((UnityEngine.Object) target == (UnityEngine.Object) null)
-      target = (MonoBehaviour) Main.instance;
+    if (target == null)
+      target = Main.instance;
     target.StartCoroutine(Util._lazyExec(key, time, callback));
   }
 
@@ -671,24 +649,22 @@ public static class Util
     // Each call with a key takes a new sequence number for that key. After the wait, the callback
     // runs only if no later call with the same key has raised the counter, so a burst of calls
     // fires just the last callback.
-    long exec_index = new long();
-    if (key != (string) null)
+    long exec_index = 0L;
+    if (key != null)
     {
-      object obj = Util._lazy_exec_counter[(object) key];
+      object counter = Util._lazy_exec_counter[key];
       // A missing entry, or one that reads as false, starts the count at zero. The first call with
       // a key gets index 1.
-      if (!RuntimeServices.ToBool(obj))
-        obj = (object) 0;
-      exec_index = RuntimeServices.UnboxInt64(obj);
-      long num = exec_index + 1L;
-      exec_index = num;
-      Util._lazy_exec_counter[(object) key] = (object) num;
+      if (!RuntimeServices.ToBool(counter))
+        counter = 0;
+      exec_index = RuntimeServices.UnboxInt64(counter) + 1L;
+      Util._lazy_exec_counter[key] = exec_index;
     }
-    yield return (object) new WaitForSeconds(time);
+    yield return new WaitForSeconds(time);
     // A null key is never debounced, so every call with a null key runs its callback.
-    if (key == (string) null || RuntimeServices.EqualityOperator(Util._lazy_exec_counter[(object) key], (object) exec_index))
+    if (key == null || RuntimeServices.EqualityOperator(Util._lazy_exec_counter[key], exec_index))
     {
-      if (!RuntimeServices.EqualityOperator((object) callback, (object) null))
+      if (!RuntimeServices.EqualityOperator(callback, null))
         callback.Call(new object[0]);
     }
   }
@@ -698,39 +674,39 @@ public static class Util
     // Output is length + 2 characters long, since length - 1 characters are kept before the "...".
     // A length below 1 makes Substring throw.
     if (text.Length > length)
-      text = RuntimeServices.op_Addition(text.Substring(0, length - 1), "...");
+      text = text.Substring(0, length - 1) + "...";
     return text;
   }
 
   public static JSONObject HashtabletoJSONObject(Hashtable data)
   {
     Dictionary<string, string> dictionary = new Dictionary<string, string>();
-    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) data.Keys);
+    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(data.Keys);
     while (enumerator.MoveNext())
     {
       object current = enumerator.Current;
       if (!(current is string))
         current = RuntimeServices.Coerce(current, typeof (string));
-      string str = (string) current;
-      object obj = data[(object) str];
-      if (!(obj is string))
-        obj = RuntimeServices.Coerce(obj, typeof (string));
-      string value = (string) obj;
+      string key = (string) current;
+      object valueObj = data[key];
+      if (!(valueObj is string))
+        valueObj = RuntimeServices.Coerce(valueObj, typeof (string));
+      string value = (string) valueObj;
       // Dictionary.Add throws if two keys coerce to the same string.
-      dictionary.Add(str, value);
-      UnityRuntimeServices.Update(enumerator, (object) str);
+      dictionary.Add(key, value);
+      UnityRuntimeServices.Update(enumerator, key);
     }
     return new JSONObject(dictionary);
   }
 
   public static void showNotification(string message)
   {
-    Util.showNotification(message, (string) null, 0);
+    Util.showNotification(message, null, 0);
   }
 
   public static void showNotification(string message, int delay)
   {
-    Util.showNotification(message, (string) null, delay);
+    Util.showNotification(message, null, delay);
   }
 
   public static void showNotification(string message, string icon)
@@ -740,8 +716,8 @@ public static class Util
 
   public static void showNotification(string message, string icon, int delay)
   {
-    GameObject gameObject = Util.createInstance(UIController.instance.NotificationPanel, UIController.instance.WindowOverlay);
-    (gameObject.GetComponent(typeof (NotificationPanelCtrl)) as NotificationPanelCtrl).setMessage(message, icon, delay);
+    GameObject panel = Util.createInstance(UIController.instance.NotificationPanel, UIController.instance.WindowOverlay);
+    (panel.GetComponent(typeof (NotificationPanelCtrl)) as NotificationPanelCtrl).setMessage(message, icon, delay);
   }
 
   public static Vector3 parseVector3(string sourceString, int start)
@@ -756,7 +732,7 @@ public static class Util
     vector3.x = 0.0f;
     vector3.y = 0.0f;
     vector3.z = 0.0f;
-    UnityScript.Lang.Array parts = (UnityScript.Lang.Array) (System.Array) sourceString.Split(',');
+    UnityScript.Lang.Array parts = sourceString.Split(',');
     // At least three comma-separated parts are needed.
     vector3.x = UnityBuiltins.parseFloat(parts[0] as string);
     vector3.y = UnityBuiltins.parseFloat(parts[1] as string);
@@ -828,28 +804,27 @@ public static class Util
 
   public static string formatPromoCode(string code)
   {
-    UnityScript.Lang.Array arr = new UnityScript.Lang.Array();
-    long num = long.Parse(code);
-    while (num > 0L)
+    UnityScript.Lang.Array groups = new UnityScript.Lang.Array();
+    long rest = long.Parse(code);
+    while (rest > 0L)
     {
       // Groups below the first are zero padded, so 1002003 becomes "1 002 003". A code of zero or
       // less gives an empty string, and text that is not numeric makes long.Parse throw.
-      int group = (int) (num % 1000L);
-      arr.Push((object) (num >= 1000L ? group.ToString("D3") : group.ToString()));
-      num /= 1000L;
+      int group = (int) (rest % 1000L);
+      groups.Push((rest >= 1000L ? group.ToString("D3") : group.ToString()));
+      rest /= 1000L;
     }
-    arr.Reverse();
-    return arr.join(" ");
+    groups.Reverse();
+    return groups.join(" ");
   }
 
   public static string filterFoulLang(string msg)
   {
-    object obj = Util.getGameConf("FOUL_LANGS");
-    if (!(obj is string))
-      obj = RuntimeServices.Coerce(obj, typeof (string));
-    string s = (string) obj;
-    UnityScript.Lang.Array words = (UnityScript.Lang.Array) (System.Array) s.Split(',');
-    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) words);
+    object conf = Util.getGameConf("FOUL_LANGS");
+    if (!(conf is string))
+      conf = RuntimeServices.Coerce(conf, typeof (string));
+    UnityScript.Lang.Array words = ((string) conf).Split(',');
+    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(words);
     while (enumerator.MoveNext())
     {
       object current = enumerator.Current;
@@ -860,21 +835,21 @@ public static class Util
       // middle, so "word" becomes "w**d"; a two-letter word is kept as it is, a one-letter word
       // is doubled, and an empty entry throws at word[0].
       int index = msg.IndexOf(word);
-      UnityRuntimeServices.Update(enumerator, (object) word);
+      UnityRuntimeServices.Update(enumerator, word);
       while (index != -1)
       {
         int length = word.Length;
-        UnityRuntimeServices.Update(enumerator, (object) word);
+        UnityRuntimeServices.Update(enumerator, word);
         string masked = word[0].ToString();
-        UnityRuntimeServices.Update(enumerator, (object) word);
+        UnityRuntimeServices.Update(enumerator, word);
         for (int i = 0; i < length - 2; ++i)
-          masked = RuntimeServices.op_Addition(masked, "*");
-        masked = RuntimeServices.op_Addition(masked, (object) word[length - 1]);
-        UnityRuntimeServices.Update(enumerator, (object) word);
-        msg = RuntimeServices.op_Addition(RuntimeServices.op_Addition(msg.Substring(0, index), masked), msg.Substring(index + length));
+          masked = masked + "*";
+        masked = masked + word[length - 1];
+        UnityRuntimeServices.Update(enumerator, word);
+        msg = msg.Substring(0, index) + masked + msg.Substring(index + length);
         // The search goes on after the masked form, which may still contain the word.
         index = msg.IndexOf(word, index + masked.Length);
-        UnityRuntimeServices.Update(enumerator, (object) word);
+        UnityRuntimeServices.Update(enumerator, word);
       }
     }
     return msg;
@@ -885,10 +860,9 @@ public static class Util
   /// </summary>
   public static void updateAppstats(string stat)
   {
-    Hashtable hashtable1 = new Hash();
-    hashtable1.Add((object) "stat", (object) stat);
-    Hashtable hashtable2 = hashtable1;
-    IO.api("stats/update_appstats", hashtable2, Util.onAppstatsUpdated, (Hashtable) new Hash());
+    Hashtable parameters = new Hash();
+    parameters.Add("stat", stat);
+    IO.api("stats/update_appstats", parameters, Util.onAppstatsUpdated, new Hash());
   }
 
   private static void onAppstatsUpdated(Hashtable response)
@@ -906,19 +880,19 @@ public static class Util
   public static void flurryLogEvent(string event_name, Hashtable events)
   {
     Dictionary<string, string> dictionary = new Dictionary<string, string>();
-    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator((object) events.Keys);
+    IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(events.Keys);
     while (enumerator.MoveNext())
     {
       object current = enumerator.Current;
       if (!(current is string))
         current = RuntimeServices.Coerce(current, typeof (string));
-      string str = (string) current;
-      object obj = events[(object) str];
-      if (!(obj is string))
-        obj = RuntimeServices.Coerce(obj, typeof (string));
-      string value = (string) obj;
-      dictionary.Add(str, value);
-      UnityRuntimeServices.Update(enumerator, (object) str);
+      string key = (string) current;
+      object valueObj = events[key];
+      if (!(valueObj is string))
+        valueObj = RuntimeServices.Coerce(valueObj, typeof (string));
+      string value = (string) valueObj;
+      dictionary.Add(key, value);
+      UnityRuntimeServices.Update(enumerator, key);
     }
     FlurryAgent.Instance.logEvent(event_name, dictionary);
   }
@@ -928,8 +902,8 @@ public static class Util
     DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
     // The Unix seconds are turned into ticks measured from DateTime.MinValue, and the result is
     // shown in the device's local time zone.
-    double num = (epoch - DateTime.MinValue).TotalSeconds;
-    return new DateTime((long) (((double) timestamp + num) * 10000000.0)).ToLocalTime();
+    double epochSeconds = (epoch - DateTime.MinValue).TotalSeconds;
+    return new DateTime((long) ((timestamp + epochSeconds) * 10000000.0)).ToLocalTime();
   }
 
   private class ChipValueComparer : IComparer

@@ -46,18 +46,6 @@ namespace Boo.Lang.Runtime {
 			return lhs.Equals(rhs);
 		}
 
-		public static string op_Addition(string lhs, string rhs) {
-			return lhs + rhs;
-		}
-
-		public static string op_Addition(string lhs, object rhs) {
-			return lhs + rhs;
-		}
-
-		public static string op_Addition(object lhs, string rhs) {
-			return lhs + rhs;
-		}
-
 		public static bool op_Member(string value, string[] items) {
 			return System.Array.IndexOf(items, value) >= 0;
 		}

@@ -4,12 +4,6 @@ using System.Collections;
 using System.Globalization;
 
 namespace UnityScript.Lang {
-	public static class Extensions {
-		public static int get_length(string text) {
-			return text.Length;
-		}
-	}
-
 	public static class UnityBuiltins {
 		public static int parseInt(string value) {
 			return int.Parse(value, CultureInfo.InvariantCulture);
