@@ -30,7 +30,7 @@ public class PollingIOHandler : IIOHandler
 
 	public virtual void leaveRoom()
 	{
-		leaveRoom(new global::Boo.Lang.Hash());
+		leaveRoom(new Hash());
 	}
 
 	public virtual void OnDestroy()
@@ -46,14 +46,13 @@ public class PollingIOHandler : IIOHandler
 	public virtual IEnumerator checkResponseQueue()
 	{
 		yield return new WaitForSeconds(5f);
-		Hashtable options = new global::Boo.Lang.Hash {
+		Hashtable options = new Hash {
 			{
 				"signed",
 				true
 			}
 		};
-		Hashtable hashtable = new global::Boo.Lang.Hash();
-		IO.api("polling_io/get_emits", hashtable, onEmitsResponse, options);
+		IO.api("polling_io/get_emits", new Hash(), onEmitsResponse, options);
 		_checkResponseQueue();
 	}
 
@@ -69,13 +68,13 @@ public class PollingIOHandler : IIOHandler
 
 	public virtual void joinRoom(Hashtable @params)
 	{
-		Hashtable options = new global::Boo.Lang.Hash {
+		Hashtable options = new Hash {
 			{
 				"signed",
 				true
 			}
 		};
-		@params[(object)"a"] = (object)"join";
+		@params["a"] = "join";
 		IO.api("polling_io/update_room", @params, delegate(Hashtable response)
 		{
 		}, options);
@@ -83,13 +82,13 @@ public class PollingIOHandler : IIOHandler
 
 	public virtual void leaveRoom(Hashtable @params)
 	{
-		Hashtable options = new global::Boo.Lang.Hash {
+		Hashtable options = new Hash {
 			{
 				"signed",
 				true
 			}
 		};
-		@params[(object)"a"] = (object)"leave";
+		@params["a"] = "leave";
 		IO.api("polling_io/leave_room", @params, delegate(Hashtable response)
 		{
 		}, options);
@@ -97,19 +96,19 @@ public class PollingIOHandler : IIOHandler
 
 	internal void onEmitsResponse(Hashtable response)
 	{
-		if (RuntimeServices.ToBool(response[(object)"emits"]))
+		if (RuntimeServices.ToBool(response["emits"]))
 		{
-			IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(response[(object)"emits"]);
+			IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(response["emits"]);
 			while (enumerator.MoveNext())
 			{
-				object obj = enumerator.Current;
-				if (!(obj is Hashtable))
+				object current = enumerator.Current;
+				if (!(current is Hashtable))
 				{
-					obj = RuntimeServices.Coerce(obj, typeof(Hashtable));
+					current = RuntimeServices.Coerce(current, typeof(Hashtable));
 				}
-				Hashtable hashtable = (Hashtable)obj;
-				_callback.Call(new object[1] { hashtable[(object)"d"] });
-				UnityRuntimeServices.Update(enumerator, (object)hashtable);
+				Hashtable emit = (Hashtable)current;
+				_callback.Call(new object[] { emit["d"] });
+				UnityRuntimeServices.Update(enumerator, emit);
 			}
 		}
 	}

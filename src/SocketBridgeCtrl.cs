@@ -10,19 +10,19 @@ public class SocketBridgeCtrl : MonoBehaviour
 {
 	public ICallable _callback;
 	
-	public global::UnityScript.Lang.Array responses;
+	public UnityScript.Lang.Array responses;
 
 	public SocketBridgeCtrl()
 	{
-		responses = new global::UnityScript.Lang.Array();
+		responses = new UnityScript.Lang.Array();
 	}
 
 	public virtual void Connect(string socket_address, ICallable callback)
 	{
-		Debug.Log((object)"SocketConnect");
-		global::UnityEngine.Application.ExternalCall("SocketConnect", new object[1]
+		Debug.Log("SocketConnect");
+		Application.ExternalCall("SocketConnect", new object[]
 		{
-			(object)socket_address.Replace("/socket.io/", string.Empty)
+			socket_address.Replace("/socket.io/", string.Empty)
 		});
 		StartCoroutine(checkResponseQueue());
 		callback.Call(new object[0]);
@@ -30,53 +30,49 @@ public class SocketBridgeCtrl : MonoBehaviour
 
 	public virtual void Emit(string @event, Hashtable @params)
 	{
-		global::UnityEngine.Application.ExternalCall("SocketEmit", new object[2]
+		Application.ExternalCall("SocketEmit", new object[]
 		{
-			(object)@event,
-			(object)JSONUtils.HashtableToJSON(@params)
+			@event,
+			JSONUtils.HashtableToJSON(@params)
 		});
 	}
 
 	public virtual void Close()
 	{
-		global::UnityEngine.Application.ExternalCall("SocketClose", new object[0]);
+		Application.ExternalCall("SocketClose", new object[0]);
 		// The queue check is the only coroutine here, and it restarts itself by enumerator.
 		StopAllCoroutines();
 	}
 
 	public virtual void OnEvent(string packet)
 	{
-		SocketBridgeCtrl socketBridgeCtrl = this;
 		Hashtable hash = JSONUtils.ParseJSON(packet);
-		object obj = hash[(object)"event"];
-		if (!(obj is string))
+		object eventName = hash["event"];
+		if (!(eventName is string))
 		{
-			obj = RuntimeServices.Coerce(obj, typeof(string));
+			eventName = RuntimeServices.Coerce(eventName, typeof(string));
 		}
-		string text = (string)obj;
-		object obj2 = hash[(object)"data"];
-		if (!(obj2 is Hashtable))
+		object data = hash["data"];
+		if (!(data is Hashtable))
 		{
-			obj2 = RuntimeServices.Coerce(obj2, typeof(Hashtable));
+			data = RuntimeServices.Coerce(data, typeof(Hashtable));
 		}
-		Hashtable hashtable = (Hashtable)obj2;
-		string text2 = text;
-		if (text2 == "room_update")
+		if ((string)eventName == "room_update")
 		{
-			socketBridgeCtrl.onRoomUpdate(hashtable);
+			onRoomUpdate((Hashtable)data);
 		}
 	}
 
 	public virtual IEnumerator checkResponseQueue()
 	{
 		yield return new WaitForSeconds(0.1f);
-		if (((global::UnityScript.Lang.Array)responses).Count > 0 && !RuntimeServices.EqualityOperator((object)_callback, (object)null))
+		if (responses.Count > 0 && !RuntimeServices.EqualityOperator(_callback, null))
 		{
-			for (int i = 0; i < ((global::UnityScript.Lang.Array)responses).Count; i++)
+			for (int i = 0; i < responses.Count; i++)
 			{
-				_callback.Call(new object[1] { responses[i] });
+				_callback.Call(new object[] { responses[i] });
 			}
-			((global::UnityScript.Lang.Array)responses).Clear();
+			responses.Clear();
 		}
 		_checkResponseQueue();
 	}
@@ -88,7 +84,7 @@ public class SocketBridgeCtrl : MonoBehaviour
 
 	private void onRoomUpdate(Hashtable data)
 	{
-		((global::UnityScript.Lang.Array)responses).Add((object)new global::Boo.Lang.Hash {
+		responses.Add(new Hash {
 			{
 				"event",
 				"room_update"

@@ -15,20 +15,20 @@ public class SocketIOHandler : IIOHandler
 	
 	private Hashtable _join_params;
 
-	public global::UnityScript.Lang.Array responses;
+	public UnityScript.Lang.Array responses;
 
 	public SocketIOHandler()
 	{
-		responses = new global::UnityScript.Lang.Array();
+		responses = new UnityScript.Lang.Array();
 	}
 
 	public virtual void init(string socket_address, ICallable callback)
 	{
-		if (RuntimeServices.EqualityOperator((object)_client, (object)null))
+		if (RuntimeServices.EqualityOperator(_client, null))
 		{
 			SocketOptions socketOptions = new SocketOptions();
 			socketOptions.AutoConnect = false;
-			_client = new SocketManager(new global::System.Uri(socket_address), socketOptions);
+			_client = new SocketManager(new System.Uri(socket_address), socketOptions);
 		}
 		_client.Socket.Once("connect", (socket, packet, args) =>
 		{
@@ -41,13 +41,13 @@ public class SocketIOHandler : IIOHandler
 	public virtual IEnumerator checkResponseQueue()
 	{
 		yield return new WaitForSeconds(0.1f);
-		if (((global::UnityScript.Lang.Array)responses).Count > 0 && !RuntimeServices.EqualityOperator((object)_callback, (object)null))
+		if (responses.Count > 0 && !RuntimeServices.EqualityOperator(_callback, null))
 		{
-			for (int i = 0; i < ((global::UnityScript.Lang.Array)responses).Count; i++)
+			for (int i = 0; i < responses.Count; i++)
 			{
-				_callback.Call(new object[1] { responses[i] });
+				_callback.Call(new object[] { responses[i] });
 			}
-			((global::UnityScript.Lang.Array)responses).Clear();
+			responses.Clear();
 		}
 		// The check ends once OnDestroy has let the handler go.
 		if (_callback != null) _checkResponseQueue();
@@ -60,7 +60,7 @@ public class SocketIOHandler : IIOHandler
 
 	private void SocketConnected(Socket socket, Packet packet, object args)
 	{
-		Debug.Log((object)"SocketConnected");
+		Debug.Log("SocketConnected");
 		_client.Socket.On("room_update", (s, p, a) => onRoomUpdate(s, p, a));
 		_client.Socket.On("close", (s, p, a) => SocketConnectionClosed(s, p, a));
 		_client.Socket.On("error", (s, p, a) => SocketError(s, p, a));
@@ -70,8 +70,8 @@ public class SocketIOHandler : IIOHandler
 	private void onRoomUpdate(Socket socket, Packet packet, object args)
 	{
 		string text = packet.RemoveEventName(true);
-		Debug.Log((object)("room_update: " + text));
-		((global::UnityScript.Lang.Array)responses).Add((object)new global::Boo.Lang.Hash {
+		Debug.Log(("room_update: " + text));
+		responses.Add(new Hash {
 			{
 				"event",
 				"room_update"
@@ -85,26 +85,26 @@ public class SocketIOHandler : IIOHandler
 
 	private void SocketOpened(Socket socket, Packet packet, object args)
 	{
-		Debug.Log((object)"SocketOpened");
+		Debug.Log("SocketOpened");
 	}
 
 	private void SocketMessage(Socket socket, Packet packet, object args)
 	{
-		Debug.Log((object)"SocketMessage");
+		Debug.Log("SocketMessage");
 	}
 
 	private void SocketConnectionClosed(Socket socket, Packet packet, object args)
 	{
-		Debug.Log((object)"SocketConnectionClosed");
+		Debug.Log("SocketConnectionClosed");
 		_client = null;
-		((global::UnityScript.Lang.Array)responses).Add((object)new global::Boo.Lang.Hash { { "event", "socket_close" } });
+		responses.Add(new Hash { { "event", "socket_close" } });
 	}
 
 	private void SocketError(Socket socket, Packet packet, object args)
 	{
-		Debug.Log((object)"SocketError");
+		Debug.Log("SocketError");
 		_client = null;
-		((global::UnityScript.Lang.Array)responses).Add((object)new global::Boo.Lang.Hash { { "event", "socket_error" } });
+		responses.Add(new Hash { { "event", "socket_error" } });
 	}
 
 	public virtual void setCallback(ICallable callback)
@@ -114,7 +114,7 @@ public class SocketIOHandler : IIOHandler
 
 	public virtual void joinRoom(Hashtable @params)
 	{
-		Debug.Log((object)"Join Room");
+		Debug.Log("Join Room");
 		if (_client != null && _client.Socket.IsOpen)
 		{
 			_join_params = @params;
@@ -124,10 +124,10 @@ public class SocketIOHandler : IIOHandler
 
 	public virtual void leaveRoom()
 	{
-		Debug.Log((object)"Leave Room");
+		Debug.Log("Leave Room");
 		if (_client != null && _client.Socket.IsOpen)
 		{
-			if (!RuntimeServices.EqualityOperator((object)_join_params, (object)null))
+			if (!RuntimeServices.EqualityOperator(_join_params, null))
 			{
 				_client.Socket.Emit("leave", _join_params);
 			}
